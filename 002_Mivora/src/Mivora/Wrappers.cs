@@ -1,0 +1,847 @@
+using System;
+using System.Text;
+using Soltanix;
+
+namespace Mivora
+{
+    public sealed class Module : IDisposable
+    {
+        private ModuleHandle _handle;
+        private bool _disposed;
+
+        internal Module(ModuleHandle handle) { _handle = handle; }
+        internal ModuleHandle Handle
+        {
+            get { if (_disposed) throw new ObjectDisposedException(nameof(Module)); return _handle; }
+        }
+
+        public static Module Create(string name)
+        {
+            byte[] nameBytes = Encoding.UTF8.GetBytes(name);
+            unsafe
+            {
+                fixed (byte* n = nameBytes)
+                {
+                    ModuleHandle h;
+                    SoltanixNative.Check(NativeMethods.soltanix_module_new(SoltanixNative.Utf8Ptr(nameBytes, n), (UIntPtr)nameBytes.Length, &h));
+                    return new Module(h);
+                }
+            }
+        }
+
+        public void SetCellFaceConnector(int cellX, int cellY, int cellZ, int face, string connectorName, byte kind, byte polarity)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(connectorName);
+            unsafe
+            {
+                fixed (byte* b = bytes)
+                {
+                    SoltanixNative.Check(NativeMethods.soltanix_module_set_cell_face_connector(
+                        Handle, cellX, cellY, cellZ, (byte)face, SoltanixNative.Utf8Ptr(bytes, b), (UIntPtr)bytes.Length, kind, polarity));
+                }
+            }
+            GC.KeepAlive(this);
+        }
+
+        public void SetRotationalFreedom(uint freedom)
+        {
+            SoltanixNative.Check(NativeMethods.soltanix_module_set_rotational_freedom(Handle, freedom));
+            GC.KeepAlive(this);
+        }
+
+        public void SetOrientationMask(uint mask)
+        {
+            SoltanixNative.Check(NativeMethods.soltanix_module_set_orientation_mask(Handle, mask));
+            GC.KeepAlive(this);
+        }
+
+        public uint GetOrientationMask()
+        {
+            unsafe
+            {
+                uint mask;
+                SoltanixNative.Check(NativeMethods.soltanix_module_orientation_mask(Handle, &mask));
+                GC.KeepAlive(this);
+                return mask;
+            }
+        }
+
+        public unsafe void SetFootprint(int[] cells, int cellCount)
+        {
+            fixed (int* c = cells) SoltanixNative.Check(NativeMethods.soltanix_module_set_footprint(Handle, c, (UIntPtr)cellCount));
+            GC.KeepAlive(this);
+        }
+
+        public static unsafe bool FootprintIsConnected(int[] cells, int cellCount)
+        {
+            fixed (int* c = cells) return NativeMethods.soltanix_footprint_is_connected(c, (UIntPtr)cellCount) != 0;
+        }
+
+        public unsafe void SetBoxes(double[] dims, int boxCount)
+        {
+            fixed (double* d = dims) SoltanixNative.Check(NativeMethods.soltanix_module_set_boxes(Handle, d, (UIntPtr)boxCount));
+            GC.KeepAlive(this);
+        }
+
+        public unsafe void SetMesh(double[] vertices, int vertexCount, uint[] faces, int faceCount)
+        {
+            fixed (double* v = vertices)
+            fixed (uint* f = faces)
+                SoltanixNative.Check(NativeMethods.soltanix_module_set_mesh(Handle, v, (UIntPtr)vertexCount, f, (UIntPtr)faceCount));
+            GC.KeepAlive(this);
+        }
+
+        public unsafe void SetMeshMaterials(float[] colorsRgba, uint[] faceMaterials)
+        {
+            int colorCount = colorsRgba.Length / 4;
+            fixed (float* rgba = colorsRgba)
+            fixed (uint* mats = faceMaterials)
+                SoltanixNative.Check(NativeMethods.soltanix_module_set_mesh_materials(
+                    Handle, rgba, (UIntPtr)colorCount, mats, (UIntPtr)faceMaterials.Length));
+            GC.KeepAlive(this);
+        }
+
+        public unsafe Module Clone()
+        {
+            ModuleHandle h;
+            SoltanixNative.Check(NativeMethods.soltanix_module_clone(Handle, &h));
+            GC.KeepAlive(this);
+            return new Module(h);
+        }
+
+        public unsafe string Name
+        {
+            get
+            {
+                UIntPtr len = NativeMethods.soltanix_module_name_len(Handle);
+                if (len == UIntPtr.Zero)
+                {
+                    GC.KeepAlive(this);
+                    return string.Empty;
+                }
+                var buf = new byte[(int)(ulong)len];
+                fixed (byte* b = buf)
+                    SoltanixNative.Check(NativeMethods.soltanix_module_name_copy(Handle, b, len));
+                GC.KeepAlive(this);
+                return Encoding.UTF8.GetString(buf);
+            }
+        }
+
+        public unsafe uint GetRotationalFreedom()
+        {
+            uint f;
+            SoltanixNative.Check(NativeMethods.soltanix_module_rotational_freedom(Handle, &f));
+            GC.KeepAlive(this);
+            return f;
+        }
+
+        public bool HasSource
+        {
+            get
+            {
+                bool r = NativeMethods.soltanix_module_has_source(Handle) != 0;
+                GC.KeepAlive(this);
+                return r;
+            }
+        }
+
+        public unsafe (byte kind, string name)[] GetCellFaceConnectors(int cellX, int cellY, int cellZ)
+        {
+            var result = new (byte, string)[6];
+            for (int face = 0; face < 6; face++)
+            {
+                byte kind = NativeMethods.soltanix_module_cell_face_connector_kind(Handle, cellX, cellY, cellZ, (byte)face);
+                if (kind == 0)
+                {
+                    result[face] = (0, string.Empty);
+                    continue;
+                }
+                UIntPtr len = NativeMethods.soltanix_module_cell_face_connector_name_len(Handle, cellX, cellY, cellZ, (byte)face);
+                var buf = new byte[(int)(ulong)len];
+                fixed (byte* b = buf)
+                    SoltanixNative.Check(NativeMethods.soltanix_module_cell_face_connector_name_copy(
+                        Handle, cellX, cellY, cellZ, (byte)face, b, len));
+                result[face] = (kind, Encoding.UTF8.GetString(buf));
+            }
+            GC.KeepAlive(this);
+            return result;
+        }
+
+        public byte[] Serialize()
+        {
+            BytesHandle b = NativeMethods.soltanix_module_serialize_bytes(Handle);
+            GC.KeepAlive(this);
+            return SoltanixNative.DrainBytes(b, "module serialize failed");
+        }
+
+        public static unsafe Module Deserialize(byte[] bytes)
+        {
+            ModuleHandle h;
+            fixed (byte* b = bytes) SoltanixNative.Check(NativeMethods.soltanix_module_deserialize(b, (UIntPtr)bytes.Length, &h));
+            return new Module(h);
+        }
+
+        public byte[] SerializeProject()
+        {
+            BytesHandle b = NativeMethods.soltanix_module_project_serialize_bytes(Handle);
+            GC.KeepAlive(this);
+            return SoltanixNative.DrainBytes(b, "module_project serialize failed");
+        }
+
+        public static unsafe Module DeserializeProject(byte[] json)
+        {
+            ModuleHandle h;
+            fixed (byte* b = json) SoltanixNative.Check(NativeMethods.soltanix_module_project_deserialize(b, (UIntPtr)json.Length, &h));
+            return new Module(h);
+        }
+
+        public void Dispose()
+        {
+            if (!_disposed) { NativeMethods.soltanix_module_free(_handle); _disposed = true; }
+            GC.SuppressFinalize(this);
+        }
+
+        ~Module() { Dispose(); }
+    }
+
+    public sealed class RuleSet : IDisposable
+    {
+        private RuleSetHandle _handle;
+        private bool _disposed;
+
+        private RuleSet(RuleSetHandle handle) { _handle = handle; }
+
+        internal RuleSetHandle Handle
+        {
+            get { if (_disposed) throw new ObjectDisposedException(nameof(RuleSet)); return _handle; }
+        }
+
+        public static RuleSet CreateEmpty()
+        {
+            unsafe
+            {
+                RuleSetHandle h;
+                SoltanixNative.Check(NativeMethods.soltanix_rule_set_new(&h));
+                return new RuleSet(h);
+            }
+        }
+
+        /// <summary>Insert by module names and indices.</summary>
+        public unsafe void InsertFromFaces(string sourceModule, int sourceFace, int sourceCellOrdinal,
+            string targetModule, int targetFace, int targetCellOrdinal)
+        {
+            byte[] sm = Encoding.UTF8.GetBytes(sourceModule);
+            byte[] tm = Encoding.UTF8.GetBytes(targetModule);
+            fixed (byte* s = sm)
+            fixed (byte* t = tm)
+            {
+                FfiRule r = new FfiRule
+                {
+                    source_module_ptr = SoltanixNative.Utf8Ptr(sm, s),
+                    source_module_len = (UIntPtr)sm.Length,
+                    source_face = (byte)sourceFace,
+                    source_cell_ordinal = sourceCellOrdinal,
+                    target_module_ptr = SoltanixNative.Utf8Ptr(tm, t),
+                    target_module_len = (UIntPtr)tm.Length,
+                    target_face = (byte)targetFace,
+                    target_cell_ordinal = targetCellOrdinal,
+                };
+                SoltanixNative.Check(NativeMethods.soltanix_rule_set_insert(Handle, &r));
+            }
+            GC.KeepAlive(this);
+        }
+
+        internal void InsertHandle(RuleHandle ruleHandle)
+        {
+            SoltanixNative.Check(NativeMethods.soltanix_rule_set_insert_handle(Handle, ruleHandle));
+            GC.KeepAlive(this);
+        }
+
+        public void Insert(Rule rule) => InsertHandle(rule.Handle);
+
+        public static unsafe RuleSet FromNamedConnectorPairs(
+            (string module, int face, int cellOrdinal, string connector, int flippedBias, bool[] flippedMenu)[] assignments,
+            (string a, string b)[] pairs)
+        {
+            int ac = assignments.Length;
+            int pc = pairs.Length;
+            var encoded = SoltanixNative.EncodeAssignments(assignments, ac);
+            var encodedPairs = SoltanixNative.EncodePairs(pairs, pc);
+            System.Runtime.InteropServices.GCHandle[] pinnedA = null;
+            System.Runtime.InteropServices.GCHandle[] pinnedP = null;
+            try
+            {
+                pinnedA = SoltanixNative.PinAssignmentBytes(encoded, ac);
+                pinnedP = SoltanixNative.PinPairBytes(encodedPairs, pc);
+                var va = new ConnectorAssignmentView[ac > 0 ? ac : 1];
+                var vp = new ConnectorPairView[pc > 0 ? pc : 1];
+                fixed (ConnectorAssignmentView* aBase = va)
+                fixed (ConnectorPairView* pBase = vp)
+                {
+                    for (int i = 0; i < ac; i++)
+                        SoltanixNative.FillAssignmentView(aBase, i, pinnedA, encoded, assignments);
+                    for (int i = 0; i < pc; i++)
+                        SoltanixNative.FillPairView(pBase, i, pinnedP, encodedPairs);
+                    RuleSetHandle h;
+                    SoltanixNative.Check(NativeMethods.soltanix_rule_set_from_named_connector_pairs(
+                        aBase, (UIntPtr)ac, pBase, (UIntPtr)pc, &h));
+                    return new RuleSet(h);
+                }
+            }
+            finally
+            {
+                SoltanixNative.FreePins(pinnedA);
+                SoltanixNative.FreePins(pinnedP);
+            }
+        }
+
+        public uint Count()
+        {
+            uint n = NativeMethods.soltanix_rule_set_count(Handle);
+            GC.KeepAlive(this);
+            return n;
+        }
+
+        public unsafe void Get(uint index, out string sourceModule, out int sourceFace, out int sourceCellOrdinal, out string targetModule, out int targetFace, out int targetCellOrdinal)
+        {
+            FfiRule r;
+            SoltanixNative.Check(NativeMethods.soltanix_rule_set_get(Handle, index, &r));
+            sourceModule = Encoding.UTF8.GetString(r.source_module_ptr, (int)(ulong)r.source_module_len);
+            sourceFace = r.source_face;
+            sourceCellOrdinal = r.source_cell_ordinal;
+            targetModule = Encoding.UTF8.GetString(r.target_module_ptr, (int)(ulong)r.target_module_len);
+            targetFace = r.target_face;
+            targetCellOrdinal = r.target_cell_ordinal;
+            GC.KeepAlive(this);
+        }
+
+        public void Dispose()
+        {
+            if (!_disposed) { NativeMethods.soltanix_rule_set_free(_handle); _disposed = true; }
+            GC.SuppressFinalize(this);
+        }
+
+        ~RuleSet() { Dispose(); }
+    }
+
+    public sealed class Slots : IDisposable
+    {
+        private SlotsHandle _handle;
+        private bool _disposed;
+
+        private Slots(SlotsHandle handle) { _handle = handle; }
+        internal static Slots FromHandle(SlotsHandle handle) => new Slots(handle);
+        internal SlotsHandle Handle
+        {
+            get { if (_disposed) throw new ObjectDisposedException(nameof(Slots)); return _handle; }
+        }
+
+        public static unsafe Slots BuildCustom(
+            int[] positions,
+            bool[] allowAll,
+            string[][] allowedNames,
+            int[] priorities,
+            float[] allWeights)
+        {
+            int count = allowAll.Length;
+
+            int totalNames = 0;
+            for (int i = 0; i < count; i++)
+                if (allowedNames[i] != null)
+                    totalNames += allowedNames[i].Length;
+            var allowedBytes = new byte[totalNames][];
+            var offsets = new uint[count];
+            var lengths = new uint[count];
+            var allowAllFlags = new uint[count];
+            int flat = 0;
+            for (int i = 0; i < count; i++)
+            {
+                allowAllFlags[i] = allowAll[i] ? 1u : 0u;
+                offsets[i] = (uint)flat;
+                if (allowedNames[i] != null)
+                {
+                    lengths[i] = (uint)allowedNames[i].Length;
+                    for (int j = 0; j < allowedNames[i].Length; j++)
+                    {
+                        allowedBytes[flat] = Encoding.UTF8.GetBytes(allowedNames[i][j]);
+                        flat++;
+                    }
+                }
+                else
+                {
+                    lengths[i] = 0;
+                }
+            }
+
+            var pinned = new System.Runtime.InteropServices.GCHandle[totalNames];
+            try
+            {
+                var ptrs = new byte*[totalNames > 0 ? totalNames : 1];
+                var lens = new UIntPtr[totalNames > 0 ? totalNames : 1];
+                fixed (byte** pBase = ptrs)
+                fixed (UIntPtr* lBase = lens)
+                {
+                    for (int i = 0; i < totalNames; i++)
+                    {
+                        pinned[i] = System.Runtime.InteropServices.GCHandle.Alloc(allowedBytes[i], System.Runtime.InteropServices.GCHandleType.Pinned);
+                        pBase[i] = (byte*)pinned[i].AddrOfPinnedObject();
+                        lBase[i] = (UIntPtr)allowedBytes[i].Length;
+                    }
+                    fixed (int* pos = positions)
+                    fixed (uint* a = allowAllFlags)
+                    fixed (uint* off = offsets)
+                    fixed (uint* len = lengths)
+                    fixed (int* prio = priorities)
+                    fixed (float* w = allWeights)
+                    {
+                        SlotsHandle h;
+                        SoltanixNative.Check(NativeMethods.soltanix_slots_build_custom(
+                            (uint)count,
+                            pos,
+                            a,
+                            prio,
+                            off,
+                            len,
+                            pBase,
+                            lBase,
+                            (UIntPtr)totalNames,
+                            w,
+                            &h));
+                        return new Slots(h);
+                    }
+                }
+            }
+            finally
+            {
+                for (int i = 0; i < pinned.Length; i++)
+                {
+                    if (pinned[i].IsAllocated)
+                        pinned[i].Free();
+                }
+            }
+        }
+
+        public unsafe void ResolveAllowAll(Module[] modules, CellLayout layout, double epsilon)
+        {
+            var ptrs = SoltanixNative.ModuleHandles(modules);
+            fixed (ModuleHandle* mp = ptrs)
+                SoltanixNative.Check(NativeMethods.soltanix_slots_resolve_allow_all(Handle, mp, (UIntPtr)ptrs.Length, layout.Handle, epsilon));
+            foreach (var m in modules) GC.KeepAlive(m);
+            GC.KeepAlive(layout);
+            GC.KeepAlive(this);
+        }
+
+        public unsafe string[] AllowedNames(int index)
+        {
+            UIntPtr len = NativeMethods.soltanix_slots_allowed_names_null_sep(Handle, (UIntPtr)index, null, UIntPtr.Zero);
+            if (len == UIntPtr.Zero)
+            {
+                GC.KeepAlive(this);
+                return new string[0];
+            }
+            var buf = new byte[(int)(ulong)len];
+            fixed (byte* b = buf)
+                NativeMethods.soltanix_slots_allowed_names_null_sep(Handle, (UIntPtr)index, b, len);
+            string joined = Encoding.UTF8.GetString(buf);
+            string[] parts = joined.Split('\0');
+            if (parts.Length > 0 && parts[parts.Length - 1] == "")
+            {
+                var trim = new string[parts.Length - 1];
+                Array.Copy(parts, trim, trim.Length);
+                GC.KeepAlive(this);
+                return trim;
+            }
+            GC.KeepAlive(this);
+            return parts;
+        }
+
+        public void Dispose()
+        {
+            if (!_disposed) { NativeMethods.soltanix_slots_free(_handle); _disposed = true; }
+            GC.SuppressFinalize(this);
+        }
+
+        ~Slots() { Dispose(); }
+    }
+
+    public sealed class SoltanixAssembly : IDisposable
+    {
+        private AssemblyHandle _handle;
+        private bool _disposed;
+
+        internal SoltanixAssembly(AssemblyHandle handle) { _handle = handle; }
+        internal AssemblyHandle Handle
+        {
+            get { if (_disposed) throw new ObjectDisposedException(nameof(SoltanixAssembly)); return _handle; }
+        }
+
+        public static SoltanixAssembly BuildFull(
+            Module[] moduleWrappers,
+            Slots slots,
+            double[] frame,
+            double[] xSizes,
+            double[] ySizes,
+            double[] zSizes,
+            RuleSet explicitRules,
+            RuleSet disallowRules,
+            RuleSet exclusiveRules,
+            Terminator[] terminatorWrappers,
+            bool enableRotation,
+            bool indifference,
+            bool requireTerminators,
+            (string module, int face, int cellOrdinal, string connector, int flippedBias, bool[] flippedMenu)[] connectorAssignments,
+            (string a, string b)[] connectorPairs,
+            (string a, string b)[] disallowConnectorPairs,
+            (string a, string b)[] exclusiveConnectorPairs)
+        {
+            IntPtr h = SoltanixNative.BuildOrCollectCore(
+                moduleWrappers,
+                slots,
+                frame,
+                xSizes,
+                ySizes,
+                zSizes,
+                explicitRules,
+                disallowRules,
+                exclusiveRules,
+                terminatorWrappers,
+                enableRotation,
+                indifference,
+                requireTerminators,
+                connectorAssignments,
+                connectorPairs,
+                disallowConnectorPairs,
+                exclusiveConnectorPairs,
+                false);
+            var ah = new AssemblyHandle();
+            ah.Item1 = h;
+            return new SoltanixAssembly(ah);
+        }
+
+        public unsafe ushort ModuleId(string name)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(name);
+            unsafe
+            {
+                fixed (byte* b = bytes)
+                {
+                    ushort id;
+                    SoltanixNative.Check(NativeMethods.soltanix_assembly_module_id(Handle, SoltanixNative.Utf8Ptr(bytes, b), (UIntPtr)bytes.Length, &id));
+                    GC.KeepAlive(this);
+                    return id;
+                }
+            }
+        }
+
+        public byte[] Serialize()
+        {
+            BytesHandle b = NativeMethods.soltanix_assembly_serialize_bytes(Handle);
+            GC.KeepAlive(this);
+            return SoltanixNative.DrainBytes(b, "assembly serialize failed");
+        }
+
+        public unsafe SoltanixAssembly SetSlotsAllowed(string[][] slotNames)
+        {
+            int n = slotNames.Length;
+            var counts = new UIntPtr[n];
+            int total = 0;
+            for (int i = 0; i < n; i++)
+            {
+                counts[i] = (UIntPtr)slotNames[i].Length;
+                total += slotNames[i].Length;
+            }
+            var encoded = new byte[total][];
+            var lens = new UIntPtr[total];
+            var offsets = new int[total];
+            int flat = 0;
+            int buf = 0;
+            for (int s = 0; s < n; s++)
+            {
+                for (int i = 0; i < slotNames[s].Length; i++)
+                {
+                    byte[] b = Encoding.UTF8.GetBytes(slotNames[s][i]);
+                    encoded[flat] = b;
+                    lens[flat] = (UIntPtr)b.Length;
+                    offsets[flat] = buf;
+                    buf += b.Length;
+                    flat++;
+                }
+            }
+            var bytes = new byte[buf];
+            for (int i = 0; i < total; i++)
+                Array.Copy(encoded[i], 0, bytes, offsets[i], encoded[i].Length);
+
+            var pointers = new byte*[total];
+            fixed (byte* b = bytes)
+            fixed (UIntPtr* countsPtr = counts)
+            fixed (UIntPtr* lensPtr = lens)
+            {
+                byte* basePtr = SoltanixNative.Utf8Ptr(bytes, b);
+                for (int i = 0; i < total; i++)
+                    pointers[i] = basePtr + offsets[i];
+                fixed (byte** ptrsPtr = pointers)
+                {
+                    AssemblyHandle h;
+                    SoltanixNative.Check(NativeMethods.soltanix_assembly_set_slots_allowed(
+                        Handle, (UIntPtr)n, countsPtr, ptrsPtr, lensPtr, (UIntPtr)total, &h));
+                    GC.KeepAlive(this);
+                    return new SoltanixAssembly(h);
+                }
+            }
+        }
+
+        public static unsafe SoltanixAssembly Deserialize(byte[] data)
+        {
+            fixed (byte* d = data)
+            {
+                AssemblyHandle h;
+                SoltanixNative.Check(NativeMethods.soltanix_assembly_deserialize(d, (UIntPtr)data.Length, &h));
+                return new SoltanixAssembly(h);
+            }
+        }
+
+        public uint ModuleMeshVertexCount(ushort id)
+        {
+            uint n = NativeMethods.soltanix_assembly_module_mesh_vertex_count(Handle, id);
+            GC.KeepAlive(this);
+            return n;
+        }
+
+        public uint ModuleMeshFaceCount(ushort id)
+        {
+            uint n = NativeMethods.soltanix_assembly_module_mesh_face_count(Handle, id);
+            GC.KeepAlive(this);
+            return n;
+        }
+
+        public unsafe void ModuleMeshData(ushort id, double[] vertices, uint vertexCount, uint[] faces, uint faceCount)
+        {
+            fixed (double* v = vertices)
+            fixed (uint* f = faces)
+                SoltanixNative.Check(NativeMethods.soltanix_assembly_module_mesh_data(Handle, id, v, (UIntPtr)vertexCount, f, (UIntPtr)faceCount));
+            GC.KeepAlive(this);
+        }
+
+        public uint RuleCount()
+        {
+            uint n = NativeMethods.soltanix_assembly_rule_count(Handle);
+            GC.KeepAlive(this);
+            return n;
+        }
+
+        public uint IndifferentRuleCount()
+        {
+            uint n = NativeMethods.soltanix_assembly_indifferent_rule_count(Handle);
+            GC.KeepAlive(this);
+            return n;
+        }
+
+        private static unsafe RuleData FfiRuleToData(FfiRule r)
+        {
+            var rd = new RuleData();
+            rd.SourceModule = Encoding.UTF8.GetString(r.source_module_ptr, (int)(ulong)r.source_module_len);
+            rd.SourceFace = r.source_face;
+            rd.SourceCellOrdinal = r.source_cell_ordinal;
+            rd.TargetModule = Encoding.UTF8.GetString(r.target_module_ptr, (int)(ulong)r.target_module_len);
+            rd.TargetFace = r.target_face;
+            rd.TargetCellOrdinal = r.target_cell_ordinal;
+            return rd;
+        }
+
+        public unsafe RuleData[] RulesAll()
+        {
+            int n = (int)RuleCount();
+            var all = new RuleData[n];
+            if (n == 0) return all;
+            var ffi = new FfiRule[n];
+            fixed (FfiRule* p = ffi)
+            {
+                SoltanixNative.Check(NativeMethods.soltanix_assembly_rules_all(Handle, p, (uint)n));
+                for (int i = 0; i < n; i++) all[i] = FfiRuleToData(ffi[i]);
+            }
+            GC.KeepAlive(this);
+            return all;
+        }
+
+        public unsafe RuleData[] IndifferentRulesAll()
+        {
+            int n = (int)IndifferentRuleCount();
+            var all = new RuleData[n];
+            if (n == 0) return all;
+            var ffi = new FfiRule[n];
+            fixed (FfiRule* p = ffi)
+            {
+                SoltanixNative.Check(NativeMethods.soltanix_assembly_indifferent_rules_all(Handle, p, (uint)n));
+                for (int i = 0; i < n; i++) all[i] = FfiRuleToData(ffi[i]);
+            }
+            GC.KeepAlive(this);
+            return all;
+        }
+
+        public uint SlotCount()
+        {
+            uint n = NativeMethods.soltanix_assembly_slot_count(Handle);
+            GC.KeepAlive(this);
+            return n;
+        }
+
+        public uint SlotAllowedCount(uint index)
+        {
+            uint n = NativeMethods.soltanix_assembly_slot_allowed_count(Handle, index);
+            GC.KeepAlive(this);
+            return n;
+        }
+
+        public unsafe string SlotAllowedName(uint slotIndex, uint moduleIndex)
+        {
+            byte* p;
+            UIntPtr len;
+            SoltanixNative.Check(NativeMethods.soltanix_assembly_slot_allowed_name(Handle, slotIndex, moduleIndex, &p, &len));
+            string r = Encoding.UTF8.GetString(p, (int)(ulong)len);
+            GC.KeepAlive(this);
+            return r;
+        }
+
+        public unsafe SlotColumnarData[] SlotsColumnar()
+        {
+            uint sc = NativeMethods.soltanix_assembly_slot_count(Handle);
+            var result = new SlotColumnarData[(int)sc];
+            if (sc == 0)
+            {
+                GC.KeepAlive(this);
+                return result;
+            }
+            int txtSize = (int)(ulong)NativeMethods.soltanix_assembly_slots_names_size(Handle);
+            var ints = new int[3 * (int)sc];
+            var cnts = new uint[(int)sc];
+            var txt = new byte[txtSize];
+            fixed (int* p1 = ints)
+            fixed (uint* p2 = cnts)
+            fixed (byte* p3 = txt)
+                SoltanixNative.Check(NativeMethods.soltanix_assembly_slots_columnar(Handle, p1, (UIntPtr)ints.Length, p2, (UIntPtr)cnts.Length, p3, (UIntPtr)txtSize));
+            int ptr = 0;
+            for (int s = 0; s < (int)(ulong)sc; s++)
+            {
+                result[s].X = ints[3 * s];
+                result[s].Y = ints[3 * s + 1];
+                result[s].Z = ints[3 * s + 2];
+                uint c = cnts[s];
+                var names = new string[(int)c];
+                for (uint j = 0; j < c; j++)
+                {
+                    int end = ptr;
+                    while (txt[end] != 0) end++;
+                    names[(int)j] = Encoding.UTF8.GetString(txt, ptr, end - ptr);
+                    ptr = end + 1;
+                }
+                result[s].AllowedNames = names;
+            }
+            GC.KeepAlive(this);
+            return result;
+        }
+
+        public uint ExpandedModuleCount()
+        {
+            uint n = NativeMethods.soltanix_assembly_expanded_module_count(Handle);
+            GC.KeepAlive(this);
+            return n;
+        }
+
+        public unsafe bool ModulePart(ushort id, out string baseName, out int partIndex, out int partCount, out int[] cell)
+        {
+            byte* bp;
+            UIntPtr bl;
+            uint pi, pc;
+            var c = new int[3];
+            uint ok;
+            fixed (int* p = c)
+                ok = NativeMethods.soltanix_assembly_module_part(Handle, id, &bp, &bl, &pi, &pc, p);
+            if (ok == 0)
+            {
+                GC.KeepAlive(this);
+                baseName = null;
+                partIndex = 0;
+                partCount = 0;
+                cell = null;
+                return false;
+            }
+            baseName = Encoding.UTF8.GetString(bp, (int)(ulong)bl);
+            GC.KeepAlive(this);
+            partIndex = (int)pi;
+            partCount = (int)pc;
+            cell = c;
+            return true;
+        }
+
+        public unsafe CleanUpReport CleanUp()
+        {
+            uint cs, rm, rr;
+            SoltanixNative.Check(NativeMethods.soltanix_assembly_clean_up(Handle, &cs, &rm, &rr));
+            var r = new CleanUpReport
+            {
+                ContradictionSlots = cs,
+                RemovedModules = rm,
+                RemovedRules = rr,
+            };
+            GC.KeepAlive(this);
+            return r;
+        }
+
+        public unsafe bool RuleRealizable(
+            string sourceModule,
+            int sourceFace,
+            int sourceCellOrdinal,
+            string targetModule,
+            int targetFace,
+            int targetCellOrdinal)
+        {
+            byte[] sm = Encoding.UTF8.GetBytes(sourceModule);
+            byte[] tm = Encoding.UTF8.GetBytes(targetModule);
+            byte outByte;
+            fixed (byte* a = sm)
+            fixed (byte* c = tm)
+            {
+                SoltanixNative.Check(NativeMethods.soltanix_assembly_rule_realizable(
+                    Handle,
+                    SoltanixNative.Utf8Ptr(sm, a),
+                    (UIntPtr)sm.Length,
+                    (byte)sourceFace,
+                    sourceCellOrdinal,
+                    SoltanixNative.Utf8Ptr(tm, c),
+                    (UIntPtr)tm.Length,
+                    (byte)targetFace,
+                    targetCellOrdinal,
+                    &outByte));
+            }
+            GC.KeepAlive(this);
+            return outByte != 0;
+        }
+
+        public bool IsBuildValid()
+        {
+            uint v = NativeMethods.soltanix_assembly_is_build_valid(Handle);
+            GC.KeepAlive(this);
+            return v != 0;
+        }
+
+        public unsafe string BuildProblemsJson()
+        {
+            UIntPtr needed = NativeMethods.soltanix_assembly_build_problems_json(Handle, null, UIntPtr.Zero);
+            var buf = new byte[(int)(ulong)needed];
+            if (buf.Length <= 0)
+                throw SoltanixNative.ReadoutFailed("Build problems");
+            fixed (byte* b = buf)
+                NativeMethods.soltanix_assembly_build_problems_json(Handle, b, needed);
+            GC.KeepAlive(this);
+            return Encoding.UTF8.GetString(buf, 0, buf.Length);
+        }
+
+        public void Dispose()
+        {
+            if (!_disposed) { NativeMethods.soltanix_assembly_free(_handle); _disposed = true; }
+            GC.SuppressFinalize(this);
+        }
+
+        ~SoltanixAssembly() { Dispose(); }
+    }
+}
