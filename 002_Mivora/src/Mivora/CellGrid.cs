@@ -19,6 +19,23 @@ public sealed class CellGrid : System.IDisposable
         }
     }
 
+    /// <summary>
+    /// Voxelize a triangle mesh given in voxel units: the grid spans 0..dims on each axis with
+    /// unit cells, and a cell is occupied when its centre lies inside the mesh.
+    /// </summary>
+    public static unsafe CellGrid VoxelizeMesh(double[] vertices, uint[] faces, uint dimsX, uint dimsY, uint dimsZ)
+    {
+        fixed (double* vp = vertices)
+        fixed (uint* fp = faces)
+        {
+            Soltanix.CellGridHandle h;
+            SoltanixNative.Check(Soltanix.NativeMethods.soltanix_voxelize_mesh(
+                vp, (System.UIntPtr)(vertices.Length / 3), fp, (System.UIntPtr)(faces.Length / 3),
+                dimsX, dimsY, dimsZ, 1.0, 1.0, 1.0, 0.0, 0.0, 0.0, &h));
+            return new CellGrid(h);
+        }
+    }
+
     /// <summary>Equality of two grids, decided by the native side.</summary>
     public unsafe bool Eq(CellGrid other)
     {

@@ -30,6 +30,13 @@ public sealed class ExpandedModules : System.IDisposable
         }
     }
 
+    /// <summary>
+    /// Expand the given modules into their rotations. The engine always expands each module by
+    /// its own orientation mask; <paramref name="applyOrientationMask"/> states that callers rely on
+    /// exactly that, so the variant count equals the number of bits set in each mask.
+    /// </summary>
+    public static ExpandedModules Expand(Module[] moduleWrappers, bool applyOrientationMask) => Expand(moduleWrappers);
+
     /// <summary>Number of expanded modules.</summary>
     public uint Count()
     {

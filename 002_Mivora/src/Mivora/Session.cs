@@ -73,7 +73,7 @@ public sealed class Session : System.IDisposable
     // Solve
     // ============================================================
 
-    public unsafe Session SolveN(uint n, out SolveStatus status)
+    public unsafe Session SolveN(uint n, ref SolveStatus status)
     {
         Soltanix.SessionHandle h;
         uint statusInt;
@@ -83,7 +83,7 @@ public sealed class Session : System.IDisposable
         return new Session(h);
     }
 
-    public unsafe Session SolveToCompletion(out SolveStatus status)
+    public unsafe Session SolveToCompletion(ref SolveStatus status)
     {
         Soltanix.SessionHandle h;
         uint statusInt;
@@ -97,7 +97,7 @@ public sealed class Session : System.IDisposable
     // Solve control
     // ============================================================
 
-    public unsafe Session SetResolutionTracking(bool enabled, out SolveStatus status)
+    public unsafe Session SetResolutionTracking(bool enabled, ref SolveStatus status)
     {
         Soltanix.SessionHandle h;
         uint statusInt;

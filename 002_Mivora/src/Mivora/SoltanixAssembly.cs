@@ -83,6 +83,86 @@ public sealed class SoltanixAssembly : IDisposable
         return new SoltanixAssembly(new Soltanix.AssemblyHandle { Item1 = handle });
     }
 
+    /// <summary>
+    /// The solver's rebuild form of BuildFull: the rules it is given are already complete, so
+    /// connectors and terminator requirements are not used. includeSymmetryRules asks the engine to
+    /// add the rotated variants of each rule and indifferentIsSymmetric to add the indifference rules.
+    /// When given, the trace receives the rule count of the built assembly and the text sinks
+    /// one line per rule of their kind.
+    /// </summary>
+    public static SoltanixAssembly BuildFull(
+        Module[] moduleWrappers,
+        Slots slots,
+        double[] frame,
+        double[] xSizes,
+        double[] ySizes,
+        double[] zSizes,
+        RuleSet explicitRules,
+        RuleSet disallowRules,
+        RuleSet exclusiveRules,
+        Terminator[] terminatorWrappers,
+        bool includeSymmetryRules,
+        bool indifferentIsSymmetric,
+        bool allRulesAreBidirectional,
+        System.Collections.Generic.List<uint> incrementalRuleCountTrace,
+        StringBuilder sourceRulesText,
+        StringBuilder indifferentRulesText,
+        StringBuilder symmetryRulesText,
+        StringBuilder checkRulesText)
+    {
+        var assembly = BuildFull(
+            moduleWrappers, slots, frame, xSizes, ySizes, zSizes,
+            explicitRules, disallowRules, exclusiveRules, terminatorWrappers,
+            includeSymmetryRules, indifferentIsSymmetric, requireTerminators: false,
+            null, null, null, null);
+        incrementalRuleCountTrace?.Add(assembly.RuleCount());
+        foreach (var rule in sourceRulesText == null ? new RuleData[0] : assembly.RulesAll())
+        {
+            sourceRulesText.AppendLine($"{rule.SourceModule}:{rule.SourceFace} -> {rule.TargetModule}:{rule.TargetFace}");
+        }
+        foreach (var rule in indifferentRulesText == null ? new RuleData[0] : assembly.IndifferentRulesAll())
+        {
+            indifferentRulesText.AppendLine($"{rule.SourceModule}:{rule.SourceFace} -> {rule.TargetModule}:{rule.TargetFace}");
+        }
+        return assembly;
+    }
+
+    /// <summary>Every expanded module: its variant name, authored name, rotation index,
+    /// rotation matrix and face permutation.</summary>
+    public unsafe ExpandedModuleData[] ExpandedModulesAll()
+    {
+        uint count = ExpandedModuleCount();
+        var rows = new FfiExpandedModule[count];
+        var result = new ExpandedModuleData[count];
+        if (count == 0)
+        {
+            GC.KeepAlive(this);
+            return result;
+        }
+        fixed (FfiExpandedModule* rowsPtr = rows)
+        {
+            SoltanixNative.Check(NativeMethods.soltanix_assembly_expanded_modules_all(Handle, rowsPtr, count));
+            for (int i = 0; i < count; i++)
+            {
+                FfiExpandedModule* row = rowsPtr + i;
+                var matrix = new double[16];
+                for (int k = 0; k < 16; k++) matrix[k] = row->rotation_matrix[k];
+                var perm = new byte[6];
+                for (int k = 0; k < 6; k++) perm[k] = row->face_perm[k];
+                result[i] = new ExpandedModuleData
+                {
+                    Name = Encoding.UTF8.GetString(row->name_ptr, (int)row->name_len),
+                    AuthoredName = Encoding.UTF8.GetString(row->authored_name_ptr, (int)row->authored_name_len),
+                    RotationIndex = row->rotation_index,
+                    RotationMatrix = matrix,
+                    FacePerm = perm,
+                };
+            }
+        }
+        GC.KeepAlive(this);
+        return result;
+    }
+
     /// <summary>The id of the module with the given name.</summary>
     public unsafe ushort ModuleId(string name)
     {

@@ -146,6 +146,94 @@ namespace Mivora
             return result;
         }
 
+        /// <summary>
+        /// Cells of <paramref name="layers"/> new layers around the given x,y,z positions, as flat
+        /// x,y,z triples. directions holds +X, +Y, +Z, -X, -Y, -Z in that order.
+        /// </summary>
+        public static unsafe int[] BoundaryLayer(int[] positions, int layers, bool[] directions, bool includeDiagonal)
+        {
+            fixed (int* posPtr = positions)
+            {
+                nuint count = NativeMethods.soltanix_slots_boundary_layer_size(
+                    posPtr, (nuint)(positions.Length / 3), (uint)layers,
+                    directions[0], directions[1], directions[2], directions[3], directions[4], directions[5],
+                    includeDiagonal);
+                var result = new int[(int)count * 3];
+                fixed (int* outPtr = result)
+                {
+                    Check(NativeMethods.soltanix_slots_boundary_layer(
+                        posPtr, (nuint)(positions.Length / 3), (uint)layers,
+                        directions[0], directions[1], directions[2], directions[3], directions[4], directions[5],
+                        includeDiagonal, outPtr, count));
+                }
+                return result;
+            }
+        }
+
+        /// <summary>
+        /// JSON array of the indices of the cells that lie within <paramref name="layers"/> steps of
+        /// the focus cells along the enabled axes.
+        /// </summary>
+        public static unsafe string CellsNeighborsJson(
+            (int X, int Y, int Z)[] cells, int[] focus, int layers, bool axisX, bool axisY, bool axisZ)
+        {
+            int[] positions = FlattenCells(cells);
+            uint[] focusIndices = Array.ConvertAll(focus, i => (uint)i);
+            fixed (int* posPtr = positions)
+            fixed (uint* focusPtr = focusIndices)
+            {
+                nuint required = NativeMethods.soltanix_cells_neighbors(
+                    posPtr, (nuint)cells.Length, focusPtr, (nuint)focusIndices.Length, layers,
+                    axisX ? 1u : 0u, axisY ? 1u : 0u, axisZ ? 1u : 0u, null, UIntPtr.Zero);
+                if (required == UIntPtr.Zero)
+                {
+                    throw new SoltanixException(SoltanixResult.ErrEngineError, GetLastError());
+                }
+                byte[] buf = new byte[(ulong)required];
+                fixed (byte* b = buf)
+                {
+                    NativeMethods.soltanix_cells_neighbors(
+                        posPtr, (nuint)cells.Length, focusPtr, (nuint)focusIndices.Length, layers,
+                        axisX ? 1u : 0u, axisY ? 1u : 0u, axisZ ? 1u : 0u, b, (nuint)buf.Length);
+                }
+                return System.Text.Encoding.UTF8.GetString(buf);
+            }
+        }
+
+        /// <summary>JSON array with one array of neighbour indices per cell.</summary>
+        public static unsafe string CellsTopologyJson((int X, int Y, int Z)[] cells, bool includeDiagonal, bool bidirectional)
+        {
+            int[] positions = FlattenCells(cells);
+            fixed (int* posPtr = positions)
+            {
+                nuint required = NativeMethods.soltanix_cells_topology(
+                    posPtr, (nuint)cells.Length, includeDiagonal ? 1u : 0u, bidirectional ? 1u : 0u, null, UIntPtr.Zero);
+                if (required == UIntPtr.Zero)
+                {
+                    throw new SoltanixException(SoltanixResult.ErrEngineError, GetLastError());
+                }
+                byte[] buf = new byte[(ulong)required];
+                fixed (byte* b = buf)
+                {
+                    NativeMethods.soltanix_cells_topology(
+                        posPtr, (nuint)cells.Length, includeDiagonal ? 1u : 0u, bidirectional ? 1u : 0u, b, (nuint)buf.Length);
+                }
+                return System.Text.Encoding.UTF8.GetString(buf);
+            }
+        }
+
+        private static int[] FlattenCells((int X, int Y, int Z)[] cells)
+        {
+            var flat = new int[cells.Length * 3];
+            for (int i = 0; i < cells.Length; i++)
+            {
+                flat[3 * i] = cells[i].X;
+                flat[3 * i + 1] = cells[i].Y;
+                flat[3 * i + 2] = cells[i].Z;
+            }
+            return flat;
+        }
+
         internal static unsafe string GetLastError()
         {
             // A 2048-byte first attempt covers most messages with one call; longer ones fall
@@ -1201,6 +1289,175 @@ namespace Mivora
             {
                 // The native byte is converted to bool, nonzero meaning reserved.
                 return NativeMethods.soltanix_module_name_is_reserved(ptr, (UIntPtr)bytes.Length) != 0;
+            }
+        }
+
+        /// <summary>
+        /// Copies a native byte buffer into a managed array and frees it. A null handle means the
+        /// native call failed; the message names the operation and carries the native error text.
+        /// </summary>
+        internal static unsafe byte[] DrainBytes(BytesHandle handle, string failure)
+        {
+            if (handle.Item1 == 0)
+            {
+                string detail = GetLastError();
+                throw new SoltanixException(
+                    SoltanixResult.ErrEngineError, detail.Length > 0 ? failure + ": " + detail : failure)
+                { StructuredErrorJson = GetLastErrorJson() };
+            }
+
+            try
+            {
+                var bytes = new byte[(int)(ulong)NativeMethods.soltanix_bytes_len(handle)];
+                fixed (byte* ptr = bytes)
+                {
+                    Check(NativeMethods.soltanix_bytes_copy(handle, ptr, (UIntPtr)bytes.Length));
+                }
+                return bytes;
+            }
+            finally
+            {
+                NativeMethods.soltanix_bytes_free(handle);
+            }
+        }
+
+        /// <summary>
+        /// Shared body of SoltanixAssembly.BuildFull and SoltanixAssemblyInputs.Collect: pins the
+        /// module handles, terminators and connector tables, makes the one native call and returns
+        /// the raw handle it produced (an assembly, or collected inputs when the flag is set).
+        /// </summary>
+        internal static unsafe nint BuildOrCollectCore(
+            Module[] moduleWrappers,
+            Slots slots,
+            double[] frame,
+            double[] xSizes,
+            double[] ySizes,
+            double[] zSizes,
+            RuleSet explicitRules,
+            RuleSet disallowRules,
+            RuleSet exclusiveRules,
+            Terminator[] terminatorWrappers,
+            bool enableRotation,
+            bool indifference,
+            bool requireTerminators,
+            (string ModuleName, int FaceIndex, int CellOrdinal, string ConnectorName, int Rotation)[] connectorAssignments,
+            (string Source, string Target, bool[] CompatibleRotations)[] connectorPairs,
+            (string Source, string Target, bool[] CompatibleRotations)[] disallowConnectorPairs,
+            (string Source, string Target, bool[] CompatibleRotations)[] exclusiveConnectorPairs,
+            bool buildFromCollected)
+        {
+            connectorAssignments ??= Array.Empty<(string, int, int, string, int)>();
+            connectorPairs ??= Array.Empty<(string, string, bool[])>();
+            disallowConnectorPairs ??= Array.Empty<(string, string, bool[])>();
+            exclusiveConnectorPairs ??= Array.Empty<(string, string, bool[])>();
+            terminatorWrappers ??= Array.Empty<Terminator>();
+            ModuleHandle[] modules = ModuleHandles(moduleWrappers);
+
+            var terminatorNames = new byte[terminatorWrappers.Length][];
+            var assignmentBytes = EncodeAssignments(connectorAssignments, connectorAssignments.Length);
+            var pairBytes = EncodePairs(connectorPairs, connectorPairs.Length);
+            var disallowBytes = EncodePairs(disallowConnectorPairs, disallowConnectorPairs.Length);
+            var exclusiveBytes = EncodePairs(exclusiveConnectorPairs, exclusiveConnectorPairs.Length);
+            GCHandle[] terminatorPins = new GCHandle[terminatorWrappers.Length];
+            GCHandle[] assignmentPins = null, pairPins = null, disallowPins = null, exclusivePins = null;
+            try
+            {
+                var terminators = new FfiModuleFaceTerminator[terminatorWrappers.Length];
+                for (int i = 0; i < terminators.Length; i++)
+                {
+                    terminatorNames[i] = System.Text.Encoding.UTF8.GetBytes(terminatorWrappers[i].Module);
+                    terminatorPins[i] = GCHandle.Alloc(terminatorNames[i], GCHandleType.Pinned);
+                    terminators[i] = new FfiModuleFaceTerminator
+                    {
+                        module_name_ptr = Utf8Ptr(terminatorNames[i], (byte*)terminatorPins[i].AddrOfPinnedObject()),
+                        module_name_len = (nuint)terminatorNames[i].Length,
+                        face = (byte)terminatorWrappers[i].FaceIndex,
+                        cell_ordinal = terminatorWrappers[i].CellOrdinal,
+                    };
+                }
+
+                assignmentPins = PinAssignmentBytes(assignmentBytes, assignmentBytes.Length);
+                pairPins = PinPairBytes(pairBytes, pairBytes.Length);
+                disallowPins = PinPairBytes(disallowBytes, disallowBytes.Length);
+                exclusivePins = PinPairBytes(exclusiveBytes, exclusiveBytes.Length);
+                var assignments = new ConnectorAssignmentView[assignmentBytes.Length];
+                var pairs = new ConnectorPairView[pairBytes.Length];
+                var disallow = new ConnectorPairView[disallowBytes.Length];
+                var exclusive = new ConnectorPairView[exclusiveBytes.Length];
+                fixed (ConnectorAssignmentView* assignmentsPtr = assignments)
+                fixed (ConnectorPairView* pairsPtr = pairs)
+                fixed (ConnectorPairView* disallowPtr = disallow)
+                fixed (ConnectorPairView* exclusivePtr = exclusive)
+                fixed (ModuleHandle* modulesPtr = modules)
+                fixed (FfiModuleFaceTerminator* terminatorsPtr = terminators)
+                fixed (double* framePtr = frame)
+                fixed (double* xPtr = xSizes)
+                fixed (double* yPtr = ySizes)
+                fixed (double* zPtr = zSizes)
+                {
+                    for (int i = 0; i < assignments.Length; i++)
+                    {
+                        FillAssignmentView(assignmentsPtr, i, assignmentPins, assignmentBytes, connectorAssignments);
+                    }
+                    for (int i = 0; i < pairs.Length; i++)
+                    {
+                        FillPairView(pairsPtr, i, pairPins, pairBytes);
+                    }
+                    for (int i = 0; i < disallow.Length; i++)
+                    {
+                        FillPairView(disallowPtr, i, disallowPins, disallowBytes);
+                    }
+                    for (int i = 0; i < exclusive.Length; i++)
+                    {
+                        FillPairView(exclusivePtr, i, exclusivePins, exclusiveBytes);
+                    }
+
+                    nint result;
+                    if (buildFromCollected)
+                    {
+                        AssemblyInputsHandle inputs;
+                        Check(NativeMethods.soltanix_assembly_inputs_collect(
+                            modulesPtr, (UIntPtr)modules.Length, slots.Handle, framePtr,
+                            xPtr, (UIntPtr)xSizes.Length, yPtr, (UIntPtr)ySizes.Length, zPtr, (UIntPtr)zSizes.Length,
+                            explicitRules.Handle, disallowRules.Handle, exclusiveRules.Handle,
+                            terminatorsPtr, (UIntPtr)terminators.Length,
+                            enableRotation ? 1u : 0u, indifference ? 1u : 0u, requireTerminators ? 1u : 0u,
+                            assignmentsPtr, (UIntPtr)assignments.Length, pairsPtr, (UIntPtr)pairs.Length,
+                            disallowPtr, (UIntPtr)disallow.Length, exclusivePtr, (UIntPtr)exclusive.Length,
+                            &inputs));
+                        result = inputs.Item1;
+                    }
+                    else
+                    {
+                        AssemblyHandle assembly;
+                        Check(NativeMethods.soltanix_assembly_build(
+                            modulesPtr, (UIntPtr)modules.Length, slots.Handle, framePtr,
+                            xPtr, (UIntPtr)xSizes.Length, yPtr, (UIntPtr)ySizes.Length, zPtr, (UIntPtr)zSizes.Length,
+                            explicitRules.Handle, disallowRules.Handle, exclusiveRules.Handle,
+                            terminatorsPtr, (UIntPtr)terminators.Length,
+                            enableRotation ? 1u : 0u, indifference ? 1u : 0u, requireTerminators ? 1u : 0u,
+                            assignmentsPtr, (UIntPtr)assignments.Length, pairsPtr, (UIntPtr)pairs.Length,
+                            disallowPtr, (UIntPtr)disallow.Length, exclusivePtr, (UIntPtr)exclusive.Length,
+                            &assembly));
+                        result = assembly.Item1;
+                    }
+
+                    GC.KeepAlive(moduleWrappers);
+                    GC.KeepAlive(slots);
+                    GC.KeepAlive(explicitRules);
+                    GC.KeepAlive(disallowRules);
+                    GC.KeepAlive(exclusiveRules);
+                    GC.KeepAlive(terminatorWrappers);
+                    return result;
+                }
+            }
+            finally
+            {
+                FreePins(terminatorPins);
+                FreePins(assignmentPins);
+                FreePins(pairPins);
+                FreePins(disallowPins);
+                FreePins(exclusivePins);
             }
         }
 

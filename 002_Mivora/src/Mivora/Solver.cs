@@ -185,6 +185,8 @@ public enum SolveStatus : uint
     /// Retry with different inputs or a different randomizer.
     /// </summary>
     Contradiction = 2,
+    /// <summary>Terminal for growth: the supply caps or the step budget ran out before every slot was settled.</summary>
+    OutOfBudget = 3,
 }
 
 /// <summary>One-shot result of <c>Session.Finalize()</c>.</summary>

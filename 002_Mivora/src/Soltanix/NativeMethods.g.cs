@@ -722,15 +722,15 @@ namespace Soltanix
 
         /// <summary>C: <c>soltanix_surface_cells_get_all</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_surface_cells_get_all")]
-        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_surface_cells_get_all(global::Soltanix.SurfaceCellsHandle handle, int* out_cells, global::System.UIntPtr out_cells_len, uint* out_written);
+        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_surface_cells_get_all(global::Soltanix.SurfaceCellsHandle handle, int* out_cells, global::System.UIntPtr out_cells_len, out uint out_written);
 
         /// <summary>C: <c>soltanix_point_cloud_cells_build</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_point_cloud_cells_build")]
-        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_point_cloud_cells_build(global::System.Double* points_ptr, global::System.UIntPtr point_count, global::Soltanix.SurfaceCellsHandle* @out);
+        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_point_cloud_cells_build(global::System.Double* points_ptr, global::System.UIntPtr point_count, out global::Soltanix.SurfaceCellsHandle @out);
 
         /// <summary>C: <c>soltanix_polyline_cells_build</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_polyline_cells_build")]
-        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_polyline_cells_build(global::System.Double* vertices_ptr, global::System.UIntPtr vertex_count, double precision, global::Soltanix.SurfaceCellsHandle* @out);
+        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_polyline_cells_build(global::System.Double* vertices_ptr, global::System.UIntPtr vertex_count, double precision, out global::Soltanix.SurfaceCellsHandle @out);
 
         /// <summary>C: <c>soltanix_rule_new</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_rule_new")]
@@ -798,7 +798,7 @@ namespace Soltanix
 
         /// <summary>C: <c>soltanix_connector_new</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_connector_new")]
-        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_connector_new(global::System.Byte* name_ptr, global::System.UIntPtr name_len, byte sym0, byte sym90, byte sym180, byte sym270, global::System.Byte* module_name_ptr, global::System.UIntPtr module_name_len, byte face_index, int rotation, global::Soltanix.ConnectorHandle* @out);
+        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_connector_new(global::System.Byte* name_ptr, global::System.UIntPtr name_len, global::System.Byte* module_name_ptr, global::System.UIntPtr module_name_len, byte face_index, int rotation, global::Soltanix.ConnectorHandle* @out);
 
         /// <summary>C: <c>soltanix_connector_name_len</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_connector_name_len")]
@@ -830,7 +830,7 @@ namespace Soltanix
 
         /// <summary>C: <c>soltanix_grid_build</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_grid_build")]
-        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_grid_build(global::System.Double* centers_ptr, global::System.Double* sizes_ptr, global::System.UIntPtr box_count, double tolerance, [global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool halt_on_missing, [global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool wrap_x, [global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool wrap_y, [global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool wrap_z, global::Soltanix.GridBuildHandle* @out);
+        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_grid_build(global::System.Double* centers_ptr, global::System.Double* sizes_ptr, global::System.UIntPtr box_count, double tolerance, [global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool halt_on_missing, [global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool wrap_x, [global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool wrap_y, [global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool wrap_z, out global::Soltanix.GridBuildHandle @out);
 
         /// <summary>C: <c>soltanix_grid_build_status</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_grid_build_status")]
@@ -838,7 +838,7 @@ namespace Soltanix
 
         /// <summary>C: <c>soltanix_grid_build_dims</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_grid_build_dims")]
-        internal static extern unsafe void soltanix_grid_build_dims(global::Soltanix.GridBuildHandle handle, uint* out_dx, uint* out_dy, uint* out_dz);
+        internal static extern unsafe void soltanix_grid_build_dims(global::Soltanix.GridBuildHandle handle, out uint out_dx, out uint out_dy, out uint out_dz);
 
         /// <summary>C: <c>soltanix_grid_build_order_3d_count</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_grid_build_order_3d_count")]
@@ -858,19 +858,19 @@ namespace Soltanix
 
         /// <summary>C: <c>soltanix_cell_layout_uniform</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_cell_layout_uniform")]
-        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_cell_layout_uniform(double cell_size_x, double cell_size_y, double cell_size_z, uint dims_x, uint dims_y, uint dims_z, global::Soltanix.CellLayoutHandle* @out);
+        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_cell_layout_uniform(double cell_size_x, double cell_size_y, double cell_size_z, uint dims_x, uint dims_y, uint dims_z, out global::Soltanix.CellLayoutHandle @out);
 
         /// <summary>C: <c>soltanix_cell_layout_new</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_cell_layout_new")]
-        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_cell_layout_new(global::System.Double* x_sizes_ptr, global::System.UIntPtr x_sizes_len, global::System.Double* y_sizes_ptr, global::System.UIntPtr y_sizes_len, global::System.Double* z_sizes_ptr, global::System.UIntPtr z_sizes_len, global::Soltanix.CellLayoutHandle* @out);
+        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_cell_layout_new(global::System.Double* x_sizes_ptr, global::System.UIntPtr x_sizes_len, global::System.Double* y_sizes_ptr, global::System.UIntPtr y_sizes_len, global::System.Double* z_sizes_ptr, global::System.UIntPtr z_sizes_len, out global::Soltanix.CellLayoutHandle @out);
 
         /// <summary>C: <c>soltanix_cell_layout_from_grid_build</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_cell_layout_from_grid_build")]
-        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_cell_layout_from_grid_build(global::Soltanix.GridBuildHandle grid_handle, global::Soltanix.CellLayoutHandle* @out);
+        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_cell_layout_from_grid_build(global::Soltanix.GridBuildHandle grid_handle, out global::Soltanix.CellLayoutHandle @out);
 
         /// <summary>C: <c>soltanix_cell_layout_clone</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_cell_layout_clone")]
-        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_cell_layout_clone(global::Soltanix.CellLayoutHandle handle, global::Soltanix.CellLayoutHandle* @out);
+        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_cell_layout_clone(global::Soltanix.CellLayoutHandle handle, out global::Soltanix.CellLayoutHandle @out);
 
         /// <summary>C: <c>soltanix_cell_layout_x_count</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_cell_layout_x_count")]
@@ -926,7 +926,7 @@ namespace Soltanix
 
         /// <summary>C: <c>soltanix_detect_connectors_result_get_pair</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_detect_connectors_result_get_pair")]
-        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_detect_connectors_result_get_pair(global::Soltanix.DetectConnectorsResultHandle handle, uint index, uint* out_source, uint* out_target);
+        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_detect_connectors_result_get_pair(global::Soltanix.DetectConnectorsResultHandle handle, uint index, uint* out_source, uint* out_target, byte* out_compatible_rotations);
 
         /// <summary>C: <c>soltanix_geo_detect_rule_pairs</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_geo_detect_rule_pairs")]
@@ -982,7 +982,7 @@ namespace Soltanix
 
         /// <summary>C: <c>soltanix_match_fingerprints_against_prototype</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_match_fingerprints_against_prototype")]
-        internal static extern unsafe global::System.UIntPtr soltanix_match_fingerprints_against_prototype(global::Soltanix.FaceFingerprintHandle prototype, global::Soltanix.FaceFingerprintHandle* candidates_ptr, global::System.UIntPtr count, int* out_buf, global::System.UIntPtr out_cap);
+        internal static extern unsafe global::System.UIntPtr soltanix_match_fingerprints_against_prototype(global::Soltanix.FaceFingerprintHandle prototype, byte prototype_face, int prototype_rotation, global::Soltanix.FaceFingerprintHandle* candidates_ptr, byte* candidate_faces_ptr, global::System.UIntPtr count, int* out_buf, global::System.UIntPtr out_cap);
 
         /// <summary>C: <c>soltanix_audit_high_indifference_ratio</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_audit_high_indifference_ratio")]
@@ -1102,7 +1102,7 @@ namespace Soltanix
 
         /// <summary>C: <c>soltanix_audit_lll_summary</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_audit_lll_summary")]
-        internal static extern unsafe uint soltanix_audit_lll_summary(global::Soltanix.AuditHandle handle, uint* out_worst_module, byte* out_worst_face, double* out_worst_fraction, uint* out_dependency_bound, byte* out_guaranteed_solvable, double* out_margin);
+        internal static extern unsafe uint soltanix_audit_lll_summary(global::Soltanix.AuditHandle handle, out uint out_worst_module, out byte out_worst_face, out double out_worst_fraction, out uint out_dependency_bound, out byte out_guaranteed_solvable, out double out_margin);
 
         /// <summary>C: <c>soltanix_audit_rule_graph_component_count</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_audit_rule_graph_component_count")]
@@ -1118,11 +1118,11 @@ namespace Soltanix
 
         /// <summary>C: <c>soltanix_audit_grid_dimensions</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_audit_grid_dimensions")]
-        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_audit_grid_dimensions(global::Soltanix.AuditHandle handle, uint* out_x, uint* out_y, uint* out_z);
+        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_audit_grid_dimensions(global::Soltanix.AuditHandle handle, out uint out_x, out uint out_y, out uint out_z);
 
         /// <summary>C: <c>soltanix_audit_weight_interval</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_audit_weight_interval")]
-        internal static extern unsafe uint soltanix_audit_weight_interval(global::Soltanix.AuditHandle handle, double* out_min, double* out_max);
+        internal static extern unsafe uint soltanix_audit_weight_interval(global::Soltanix.AuditHandle handle, out double out_min, out double out_max);
 
         /// <summary>C: <c>soltanix_direction_opposite</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_direction_opposite")]
@@ -1206,7 +1206,7 @@ namespace Soltanix
 
         /// <summary>C: <c>soltanix_connector_arrows</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_connector_arrows")]
-        internal static extern unsafe global::System.UIntPtr soltanix_connector_arrows(uint face_index, double face_origin_x, double face_origin_y, double face_origin_z, double face_size, int rotation_deg, uint symmetry_0, uint symmetry_1, uint symmetry_2, uint symmetry_3, double* out_buf, global::System.UIntPtr buf_cap);
+        internal static extern unsafe global::System.UIntPtr soltanix_connector_arrows(uint face_index, double face_origin_x, double face_origin_y, double face_origin_z, double face_size, int rotation_deg, double* out_buf, global::System.UIntPtr buf_cap);
 
         /// <summary>C: <c>soltanix_connector_name_label</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_connector_name_label")]
@@ -1514,6 +1514,31 @@ namespace Soltanix
 
         /// <summary>C: <c>soltanix_detect_connectors_result_get</c></summary>
         [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_detect_connectors_result_get")]
-        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_detect_connectors_result_get(global::Soltanix.DetectConnectorsResultHandle handle, uint index, uint* out_name_index, uint* out_module_index, byte* out_face_index, byte* out_rotation, byte* out_symmetry);
+        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_detect_connectors_result_get(global::Soltanix.DetectConnectorsResultHandle handle, uint index, uint* out_name_index, uint* out_module_index, byte* out_face_index, byte* out_rotation);
+    
+
+        /// <summary>C: <c>soltanix_assembly_modules_names_size</c></summary>
+        [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_assembly_modules_names_size")]
+        internal static extern global::System.UIntPtr soltanix_assembly_modules_names_size(global::Soltanix.AssemblyHandle handle);
+
+        /// <summary>C: <c>soltanix_assembly_modules_columnar</c></summary>
+        [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_assembly_modules_columnar")]
+        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_assembly_modules_columnar(global::Soltanix.AssemblyHandle handle, uint* out_part_indices, global::System.UIntPtr part_indices_len, uint* out_part_counts, global::System.UIntPtr part_counts_len, global::System.Byte* out_names, global::System.UIntPtr names_len);
+
+        /// <summary>C: <c>soltanix_assembly_expanded_modules_columnar</c></summary>
+        [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_assembly_expanded_modules_columnar")]
+        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_assembly_expanded_modules_columnar(global::Soltanix.AssemblyHandle handle, uint* out_part_indices, global::System.UIntPtr part_indices_len, uint* out_part_counts, global::System.UIntPtr part_counts_len, int* out_part_cells, global::System.UIntPtr part_cells_len, uint* out_vertex_counts, global::System.UIntPtr vertex_counts_len, uint* out_face_counts, global::System.UIntPtr face_counts_len);
+
+        /// <summary>C: <c>soltanix_assembly_expanded_modules_meshes</c></summary>
+        [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_assembly_expanded_modules_meshes")]
+        internal static extern unsafe global::Soltanix.SoltanixResult soltanix_assembly_expanded_modules_meshes(global::Soltanix.AssemblyHandle handle, double* out_vertices, global::System.UIntPtr vertex_count, uint* out_faces, global::System.UIntPtr face_count);
+
+        /// <summary>C: <c>soltanix_project_with_context_bytes</c></summary>
+        [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_project_with_context_bytes")]
+        internal static extern unsafe global::Soltanix.BytesHandle soltanix_project_with_context_bytes(global::System.Byte* json_ptr, global::System.UIntPtr json_len, global::System.UIntPtr mesh_count, uint* vertex_counts_ptr, double* vertices_ptr, global::System.UIntPtr vertices_len, uint* triangle_counts_ptr, uint* triangles_ptr, global::System.UIntPtr triangles_len, float* colors_ptr, global::System.UIntPtr color_count);
+
+        /// <summary>C: <c>soltanix_connector_pair_arrows</c></summary>
+        [global::System.Runtime.InteropServices.DllImport(__DllName, CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl, ExactSpelling = true, EntryPoint = "soltanix_connector_pair_arrows")]
+        internal static extern unsafe global::System.UIntPtr soltanix_connector_pair_arrows(uint face_index, double face_origin_x, double face_origin_y, double face_origin_z, double face_size, int rotation_deg, byte compatible_rotation_0, byte compatible_rotation_90, byte compatible_rotation_180, byte compatible_rotation_270, double* out_buf, global::System.UIntPtr buf_cap);
     }
 }

@@ -61,11 +61,6 @@ namespace Soltanix
         public UIntPtr tgt_len;
     }
 
-    internal struct ConnectorSuggestionsHandle
-    {
-        public IntPtr Item1;
-    }
-
     internal struct DetectConnectorsResultHandle
     {
         public IntPtr Item1;
@@ -79,16 +74,6 @@ namespace Soltanix
     internal struct FaceFingerprintHandle
     {
         public IntPtr Item1;
-    }
-
-    internal unsafe struct FfiConnectorSuggestion
-    {
-        public byte* module_name_ptr;
-        public UIntPtr module_name_len;
-        public byte face;
-        public byte* connector_name_ptr;
-        public UIntPtr connector_name_len;
-        public byte kind;
     }
 
     internal unsafe struct FfiExpandedModule

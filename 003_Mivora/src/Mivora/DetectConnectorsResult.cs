@@ -56,7 +56,7 @@ public sealed class DetectConnectorsResult : IDisposable
 
     /// <summary>
     /// One connector entry: index into caller's string table, owning module index,
-    /// face index, rotation, and four symmetry flags.
+    /// face index and rotation.
     /// </summary>
     public unsafe DetectedConnectorEntry GetConnector(uint index)
     {
@@ -66,26 +66,20 @@ public sealed class DetectConnectorsResult : IDisposable
         }
         uint nameIndex = 0, moduleIndex = 0;
         byte faceIndex = 0, rot = 0;
-        byte* flags = stackalloc byte[4];
         SoltanixNative.Check(NativeMethods.soltanix_detect_connectors_result_get(
-            _handle, index, &nameIndex, &moduleIndex, &faceIndex, &rot, flags));
-        var symFlags = new bool[]
-        {
-            flags[0] != 0, flags[1] != 0, flags[2] != 0, flags[3] != 0,
-        };
+            _handle, index, &nameIndex, &moduleIndex, &faceIndex, &rot));
         var entry = new DetectedConnectorEntry
         {
             NameIndex = nameIndex,
             ModuleIndex = moduleIndex,
             FaceIndex = faceIndex,
             Rotation = rot,
-            SymmetryFlags = symFlags,
         };
         GC.KeepAlive(this);
         return entry;
     }
 
-    /// <summary>One pair constraint: two connector-name indices (into the caller's table).</summary>
+    /// <summary>One pair constraint: two connector-name indices (into the caller's table) and the four compatible rotations.</summary>
     public unsafe DetectedConnectorPairEntry GetPair(uint index)
     {
         if (_disposed)
@@ -93,12 +87,14 @@ public sealed class DetectConnectorsResult : IDisposable
             throw new ObjectDisposedException(nameof(DetectConnectorsResult));
         }
         uint srcName = 0, tgtName = 0;
+        byte* rotations = stackalloc byte[4];
         SoltanixNative.Check(NativeMethods.soltanix_detect_connectors_result_get_pair(
-            _handle, index, &srcName, &tgtName));
+            _handle, index, &srcName, &tgtName, rotations));
         var entry = new DetectedConnectorPairEntry
         {
             SourceNameIndex = srcName,
             TargetNameIndex = tgtName,
+            CompatibleRotations = new[] { rotations[0] != 0, rotations[1] != 0, rotations[2] != 0, rotations[3] != 0 },
         };
         GC.KeepAlive(this);
         return entry;

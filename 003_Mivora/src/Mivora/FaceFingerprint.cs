@@ -49,6 +49,28 @@ public sealed class FaceFingerprint : IDisposable
         return new FaceFingerprint(h);
     }
 
+    /// <summary>Build a fingerprint directly from a triangle mesh, without a cached BVH.</summary>
+    public static unsafe FaceFingerprint Build(
+        double[] vertices, int vertexCount, uint[] faces, int faceCount,
+        double originX, double originY, double originZ,
+        double uX, double uY, double uZ,
+        double vX, double vY, double vZ,
+        double uExtent, double vExtent,
+        int nu, int nv,
+        double cellD, int precision, double innerDepth, double outerDepth)
+    {
+        FaceFingerprintHandle h;
+        fixed (double* vp = vertices)
+        fixed (uint* fp = faces)
+        {
+            SoltanixNative.Check(NativeMethods.soltanix_face_fingerprint_build(
+                vp, (UIntPtr)vertexCount, fp, (UIntPtr)faceCount, originX, originY, originZ,
+                uX, uY, uZ, vX, vY, vZ, uExtent, vExtent,
+                (uint)nu, (uint)nv, cellD, (uint)precision, innerDepth, outerDepth, &h));
+        }
+        return new FaceFingerprint(h);
+    }
+
     /// <summary>Dimensions of the coverage volume (in cells).</summary>
     public unsafe void GetDims(out uint nu, out uint nv, out uint nd)
     {

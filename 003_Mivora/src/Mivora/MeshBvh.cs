@@ -23,6 +23,21 @@ public sealed class MeshBvh : IDisposable
         }
     }
 
+    /// <summary>Build the acceleration structure over a triangle mesh (flat xyz vertices, flat
+    /// triangle indices).</summary>
+    public static unsafe MeshBvh Build(double[] vertices, int vertexCount, uint[] faces, int faceCount)
+    {
+        var bvh = new MeshBvh();
+        fixed (double* vp = vertices)
+        fixed (uint* fp = faces)
+        {
+            MeshBvhHandle h;
+            SoltanixNative.Check(NativeMethods.soltanix_mesh_bvh_build(vp, (UIntPtr)vertexCount, fp, (UIntPtr)faceCount, &h));
+            bvh._handle = h;
+        }
+        return bvh;
+    }
+
     public void Dispose()
     {
         if (!_disposed)

@@ -12,6 +12,43 @@ namespace Mivora
 
         private Audit(AuditHandle handle) => _handle = handle;
 
+        /// <summary>
+        /// Build the audit from flat tables: the module indices allowed in each slot, rules as
+        /// (source module, source face, target module, target face) quadruples, the grid
+        /// dimensions, each slot's module weights and whether each module has geometry.
+        /// </summary>
+        public static unsafe Audit Build(int moduleCount, int[][] moduleNamesPerSlot, uint[] ruleTuples, int ruleCount,
+                                         int[] catalogDimensions, double[][] slotWeights, bool[] geometryPresence)
+        {
+            var slotLengths = new uint[moduleNamesPerSlot.Length];
+            var slotModules = new System.Collections.Generic.List<uint>();
+            for (var s = 0; s < moduleNamesPerSlot.Length; s++)
+            {
+                slotLengths[s] = (uint)moduleNamesPerSlot[s].Length;
+                foreach (var m in moduleNamesPerSlot[s]) slotModules.Add((uint)m);
+            }
+            var weightLengths = new uint[slotWeights.Length];
+            var weights = new System.Collections.Generic.List<double>();
+            for (var s = 0; s < slotWeights.Length; s++)
+            {
+                weightLengths[s] = (uint)(slotWeights[s]?.Length ?? 0);
+                if (slotWeights[s] != null) weights.AddRange(slotWeights[s]);
+            }
+            var dims = new uint[] { (uint)catalogDimensions[0], (uint)catalogDimensions[1], (uint)catalogDimensions[2] };
+            var hasGeometry = new byte[geometryPresence.Length];
+            for (var i = 0; i < hasGeometry.Length; i++) hasGeometry[i] = geometryPresence[i] ? (byte)1 : (byte)0;
+            var modulesFlat = slotModules.ToArray();
+            var weightsFlat = weights.ToArray();
+            AuditHandle h;
+            fixed (uint* sm = modulesFlat) fixed (uint* sl = slotLengths) fixed (uint* r = ruleTuples) fixed (uint* d = dims)
+            fixed (double* w = weightsFlat) fixed (uint* wl = weightLengths) fixed (byte* g = hasGeometry)
+            {
+                SoltanixNative.Check(NativeMethods.soltanix_audit_build((uint)moduleCount, sm, (nuint)modulesFlat.Length,
+                    sl, (nuint)slotLengths.Length, r, (nuint)ruleCount, d, w, (nuint)weightsFlat.Length, wl, g, &h));
+            }
+            return new Audit(h);
+        }
+
         private AuditHandle CheckHandle()
         {
             if (_disposed) throw new ObjectDisposedException(nameof(Audit));
@@ -52,7 +89,7 @@ namespace Mivora
             return ret;
         }
 
-        public void GetFacesNotInRules(out int[] outMods, out int[] outFaces)
+        public void GetFacesNotInRules(ref int[] outMods, ref int[] outFaces)
         {
             var handle = CheckHandle();
             var n = (int)NativeMethods.soltanix_audit_faces_not_in_rules_count(handle);
@@ -93,7 +130,7 @@ namespace Mivora
             return ret;
         }
 
-        public void GetFaceUseCounts(out int[] outMods, out int[] outFaces, out int[] outCounts)
+        public void GetFaceUseCounts(ref int[] outMods, ref int[] outFaces, ref int[] outCounts)
         {
             var handle = CheckHandle();
             var n = (int)NativeMethods.soltanix_audit_face_use_counts_count(handle);
@@ -137,7 +174,7 @@ namespace Mivora
             return ret;
         }
 
-        public void GetEffectivelyIndifferentFaces(out int[] outMods, out int[] outFaces)
+        public void GetEffectivelyIndifferentFaces(ref int[] outMods, ref int[] outFaces)
         {
             var handle = CheckHandle();
             var n = (int)NativeMethods.soltanix_audit_effectively_indifferent_faces_count(handle);
@@ -154,7 +191,7 @@ namespace Mivora
             GC.KeepAlive(this);
         }
 
-        public void GetSinglyConstrainedFaces(out int[] outMods, out int[] outFaces)
+        public void GetSinglyConstrainedFaces(ref int[] outMods, ref int[] outFaces)
         {
             var handle = CheckHandle();
             var n = (int)NativeMethods.soltanix_audit_singly_constrained_faces_count(handle);
@@ -171,7 +208,7 @@ namespace Mivora
             GC.KeepAlive(this);
         }
 
-        public void GetDisallowedFractions(out int[] outMods, out int[] outFaces, out double[] outFractions)
+        public void GetDisallowedFractions(ref int[] outMods, ref int[] outFaces, ref double[] outFractions)
         {
             var handle = CheckHandle();
             var n = (int)NativeMethods.soltanix_audit_disallowed_fractions_count(handle);
@@ -189,8 +226,8 @@ namespace Mivora
             GC.KeepAlive(this);
         }
 
-        public bool GetLllSummary(out int worstModule, out int worstFace, out double worstFraction,
-                                  out int dependencyBound, out bool guaranteedSolvable, out double margin)
+        public bool GetLllSummary(ref int worstModule, ref int worstFace, ref double worstFraction,
+                                  ref int dependencyBound, ref bool guaranteedSolvable, ref double margin)
         {
             unsafe
             {
@@ -262,7 +299,7 @@ namespace Mivora
             return ret;
         }
 
-        public bool GetWeightInterval(out double min, out double max)
+        public bool GetWeightInterval(ref double min, ref double max)
         {
             unsafe
             {
@@ -349,30 +386,6 @@ namespace Mivora
 
     // ─── Surface / point cloud / grid cell building ──────────────────
 
-    public static class SurfaceCells
-    {
-        public static int[] Build(double[] vertices, uint[] faces, double precision)
-        {
-            SurfaceCellsHandle sc;
-            unsafe
-            {
-                fixed (double* pv = vertices) fixed (uint* pf = faces)
-                    SoltanixNative.Check(NativeMethods.soltanix_surface_cells_build(pv, (nuint)(vertices.Length / 3), pf, (nuint)(faces.Length / 3), precision, out sc));
-            }
-            try
-            {
-                var n = NativeMethods.soltanix_surface_cells_count(sc);
-                var flat = new int[(int)n * 3];
-                if ((int)n > 0)
-                {
-                    unsafe { fixed (int* p = flat) SoltanixNative.Check(NativeMethods.soltanix_surface_cells_get_all(sc, p, (nuint)flat.Length, out _)); }
-                }
-                return flat;
-            }
-            finally { NativeMethods.soltanix_surface_cells_free(sc); }
-        }
-    }
-
     public static class PointCloudCells
     {
         public static int[] Build(double[] points)
@@ -406,30 +419,6 @@ namespace Mivora
             {
                 fixed (double* pv = vertices)
                     SoltanixNative.Check(NativeMethods.soltanix_polyline_cells_build(pv, (nuint)(vertices.Length / 3), precision, out sc));
-            }
-            try
-            {
-                var n = NativeMethods.soltanix_surface_cells_count(sc);
-                var flat = new int[(int)n * 3];
-                if ((int)n > 0)
-                {
-                    unsafe { fixed (int* p = flat) SoltanixNative.Check(NativeMethods.soltanix_surface_cells_get_all(sc, p, (nuint)flat.Length, out _)); }
-                }
-                return flat;
-            }
-            finally { NativeMethods.soltanix_surface_cells_free(sc); }
-        }
-    }
-
-    public static class CellsInfill
-    {
-        public static int[] Build(int[] surface)
-        {
-            SurfaceCellsHandle sc;
-            unsafe
-            {
-                fixed (int* ps = surface)
-                    SoltanixNative.Check(NativeMethods.soltanix_cells_infill_build(ps, (nuint)(surface.Length / 3), out sc));
             }
             try
             {
@@ -495,7 +484,7 @@ namespace Mivora
 
         public uint MissingCount() { var v = NativeMethods.soltanix_grid_build_missing_count(Handle); GC.KeepAlive(this); return v; }
 
-        public void GetMissing(uint index, out double[] center, out double[] size)
+        public void GetMissing(uint index, ref double[] center, ref double[] size)
         {
             center = new double[3];
             size = new double[3];
@@ -611,114 +600,5 @@ namespace Mivora
         }
 
         ~CellLayout() => Dispose();
-    }
-
-    /// <summary>Structural adjacency between two modules.</summary>
-    public sealed class Rule : IDisposable
-    {
-        private RuleHandle _handle;
-        private bool _disposed;
-
-        internal Rule(RuleHandle handle) => _handle = handle;
-
-        internal RuleHandle Handle
-        {
-            get { if (_disposed) throw new ObjectDisposedException(nameof(Rule)); return _handle; }
-        }
-
-        public static Rule Create(string sourceModule, int sourceFace, string targetModule, int targetFace)
-        {
-            var srcBytes = Encoding.UTF8.GetBytes(sourceModule);
-            var tgtBytes = Encoding.UTF8.GetBytes(targetModule);
-            unsafe
-            {
-                fixed (byte* ps = srcBytes) fixed (byte* pt = tgtBytes)
-                {
-                    RuleHandle h;
-                    SoltanixNative.Check(NativeMethods.soltanix_rule_new(
-                        ps, (nuint)srcBytes.Length, (byte)sourceFace,
-                        pt, (nuint)tgtBytes.Length, (byte)targetFace,
-                        out h));
-                    return new Rule(h);
-                }
-            }
-        }
-
-        public byte[] Serialize()
-        {
-            var h2 = NativeMethods.soltanix_rule_serialize_bytes(Handle);
-            GC.KeepAlive(this);
-            return SoltanixNative.DrainBytes(h2, "rule serialize failed");
-        }
-
-        public static Rule Deserialize(byte[] data)
-        {
-            unsafe
-            {
-                fixed (byte* p = data)
-                {
-                    RuleHandle h;
-                    SoltanixNative.Check(NativeMethods.soltanix_rule_deserialize(p, (nuint)data.Length, out h));
-                    return new Rule(h);
-                }
-            }
-        }
-
-        public string SourceModule
-        {
-            get
-            {
-                var n = (int)NativeMethods.soltanix_rule_source_module_len(Handle);
-                if (n == 0) { GC.KeepAlive(this); return string.Empty; }
-                var buf = new byte[n];
-                unsafe
-                {
-                    fixed (byte* p = buf)
-                        SoltanixNative.Check(NativeMethods.soltanix_rule_source_module_copy(Handle, p, (nuint)n));
-                }
-                GC.KeepAlive(this);
-                return Encoding.UTF8.GetString(buf);
-            }
-        }
-
-        public int SourceFaceIndex
-        {
-            get { var v = NativeMethods.soltanix_rule_source_face_index(Handle); GC.KeepAlive(this); return v; }
-        }
-
-        public string TargetModule
-        {
-            get
-            {
-                var n = (int)NativeMethods.soltanix_rule_target_module_len(Handle);
-                if (n == 0) { GC.KeepAlive(this); return string.Empty; }
-                var buf = new byte[n];
-                unsafe
-                {
-                    fixed (byte* p = buf)
-                        SoltanixNative.Check(NativeMethods.soltanix_rule_target_module_copy(Handle, p, (nuint)n));
-                }
-                GC.KeepAlive(this);
-                return Encoding.UTF8.GetString(buf);
-            }
-        }
-
-        public int TargetFaceIndex
-        {
-            get { var v = NativeMethods.soltanix_rule_target_face_index(Handle); GC.KeepAlive(this); return v; }
-        }
-
-        public void Dispose()
-        {
-            if (!_disposed)
-            {
-                NativeMethods.soltanix_rule_free(_handle);
-                _disposed = true;
-            }
-            GC.SuppressFinalize(this);
-            GC.KeepAlive(this);
-        }
-
-        ~Rule() => Dispose();
     }
 }
