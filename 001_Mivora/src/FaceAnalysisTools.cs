@@ -210,7 +210,7 @@ internal static class FaceAnalysisTools
         // Each box is shrunk by a tenth of the smallest step so neighbours show a gap: with bu 1,
         // bv 2 and bw 0.5 the inset is 0.05 and the half sizes are 0.475, 0.975 and 0.225.
         var inset = Math.Min(bu, Math.Min(bv, bw)) * 0.1;
-        var u = (bu - inset) / 2, v = (bv - inset) / 2, vd = (bw - inset) / 2;
+        double u = (bu - inset) / 2, v = (bv - inset) / 2, vd = (bw - inset) / 2;
         var uOff = uDir * u;
         var vOff = vDir * v;
         var dOff = inwardDir * vd;

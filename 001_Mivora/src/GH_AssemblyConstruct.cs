@@ -68,7 +68,7 @@ namespace Mivora
 		/// this class's own overrides.
 		/// </summary>
 		public GH_AssemblyConstruct()
-			: base("Construct Assembly", "Assembly", "Construct Assembly.\n\nExpand rotation variants, generate rules from connectors, remove disallowed rules, enforce exclusive rules, merge all rule sources, deduplicate modules, run audit, and package everything into\na Discrete Assembly consumed by the Solver.", "Soltanix 3", "Main", Properties.assembly_construct_hires, "comp-assembly", showBaking: false, new int[] { InParam_SlotPriorities, InParam_ExclusiveRules, InParam_Terminators, InParam_Indifference }) { }
+			: base("Construct Assembly", "Assembly", "Construct Assembly.\n\nExpand rotation variants, generate rules from connectors, remove disallowed rules, enforce exclusive rules, merge all rule sources, deduplicate modules, run audit, and package everything into\na Discrete Assembly consumed by the Solver.", "Soltanix 3", "Main", Properties.assembly_construct_hires, "comp-assembly", showProductHeader: false, new int[] { InParam_SlotPriorities, InParam_ExclusiveRules, InParam_Terminators, InParam_Indifference }) { }
 		public override GH_Exposure Exposure => GH_Exposure.primary;
 		protected override System.Drawing.Bitmap Icon => Properties.assembly_construct;
 		public override Guid ComponentGuid => new Guid("72DC1085-2406-4FCA-ABD0-7FA6CAE528A1");
@@ -619,7 +619,7 @@ namespace Mivora
 								// Map the geometry from the module's pivot frame into the world frame.
 								geographyMergedMesh.Transform(Transform.PlaneToPlane(
 									expandedModules[i].Pivot, Plane.WorldXY));
-								MeshTools.MeshToFlatArrays(geographyMergedMesh,
+								HostInterop.MeshToFlat(geographyMergedMesh,
 									out var geographyVertices, out var geographyVerticesCount,
 									out var geographyTriangles, out var geographyTrianglesCount);
 								engineModulesMain[i].SetMesh(geographyVertices, geographyVerticesCount,
@@ -675,9 +675,9 @@ namespace Mivora
 									if (hasMaterial) {
 										var colorValues = new float[colors.Count * 4];
 										for (int c = 0; c < colors.Count; c++) {
-											colorValues[c * 4] = MeshTools.SrgbToLinear(colors[c].R);
-											colorValues[c * 4 + 1] = MeshTools.SrgbToLinear(colors[c].G);
-											colorValues[c * 4 + 2] = MeshTools.SrgbToLinear(colors[c].B);
+											colorValues[c * 4] = ProjectContextColors.SrgbToLinear(colors[c].R);
+											colorValues[c * 4 + 1] = ProjectContextColors.SrgbToLinear(colors[c].G);
+											colorValues[c * 4 + 2] = ProjectContextColors.SrgbToLinear(colors[c].B);
 											colorValues[c * 4 + 3] = colors[c].A / 255f;
 										}
 										engineModulesMain[i].SetMeshMaterials(colorValues, trianglePrintableColors);

@@ -14,7 +14,6 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using Grasshopper.Kernel.Parameters;
-using Mivora.Plugin;
 
 namespace Mivora
 {
@@ -54,8 +53,8 @@ namespace Mivora
           : base("Deconstruct Assembly", "DeconAssembly",
               "Deconstruct Assembly.\n\nExtract the authored inputs from a Discrete Assembly: modules, slots, connectors, connector pairs, rules, terminators, and the Indifference / Require Terminators flags. For the expanded solver-ready state use Dissolve Assembly instead.",
               "Soltanix 3", "Main", Properties.assembly_deconstruct_hires, "comp-deassembly",
-              treadmillExempt: false,
-              releasedParams: new[] { 1, 5, 8, 9 })
+              showProductHeader: false,
+              outputParamIdsExposedLevel: new[] { 1, 5, 8, 9 })
         {
         }
 

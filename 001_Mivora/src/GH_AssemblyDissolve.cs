@@ -13,7 +13,6 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using Grasshopper.Kernel.Parameters;
-using Mivora.Plugin;
 
 namespace Mivora
 {
@@ -35,8 +34,8 @@ namespace Mivora
           : base("Dissolve Assembly", "DisAssembly",
               "Dissolve Assembly.\n\nExtract the fully expanded solver-ready state from a Discrete Assembly: expanded modules (with rotation variants), the slots, and explicit + indifferent rules. For the authored inputs use Deconstruct Assembly instead.",
               "Soltanix 3", "Main", Properties.assembly_dissolve_hires, "comp-dissolveassembly",
-              treadmillExempt: false,
-              releasedParams: new[] { 1 })
+              showProductHeader: false,
+              outputParamIdsExposedLevel: new[] { 1 })
         {
         }
 

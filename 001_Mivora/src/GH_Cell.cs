@@ -89,6 +89,12 @@ namespace Mivora
             return new GH_Cell(this);
         }
 
+        public bool CastFrom(object source)
+        {
+            // As with GH_Slot, no input type is accepted: cells come from the grid components.
+            return false;
+        }
+
         public bool CastTo<T>(out T target)
         {
             // Return the box as a Grasshopper's GH_Box

@@ -45,7 +45,7 @@ namespace Mivora
               "Soltanix 3", "Envelope",
               Properties.cell_deconstruct_hires,
               "comp-deconcell",
-              replacedOutputLinks: new int[] { OutParam_Diagonal })
+              outputParamIdsExposedLevel: new int[] { OutParam_Diagonal })
         {
         }
 

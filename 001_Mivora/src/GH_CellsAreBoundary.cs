@@ -47,7 +47,7 @@ namespace Mivora
               "Soltanix 3", "Envelope",
               Properties.cells_are_boundary_hires,
               "comp-arecellsbound",
-              replacedDeprecatedParams: new int[] { InParam_Cells })
+              inputParamIdsExposedLevel: new int[] { InParam_Cells })
         {
         }
 
@@ -214,7 +214,7 @@ namespace Mivora
 
             // Any status other than Success stops here, reports the engine's own message as a
             // warning, and leaves the output empty.
-            if (status != GridStatus.Success)
+            if (status != GridStatus.OK)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, GridTools.StatusMessage(status));
                 return;

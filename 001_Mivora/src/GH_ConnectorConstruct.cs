@@ -62,7 +62,7 @@ namespace Mivora
               "Soltanix 3", "Connector",
               Properties.connector_from_face_hires,
               "comp-connectorconstruct",
-              replacedDeprecatedParams: new[] { InParam_Name, InParam_Face })
+              inputParamIdsExposedLevel: new[] { InParam_Name, InParam_Face })
         {
         }
 

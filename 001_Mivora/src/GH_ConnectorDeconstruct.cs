@@ -40,7 +40,7 @@ namespace Mivora
               "Soltanix 3", "Connector",
               Properties.connector_deconstruct_hires,
               "comp-deconconn",
-              replacedOutputLinks: new[] { OutParam_ConnectorName })
+              outputParamIdsExposedLevel: new[] { OutParam_ConnectorName })
         {
         }
 

@@ -164,7 +164,7 @@ namespace Mivora
             // is used for scanning; the four in-plane rotations are handled by the native fingerprint matcher.
             List<VoxelFaceScan.Entry> entries = VoxelFaceScan.ScanModuleFaces(
                 modules, voxelsX, voxelsY, voxelsZ, precision,
-                innerDepth, outerDepth, tileChecker: false);
+                innerDepth, outerDepth, clampInnerToCell: false);
 
             // The finally block disposes every fingerprint even if the native call, rule building
             // or preview building throws.

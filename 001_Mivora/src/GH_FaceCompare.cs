@@ -9,7 +9,6 @@ using System.Drawing;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Rhino.Geometry;
-using Mivora.Types;
 
 namespace Mivora
 {

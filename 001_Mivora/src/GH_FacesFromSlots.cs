@@ -83,7 +83,7 @@ namespace Mivora
                 // A grid failure skips only this branch, with the warning text taken from the
                 // status.
                 GridStatus gstatus = GridTools.MakeGrid(boxes, false, false, false, false, out int[,,] slotAdaptors, out Point3i vsize, out List<Box> gboxes, out int[,,] gpresent);
-                if (gstatus != GridStatus.Success) { AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, GridTools.StatusMessage(gstatus)); continue; }
+                if (gstatus != GridStatus.OK) { AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, GridTools.StatusMessage(gstatus)); continue; }
 
                 // Track Face IDs we've already collected for this path to avoid duplicates
                 List<GH_FaceId> usedSourceFaceIds = new List<GH_FaceId>();

@@ -26,7 +26,7 @@ namespace Mivora
                 "Add Boundary Layer.\n\nAdd one or more layers of cells around the existing grid boundaries.",
                 "Soltanix 3", "Envelope",
                 Properties.grid_add_boundary_hires, "comp-addbound", false,
-                secondaryParams: new[] { 0, 2 })
+                inputParamIdsExposedLevel: new[] { 0, 2 })
         { }
 
         public override GH_Exposure Exposure { get { return GH_Exposure.secondary; } }
@@ -105,7 +105,7 @@ namespace Mivora
             // pos receives the integer grid positions the native engine takes, and layout the
             // per-axis size lists read below.
             GridStatus status = GridTools.SlotEnginePositions(rhinoCells, out pos, out dims, out layout, out plane);
-            if (status != GridStatus.Success)
+            if (status != GridStatus.OK)
             {
                 // layout can come back even on failure, so it is disposed here as well as on the
                 // success path.

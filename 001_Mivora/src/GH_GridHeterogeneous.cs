@@ -27,7 +27,7 @@ namespace Mivora
                 "Heterogeneous Grid.\n\nGenerate a heterogeneous grid with variable cell sizes in X, Y and Z directions.",
                 "Soltanix 3", "Envelope",
                 Properties.grid_heterogeneous_hires, "comp-heterogrid", false,
-                secondaryParams: new[] { OutParam_Boxes })
+                inputParamIdsExposedLevel: new[] { OutParam_Boxes })
         { }
 
         public override GH_Exposure Exposure { get { return GH_Exposure.primary; } }

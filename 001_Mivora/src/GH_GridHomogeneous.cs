@@ -26,7 +26,7 @@ namespace Mivora
                 "Homogeneous Grid.\n\nGenerate a homogeneous grid with uniform cell sizes in X, Y and Z directions.",
                 "Soltanix 3", "Envelope",
                 Properties.grid_homogeneous_hires, "comp-homogrid", false,
-                secondaryParams: new[] { 1 })
+                inputParamIdsExposedLevel: new[] { 1 })
         { }
 
         public override GH_Exposure Exposure { get { return GH_Exposure.primary; } }

@@ -34,8 +34,8 @@ namespace Mivora
                     "Envelope",
                     Properties.grid_neighbors_hires,
                     "comp-neighbors",
-                    normal: false,
-                    inputs: new int[] { 1 })
+                    showProductHeader: false,
+                    inputParamIdsExposedLevel: new int[] { 1 })
         {
         }
 
@@ -196,7 +196,7 @@ namespace Mivora
             // slot, the index of the Cell that fills it, and a value below 0 where no Cell does.
             // Any status other than Ok stops the solve with the message from GridTools.
             var status = GridTools.MakeGrid(cellBoxes, false, false, false, false, out int[,,] gridIndices, out Point3i gridSize, out var _, out var _);
-            if (status != GridStatus.Ok)
+            if (status != GridStatus.OK)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, GridTools.StatusMessage(status));
                 return;

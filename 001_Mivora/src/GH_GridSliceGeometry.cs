@@ -46,8 +46,8 @@ namespace Mivora
                     "Envelope",
                     Properties.grid_slice_geometry_hires,
                     "comp-slice",
-                    normal: false,
-                    inputs: new int[] { 0, 2 })
+                    showProductHeader: false,
+                    inputParamIdsExposedLevel: new int[] { 0, 2 })
         {
         }
 

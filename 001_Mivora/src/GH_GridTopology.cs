@@ -33,8 +33,8 @@ namespace Mivora
                     "Envelope",
                     Properties.grid_topology_hires,
                     "comp-topology",
-                    normal: false,
-                    inputs: new int[1]) { }
+                    showProductHeader: false,
+                    inputParamIdsExposedLevel: new int[1]) { }
 
         public override GH_Exposure Exposure => GH_Exposure.tertiary;
 
@@ -108,7 +108,7 @@ namespace Mivora
             // value below 0 where no Cell does. A status other than Ok ends the solve with the
             // GridTools message.
             var status = GridTools.MakeGrid(cellBoxes, false, false, false, false, out int[,,] gridIndices, out Point3i gridSize, out var _, out var _);
-            if (status != GridStatus.Ok) { AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, GridTools.StatusMessage(status)); return; }
+            if (status != GridStatus.OK) { AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, GridTools.StatusMessage(status)); return; }
 
             // This inverts the grid so that cellIndices[n] is the (i, j, k) position of input Cell
             // n. The order follows inputCells, which keeps the coordinates and topology aligned

@@ -183,7 +183,7 @@ namespace Mivora
             // Each returned entry holds a native fingerprint that must be disposed, which is why
             // all of the work that follows sits inside try/finally.
             var entries = VoxelFaceScan.ScanModuleFaces(modulesInput, xDim, yDim, zDim,
-                precision, innerDepth, outerDepth, skipInteriorFaces: false);
+                precision, innerDepth, outerDepth, clampInnerToCell: false);
 
             try
             {

@@ -436,13 +436,13 @@ namespace Mivora
 
                         var chunkSteps = Math.Min(256, stepsRemaining);
                         SolveStatus chunkStatus;
-                        // The first chunk passes reset false. Later chunks pass true, which tells
+                        // The first chunk passes alreadySeeded false. Later chunks pass true, which tells
                         // the session that this call continues a run whose previous chunk budget
                         // was used up.
                         var resumed = session.GrowStepsAuto(
                             (uint)chunkSteps,
                             stopWhenSettled,
-                            reset: continuedAfterBudget,
+                            alreadySeeded: continuedAfterBudget,
                             out var chunkPerformed,
                             out chunkStatus);
                         // GrowStepsAuto returns a new session. The previous one is disposed and
@@ -455,10 +455,10 @@ namespace Mivora
                         // The whole chunk is deducted from the budget even if fewer steps were
                         // performed. That case breaks out of the loop anyway.
                         stepsRemaining -= chunkSteps;
-                        // The loop stops when the session reports Solved or OutOfBudget, or when a
+                        // The loop stops when the session reports Determined or OutOfBudget, or when a
                         // chunk performs fewer steps than asked. A short chunk means growth
                         // stopped inside it, so another chunk would do nothing.
-                        if (chunkStatus == SolveStatus.Solved || chunkStatus == SolveStatus.OutOfBudget
+                        if (chunkStatus == SolveStatus.Determined || chunkStatus == SolveStatus.OutOfBudget
                             || chunkPerformed < chunkSteps) break;
                     }
 
@@ -552,7 +552,7 @@ namespace Mivora
             // grid size, and the original engine bytes.
             var outputAssembly = SolverOutputHelpers.BuildNarrowedOutputAssembly(
                 assemblyGoo, outputModules, partNameByItemName, outputSlots, outputRules,
-                assemblyGoo.SlotOrder3D, assemblyGoo.GridSize, engineData);
+                assemblyGoo.SlotOrder3D, assemblyGoo.GridSize, engineData, null);
 
             // The total comes from AuthoredSlots rather than engine.SlotCount(). The status counts
             // below are also taken through AuthoredSlotExpandedIndex.

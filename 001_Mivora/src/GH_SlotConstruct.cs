@@ -54,8 +54,8 @@ namespace Mivora
                    category: "Soltanix 3",
                    subCategory: "Slot",
                    icon: Properties.slot_construct_hires,
-                   instanceGuid: "comp-slotconstruct",
-                   hidden: false,
+                   helpAnchor: "comp-slotconstruct",
+                   showProductHeader: false,
                    new int[] { 0 },
                    null)
         { }
@@ -187,7 +187,7 @@ namespace Mivora
                     // The empty name and weight lists are what mark this Slot as allowing every
                     // Module.
                     GH_Slot emptySlot = new GH_Slot(cell, new List<GH_ModuleName>(),
-                        new List<float>(), debugMode: 0);
+                        new List<float>(), allModulesCount: 0);
                     if (!emptySlot.IsValid)
                     {
                         emptyBuildErrors.Add(path + ": " + emptySlot.IsValidWhyNot);
@@ -513,7 +513,7 @@ namespace Mivora
                 GH_Slot gh_slot = new GH_Slot(cell,
                     new List<GH_ModuleName>(moduleNames),
                     new List<float>(weights),
-                    debugMode: 0);
+                    allModulesCount: 0);
                 // Fresh list copies are passed to the Slot, so it does not share storage with
                 // refModuleNames or with these working lists. Build failures are reported by path
                 // together with IsValidWhyNot.

@@ -44,7 +44,7 @@ namespace Mivora
                 "Soltanix 3", "Connector",
                 Properties.terminator_from_point_hires,
                 "comp-terminatorfrompoint",
-                exposure: false)
+                showProductHeader: false)
         {
         }
 

@@ -1409,7 +1409,7 @@ namespace Mivora
                 return new AttemptResult
                 {
                     RandomSeed = seed,
-                    Deterministic = status == SolveStatus.Solved,
+                    Deterministic = status == SolveStatus.Determined,
                     Contradictory = status == SolveStatus.Contradiction,
                     SlotAllowedNames = namesColumnar,
                     Observations = (long)collapsed.Observations()
@@ -1489,7 +1489,7 @@ namespace Mivora
 
                     // Thrown as InvalidOperationException, which SolveInstance catches and reports
                     // as an engine assembly failure.
-                    if (status != GridStatus.Valid)
+                    if (status != GridStatus.OK)
                         throw new InvalidOperationException($"Cannot map slots to an engine grid: " +
                             GridTools.StatusMessage(status));
 

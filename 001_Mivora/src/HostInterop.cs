@@ -19,7 +19,7 @@ namespace Mivora
         /// A,B,C,D becomes A-B-C and A-C-D, and the counts are returned alongside the arrays for
         /// the builders.
         /// </summary>
-        private static void MeshToFlat(Mesh mesh,
+        internal static void MeshToFlat(Mesh mesh,
             out double[] vertices, out int vertCount,
             out uint[] faces, out int triCount)
         {

@@ -326,7 +326,7 @@ namespace Mivora
         private static bool VerifyResponseSignature(string body, string signatureHeader, string sentNonce, out string failReason)
         {
             failReason = null;
-            if (string.IsNullOrEmpty(Config.LicenseServerPublicKey))
+            if (string.IsNullOrEmpty(Config.LicenseResponsePublicKeyXml))
             {
                 failReason = "no client public key configured";
                 return false;

@@ -52,8 +52,8 @@ namespace Mivora
             int precision,
             double innerDepth,
             double outerDepth,
-            bool clampInnerToCell,
-            Func<GH_Module, CellFace, bool> faceFilter)
+            bool clampInnerToCell = false,
+            Func<GH_Module, CellFace, bool> faceFilter = null)
         {
             var tasks = new Task<List<Entry>>[modules.Count];
             for (int m = 0; m < modules.Count; m++)
