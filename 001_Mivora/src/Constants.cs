@@ -2,7 +2,7 @@
  * Text shared by component registrations: the line feed used in descriptions and the category
  * names of the Grasshopper ribbon. Top is the plug-in's tab, Main its first panel.
  */
-namespace Mivora
+namespace Mivora.Plugin
 {
     internal static class Constants
     {

@@ -14,6 +14,7 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using Grasshopper.Kernel.Parameters;
+using Mivora.Plugin;
 
 namespace Mivora
 {

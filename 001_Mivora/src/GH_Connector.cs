@@ -17,6 +17,7 @@ using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using GH_IO.Serialization;
+using Mivora.Sdk;
 using Rhino.Display;
 using Rhino.Geometry;
 using Rhino.UI;

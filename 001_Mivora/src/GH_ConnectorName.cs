@@ -13,6 +13,7 @@ using System.IO;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using GH_IO.Serialization;
+using Mivora.Sdk;
 
 #region class GH_ConnectorName
 

@@ -16,6 +16,7 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
+using Mivora.Types;
 using Rhino.Geometry;
 
 namespace Mivora

@@ -9,6 +9,7 @@ using System.Drawing;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Rhino.Geometry;
+using Mivora.Types;
 
 namespace Mivora
 {

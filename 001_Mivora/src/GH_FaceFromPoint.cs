@@ -11,6 +11,7 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Utility;
 using Rhino.Geometry;
+using Mivora.Types;
 
 namespace Mivora
 {

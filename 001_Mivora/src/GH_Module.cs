@@ -1305,7 +1305,7 @@ namespace Mivora
                             // faces and against it for negative ones. Its length is a quarter of
                             // the shorter face side, so a 2 by 4 face gives 0.5, and the label
                             // height is a sixteenth of that side, 0.125.
-                            double outwardSign = face.Direction.Orientation == Orientation.Positive ? 1 : -1;
+                            double outwardSign = face.Direction.Orientation == AxisOrientation.Positive ? 1 : -1;
                             double length = Math.Min(face.Width, face.Height);
 
                             Line normal = new Line(frame.Origin, frame.ZAxis * outwardSign, length * 0.25);

@@ -3,7 +3,7 @@
  * Negative. FaceGeometryTools compares the integer value with "face index is 3 or more", so
  * Positive must stay 0 and Negative 1.
  */
-namespace Mivora
+namespace Mivora.Types
 {
     public enum Orientation
     {

@@ -133,6 +133,9 @@ internal static class Program
     // title the definition names gets the named button clicked; any other waits for a person.
     internal static void StartCanvas(Dictionary<string, object> answers)
     {
+        // Mono's WinForms (the context menus) would otherwise load GTK+ 2 for the desktop colours,
+        // which cannot live in one process with Eto's GTK+ 3.
+        Environment.SetEnvironmentVariable("DESKTOP_SESSION", "kde");
         var app = new Eto.Forms.Application(Eto.Platforms.Gtk);
         var answered = new HashSet<string>();
         var timer = new Eto.Forms.UITimer { Interval = 0.2 };

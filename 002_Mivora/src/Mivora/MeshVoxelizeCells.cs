@@ -1,4 +1,4 @@
-namespace Mivora;
+namespace Mivora.Sdk;
 
 /// <summary>
 /// Unit cells of a triangle mesh on the integer grid — surface cells, enclosed fill cells or both,

@@ -8,10 +8,13 @@
 // triangle meets it or, for a closed mesh, when its centre lies inside. The "mesh BVH" is the mesh
 // itself: the triangles are visited in a plain loop.
 //
-// Comparisons use the contact mask (a voxel column occupied at any depth). Seen from outside, all
-// faces share a right-handed frame, so equality in the own frame means "looks the same"; a face
-// seen through its opposite face is mirrored along V. Turning a face a quarter turn
-// counter-clockwise about N maps grid (i, j) to (nv-1-j, i) and swaps nu and nv.
+// Grouping without face indices compares the own frames (faces that look the same from outside).
+// Where face indices are given, patterns are compared in the axis view: the face frame's X (width)
+// and Y (height) axes, shared by the two faces of an axis (geom.h), so facing faces line up cell
+// for cell, and connector rotations are quarter turns counter-clockwise about the frame's Z axis.
+// Rules and connector pairs use the contact mask (a column occupied at any depth). Connectors of
+// rotations rs and rt on facing faces meet when the source's pattern equals the target's turned
+// (rt - rs) quarter turns: compatible flag k. A quarter turn maps grid (i, j) to (n2-1-j, i).
 #include <set>
 #include "ffi.h"
 #include "geom.h"

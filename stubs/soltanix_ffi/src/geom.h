@@ -4,6 +4,8 @@
 // have their Z axis along the positive axis; X faces: X=+Y, Y=+Z; Y faces: X=-X, Y=+Z; Z faces:
 // X=+X, Y=+Y. Fingerprint (glyph) bases: U along the frame's Y axis, V along the frame's X axis
 // on negative faces and against it on positive faces, so that U x V is the outward normal.
+// Connector rotations are quarter turns counter-clockwise about the frame's Z axis, and face
+// patterns are compared in the frame's X/Y view ("axis view"), where two facing faces line up.
 #pragma once
 #include <cmath>
 

@@ -33,11 +33,13 @@ struct TriMesh {
         return true;
     }
 
-    // Ray parity along +X from p, with the ray nudged off p by a tiny irrational offset in y and z
-    // so that it does not run exactly through edges shared by two triangles.
-    bool inside(const V3& p) const {
+    // Ray parity along +X from p, with p nudged by a tiny irrational offset so that the ray does
+    // not run exactly through edges shared by two triangles (and a point exactly on the surface
+    // is decided the same way every time).
+    bool inside(const V3& q) const {
+        V3 p(q.x + 3.456789e-7, q.y + 1.234567e-7, q.z + 2.345678e-7);
         if (p.x < lo.x || p.y < lo.y || p.z < lo.z || p.x > hi.x || p.y > hi.y || p.z > hi.z) return false;
-        double py = p.y + 1.234567e-7, pz = p.z + 2.345678e-7;
+        double py = p.y, pz = p.z;
         int hits = 0;
         for (const auto& tri : t) {
             const V3 &a = v[tri[0]], &b = v[tri[1]], &c = v[tri[2]];

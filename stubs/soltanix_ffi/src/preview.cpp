@@ -181,9 +181,10 @@ FFI size_t soltanix_rule_preview_control_points(uint32_t src_face, double fx, do
 // ---- connector drawing (cell-local frame, the face origin given) ----
 
 // The in-plane direction of a connector rotated by quarter turns: the face frame's Y axis turned
-// counter-clockwise about the outward normal.
+// counter-clockwise about the frame's Z axis (the positive axis, on both faces of an axis), so
+// that two facing connectors turn about the same direction.
 static V3 connector_dir(int f, int quarter) {
-    V3 y = face_frame_y(f), n = face_normal(f);
+    V3 y = face_frame_y(f), n = axis_vec(f % 3);
     V3 x = cross(n, y);
     const double c[4] = {1, 0, -1, 0}, s[4] = {0, 1, 0, -1};
     return y * c[quarter & 3] + x * s[quarter & 3];

@@ -151,7 +151,7 @@ FFI SoltanixResult soltanix_sparse_cell_grid_infill(SparseCellGrid* src, SparseC
     return Ok;
 }
 
-// ---- cells on the unit grid (surface cells) ----
+// ---- cells on the unit slot grid (surface cells) ----
 
 FFI uint32_t soltanix_surface_cells_count(SurfaceCells* s) { return s ? (uint32_t)s->cells.size() : 0; }
 
@@ -161,7 +161,8 @@ FFI SoltanixResult soltanix_surface_cells_get_all(SurfaceCells* s, int32_t* out,
     return write_cells(s->cells, out, len, written, "surface_cells_get_all");
 }
 
-static Cell cell_of(const V3& p) { return {(int)std::floor(p.x), (int)std::floor(p.y), (int)std::floor(p.z)}; }
+// Unit cells of the slot grid are centred on integer points: cell (i, j, k) spans i +- 0.5 etc.
+static Cell cell_of(const V3& p) { return {(int)std::floor(p.x + 0.5), (int)std::floor(p.y + 0.5), (int)std::floor(p.z + 0.5)}; }
 
 // Surface cells: the unit cells a triangle meets, each cell shrunk by eps so that a triangle only
 // grazing a cell boundary does not mark the neighbour; a triangle lying within eps of a grid plane
@@ -175,7 +176,7 @@ FFI SoltanixResult soltanix_mesh_voxelize_cells_build(const double* verts, size_
         return fail(ErrNullPointer, std::string("mesh_voxelize_cells_build: ") + kNull);
     TriMesh m;
     if (!m.load(verts, nv, faces, nf)) return fail(ErrInvalidInput, "mesh_voxelize_cells_build: a triangle index is out of range");
-    const double kMaxEps = 0.25;
+    const double kMaxEps = 0.02;  // snapping is limited to 2 % of a cell
     bool capped = eps > kMaxEps;
     double e = std::max(1e-9, std::min(eps, kMaxEps));
     bool closed = m.closed();
@@ -191,7 +192,7 @@ FFI SoltanixResult soltanix_mesh_voxelize_cells_build(const double* verts, size_
                 for (int x = lo[0]; x <= hi[0]; x++)
                     for (int y = lo[1]; y <= hi[1]; y++)
                         for (int z = lo[2]; z <= hi[2]; z++)
-                            if (tri_box_overlap(a, b, c, V3(x + 0.5, y + 0.5, z + 0.5), h)) { s->cells.insert({x, y, z}); any = true; }
+                            if (tri_box_overlap(a, b, c, V3(x, y, z), h)) { s->cells.insert({x, y, z}); any = true; }
                 if (any) break;
                 V3 n = unit(cross(b - a, c - a));  // nudge the triangle behind itself and retry once
                 a = a - n * (3 * e); b = b - n * (3 * e); c = c - n * (3 * e);
@@ -203,7 +204,7 @@ FFI SoltanixResult soltanix_mesh_voxelize_cells_build(const double* verts, size_
         for (int x = lo[0]; x <= hi[0]; x++)
             for (int y = lo[1]; y <= hi[1]; y++)
                 for (int z = lo[2]; z <= hi[2]; z++)
-                    if (m.inside(V3(x + 0.5, y + 0.5, z + 0.5))) s->cells.insert({x, y, z});
+                    if (m.inside(V3(x, y, z))) s->cells.insert({x, y, z});
     }
     *out = s;
     *out_encloses_volume = closed;
