@@ -129,8 +129,9 @@ internal static class Program
 
 
     // Starts Eto on Gtk, raises CanvasCreated and gives the plug-in's startup dialogs their time
-    // (it waits up to five seconds for its licence check before it opens them). A dialog whose
-    // title the definition names gets the named button clicked; any other waits for a person.
+    // (it waits up to five seconds for its licence check before it opens them). From then on, a
+    // dialog whose title the definition names gets the named button clicked, also when a menu item
+    // opens it later; any other waits for a person.
     internal static void StartCanvas(Dictionary<string, object> answers)
     {
         // Mono's WinForms (the context menus) would otherwise load GTK+ 2 for the desktop colours,
@@ -159,7 +160,6 @@ internal static class Program
             app.RunIteration();
             Thread.Sleep(20);
         }
-        timer.Stop();
     }
 
     private static IEnumerable<ToolStripItem> Items(ToolStripItemCollection items)

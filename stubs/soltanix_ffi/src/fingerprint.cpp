@@ -180,12 +180,15 @@ static Pattern turn(const Pattern& p) {
     return r;
 }
 
-// The pattern as seen from the opposite face (mirrored along V).
-static Pattern mirror(const Pattern& p) {
-    Pattern r = p;
+// An own-frame pattern of face f in the axis view: first index along the frame's X axis (own V,
+// reversed on positive faces), second along its Y axis (own U); depth stays inner to outer.
+static Pattern axis_view(const Pattern& p, int f) {
+    Pattern r{p.nv, p.nu, p.nd, p.vext, p.uext, std::vector<uint8_t>(p.v.size())};
     for (uint32_t i = 0; i < p.nu; i++)
-        for (uint32_t j = 0; j < p.nv; j++)
-            for (uint32_t d = 0; d < p.nd; d++) r.v[((size_t)i * p.nv + (p.nv - 1 - j)) * p.nd + d] = p.at(i, j, d);
+        for (uint32_t j = 0; j < p.nv; j++) {
+            uint32_t a = f < 3 ? p.nv - 1 - j : j;
+            for (uint32_t d = 0; d < p.nd; d++) r.v[((size_t)a * r.nv + i) * r.nd + d] = p.at(i, j, d);
+        }
     return r;
 }
 
@@ -211,13 +214,14 @@ static size_t emit(const std::vector<uint32_t>& v, uint32_t* out, size_t cap) {
 
 // Group ids by first appearance: fingerprints are equivalent when their voxels agree up to a
 // quarter turn about the face normal.
-static std::vector<uint32_t> groups(FaceFingerprint** h, size_t n, std::vector<int>* turns_out, std::vector<size_t>* reps_out) {
+static std::vector<uint32_t> groups(const std::vector<Pattern>& pats, std::vector<int>* turns_out, std::vector<size_t>* reps_out) {
+    size_t n = pats.size();
     std::vector<uint32_t> id(n);
     std::vector<size_t> reps;
     std::vector<Pattern> rep_patterns;
     if (turns_out) turns_out->assign(n, 0);
     for (size_t i = 0; i < n; i++) {
-        Pattern p = full(*h[i]);
+        const Pattern& p = pats[i];
         size_t g = 0;
         int k = -1;
         for (; g < reps.size(); g++)
@@ -233,31 +237,33 @@ static std::vector<uint32_t> groups(FaceFingerprint** h, size_t n, std::vector<i
 FFI size_t soltanix_fingerprint_groups(FaceFingerprint** h, size_t n, uint32_t* out, size_t cap) {
     clear_error();
     if (read_handles(h, n, "fingerprint_groups") != Ok) return 0;
-    return emit(groups(h, n, nullptr, nullptr), out, cap);
+    std::vector<Pattern> pats;
+    for (size_t i = 0; i < n; i++) pats.push_back(full(*h[i]));
+    return emit(groups(pats, nullptr, nullptr), out, cap);
 }
 
-// Pairs (i, j), i < j, of opposite faces whose contact masks meet: the first face's mask equals the
-// second's seen through the contact plane, turned by any quarter turn.
+// Pairs (i, j), i < j, of a positive face and its opposite face whose contact masks meet: equal in
+// the axis view, turned by any quarter turn.
 FFI size_t soltanix_detect_rules_from_fingerprints(FaceFingerprint** h, const uint8_t* faces, size_t n, uint32_t* out, size_t cap) {
     clear_error();
     if (read_handles(h, n, "detect_rules_from_fingerprints") != Ok) return 0;
     if (n && !faces) { fail(ErrNullPointer, "detect_rules_from_fingerprints: null face indices"); return 0; }
     std::vector<Pattern> masks;
-    for (size_t i = 0; i < n; i++) masks.push_back(contact(*h[i]));
+    for (size_t i = 0; i < n; i++) masks.push_back(axis_view(contact(*h[i]), faces[i] % 6));
     std::vector<uint32_t> pairs;
     for (size_t i = 0; i < n; i++)
         for (size_t j = i + 1; j < n; j++) {
             if (faces[i] >= 6 || (faces[i] + 3) % 6 != faces[j]) continue;
             bool any = false;
             for (uint8_t c : masks[i].v) any = any || c;
-            if (any && turns_between(mirror(masks[j]), masks[i]) >= 0) pairs.insert(pairs.end(), {(uint32_t)i, (uint32_t)j});
+            if (any && turns_between(masks[j], masks[i]) >= 0) pairs.insert(pairs.end(), {(uint32_t)i, (uint32_t)j});
         }
     return emit(pairs, out, cap);
 }
 
 // Per candidate: the rotation in degrees the prototype's connector takes on the candidate face
 // (the prototype rotation plus 90 per quarter turn from the prototype's voxels to the
-// candidate's), or -1 when no turn matches.
+// candidate's, in the axis view), or -1 when no turn matches.
 FFI size_t soltanix_match_fingerprints_against_prototype(FaceFingerprint* proto, uint8_t proto_face, int32_t proto_rotation,
                                                          FaceFingerprint** h, const uint8_t* faces, size_t n, int32_t* out, size_t cap) {
     clear_error();
@@ -270,9 +276,9 @@ FFI size_t soltanix_match_fingerprints_against_prototype(FaceFingerprint* proto,
     if (n && !faces) { fail(ErrNullPointer, "match_fingerprints_against_prototype: null candidate faces"); return 0; }
     for (size_t i = 0; i < n; i++)
         if (faces[i] > 5) { fail(ErrInvalidInput, "match_fingerprints_against_prototype: candidate face out of range 0..5"); return 0; }
-    Pattern p = full(*proto);
+    Pattern p = axis_view(full(*proto), proto_face);
     for (size_t i = 0; i < n && out && i < cap; i++) {
-        int k = turns_between(p, full(*h[i]));
+        int k = turns_between(p, axis_view(full(*h[i]), faces[i]));
         out[i] = k < 0 ? -1 : (proto_rotation + 90 * k) % 360;
     }
     return n;
@@ -289,11 +295,10 @@ struct DetectConnectorsResult : Object {
 };
 }  // namespace
 
-// One connector per fingerprint: its name index is its group (voxels equal up to a quarter turn),
-// its rotation the quarter turns (0..3) from the group's first face to it. Two groups pair when the
-// first group's contact mask meets the second's seen through the contact plane; relative turn k is
-// compatible when it does so with the second turned k quarter turns. Groups with an empty
-// contact mask pair with nothing.
+// One connector per fingerprint: its name index is its group (axis-view voxels equal up to a
+// quarter turn), its rotation the quarter turns (0..3) from the group's first face to it. Groups
+// a and b pair when a's contact mask equals b's turned k quarter turns: flag k (so connectors of
+// rotations rs, rt meet when rt - rs = k). Groups with an empty contact mask pair with nothing.
 FFI SoltanixResult soltanix_detect_connectors(FaceFingerprint** h, const uint8_t* faces, const uint32_t* modules, size_t n,
                                               DetectConnectorsResult** out) {
     clear_error();
@@ -302,15 +307,17 @@ FFI SoltanixResult soltanix_detect_connectors(FaceFingerprint** h, const uint8_t
     if (n && (!faces || !modules)) return fail(ErrNullPointer, "detect_connectors: null face or module indices");
     for (size_t i = 0; i < n; i++)
         if (faces[i] > 5) return fail(ErrInvalidInput, "detect_connectors: face index out of range 0..5");
+    std::vector<Pattern> views;
+    for (size_t i = 0; i < n; i++) views.push_back(axis_view(full(*h[i]), faces[i]));
     std::vector<int> turns;
     std::vector<size_t> reps;
-    auto id = groups(h, n, &turns, &reps);
+    auto id = groups(views, &turns, &reps);
     auto* r = new DetectConnectorsResult();
     for (size_t i = 0; i < n; i++) r->connectors.push_back({id[i], modules[i], faces[i], (uint8_t)turns[i]});
     std::vector<Pattern> masks;
     std::vector<bool> touches;
     for (size_t g : reps) {
-        masks.push_back(contact(*h[g]));
+        masks.push_back(axis_view(contact(*h[g]), faces[g]));
         touches.push_back(std::find(masks.back().v.begin(), masks.back().v.end(), 1) != masks.back().v.end());
     }
     for (size_t a = 0; a < reps.size(); a++)
@@ -320,7 +327,7 @@ FFI SoltanixResult soltanix_detect_connectors(FaceFingerprint** h, const uint8_t
             bool any = false;
             Pattern t = masks[b];
             for (int k = 0; k < 4; k++, t = turn(t)) {
-                p.rotations[k] = mirror(t) == masks[a];
+                p.rotations[k] = t == masks[a];
                 any = any || p.rotations[k];
             }
             if (any) r->pairs.push_back(p);

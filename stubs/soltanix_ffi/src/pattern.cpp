@@ -25,8 +25,9 @@ static bool parse(const uint8_t* text, size_t len, Json& out, const char* what) 
 
 // ---- face geometry ----
 
-// A face's geometry as seen from outside the module: its size and every point (all four point
-// kinds) in face-frame u, v, with u mirrored on negative faces, whose frame normal points inward.
+// A face's geometry in the axis view: its size and every point (all four point kinds) in
+// face-frame u, v. The two faces of an axis share their frame (X, Y, and Z along the positive
+// axis), so facing faces line up point for point; connector rotations turn about the frame's Z.
 namespace {
 struct FaceGeo {
     int face = 0;
@@ -41,13 +42,12 @@ static FaceGeo face_geo(const Json& entry) {
     const Json& f = entry["face"];
     g.us = f["u_size"].number();
     g.vs = f["v_size"].number();
-    double s = g.face >= 3 ? -1.0 : 1.0;
     for (const char* k : {"brep_points", "mesh_points", "curve_points", "points"})
-        for (const auto& p : f[k].items) g.pts.push_back({s * p[0].number(), p[1].number()});
+        for (const auto& p : f[k].items) g.pts.push_back({p[0].number(), p[1].number()});
     return g;
 }
 
-// A quarter turn counter-clockwise about the outward normal.
+// A quarter turn counter-clockwise about the frame's Z axis.
 static FaceGeo turn(const FaceGeo& g) {
     FaceGeo r = g;
     std::swap(r.us, r.vs);
@@ -85,15 +85,13 @@ FFI size_t soltanix_geo_detect_rule_pairs(const uint8_t* json, size_t len, doubl
     for (size_t i = 0; i < g.size(); i++)
         for (size_t j = 0; j < g.size(); j++) {
             if (g[i].face >= 3 || g[j].face != g[i].face + 3) continue;
-            FaceGeo seen = g[j];  // back to the shared frame: undo the mirror of the negative face
-            for (auto& p : seen.pts) p[0] = -p[0];
-            if (!same_face(g[i], seen, eps)) continue;
+            if (!same_face(g[i], g[j], eps)) continue;
             s += (s.size() > 1 ? "," : "") + std::string("[") + std::to_string(i) + "," + std::to_string(j) + "]";
         }
     return emit(s + "]", out, out_len);
 }
 
-// Candidates whose geometry, seen from outside, is the exemplar's turned by k quarter turns:
+// Candidates whose geometry is the exemplar's turned by k quarter turns (axis view):
 // [{"index": i, "rotation": exemplar rotation + 90 k}].
 FFI size_t soltanix_geo_match_connectors(const uint8_t* ex_json, size_t ex_len, const uint8_t* cand_json, size_t cand_len, double eps,
                                          uint8_t* out, size_t out_len) {
