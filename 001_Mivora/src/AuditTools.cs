@@ -139,6 +139,7 @@ namespace Mivora
         {
           report.ModulesByName.Add(module.GH_ModuleName, new List<GH_Module> { module });
           report.IndicesByName.Add(module.GH_ModuleName, new List<int> { index });
+          report.ModuleNamePlacementCount.Add(module.GH_ModuleName, 0);
         }
 
         // A name sits in ModulesWithGeometry while all its modules so far have geometry and in

@@ -983,9 +983,10 @@ namespace Mivora
 
             // Analysis
 
-            AuditReport auditReport = AuditTools.Run(modules_in, slots_in, rules_in, 0, 0);
+            AuditReport auditReport = AuditTools.Run(modules_in, slots_in, rules_in, assembly.IndifferentRules.Count, assembly.ExplicitRules.Count);
 
-            // The audit has just run on the modules, slots and rules with two zero arguments.
+            // The audit has just run on the modules, slots and rules with the assembly's
+            // indifferent and explicit rule counts.
             // sorted_names and nameToIndex are paired: nameToIndex[name] is that name's position
             // in sorted_names, and that position becomes the branch number in every per-name tree
             // below.

@@ -8,7 +8,8 @@
 // Definition: { "dialogs": { "<dialog title>": "<button to click>" },
 //               "components": [ { "id": "a", "component": "<name or nickname>",
 //                                 "inputs": { "<input name or nickname>": <value, list of values, or
-//                                             { "from": "<id>", "output": "<output name or nickname>" }> },
+//                                             { "from": "<id>", "output": "<output name or nickname>" }, or a
+//                                             list of such wires> },
 //                                 "menu": "<context-menu item to click>", "bake": true } ] }
 // Values: numbers, integers, text, booleans, {"point": [x,y,z]}, {"vector": [x,y,z]},
 // {"plane": {"origin": [..], "x": [..], "y": [..]}}, {"box": {"min": [..], "max": [..]}},
@@ -96,8 +97,9 @@ internal static class Program
             foreach (var input in (Dictionary<string, object>)inputs)
             {
                 var param = Find(component.Params.Input, input.Key);
-                if (input.Value is Dictionary<string, object> wire && wire.ContainsKey("from"))
-                    param.AddSource(Find(byId[(string)wire["from"]].Params.Output, (string)wire["output"]));
+                var wires = (input.Value as object[] ?? new[] { input.Value }).OfType<Dictionary<string, object>>().Where(w => w.ContainsKey("from")).ToList();
+                if (wires.Count > 0)
+                    foreach (var wire in wires) param.AddSource(Find(byId[(string)wire["from"]].Params.Output, (string)wire["output"]));
                 else
                     param.GetType().GetMethod("SetPersistentData").Invoke(param, new object[] {
                         (input.Value is object[] list ? list : new[] { input.Value }).Select(ToValue).ToArray() });
@@ -123,7 +125,7 @@ internal static class Program
             ((IGH_BakeAwareObject)component).BakeGeometry(RhinoDoc.ActiveDoc, ids);
             Console.WriteLine($"Baked from {component.Name}: {ids.Count} object(s)");
             foreach (var obj in RhinoDoc.ActiveDoc.Objects.Where(o => ids.Contains(o.Id)))
-                Console.WriteLine($"  {obj.Id} {obj.Geometry?.GetType().Name}");
+                Console.WriteLine($"  {obj.Id} {obj.Geometry?.GetType().Name ?? obj.GetType().Name}");
         }
     }
 
@@ -139,6 +141,7 @@ internal static class Program
         Environment.SetEnvironmentVariable("DESKTOP_SESSION", "kde");
         var app = new Eto.Forms.Application(Eto.Platforms.Gtk);
         var answered = new HashSet<string>();
+        var clicked = new HashSet<Gtk.Dialog>();
         var timer = new Eto.Forms.UITimer { Interval = 0.2 };
         timer.Elapsed += (s, e) =>
         {
@@ -150,6 +153,16 @@ internal static class Program
                 Console.WriteLine($"Dialog '{dialog.Title}': {button.Text}");
                 answered.Add(dialog.Title);
                 button.PerformClick();
+            }
+            // Eto's file dialogs are no Eto windows but Gtk's own: their buttons ("_Save") are Gtk's.
+            // Gtk's file chooser lets a click pass while it is still busy, so it is clicked until it closes.
+            foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().Where(w => w.Visible && answers.ContainsKey(w.Title ?? "")).ToList())
+            {
+                var button = dialog.ActionArea.Children.OfType<Gtk.Button>().FirstOrDefault(b => b.Label?.Replace("_", "") == (string)answers[dialog.Title]);
+                if (button == null) continue;
+                if (clicked.Add(dialog)) Console.WriteLine($"Dialog '{dialog.Title}': {answers[dialog.Title]}");
+                answered.Add(dialog.Title);
+                button.Click();
             }
         };
         timer.Start();

@@ -73,7 +73,8 @@ public sealed class DetectConnectorsResult : IDisposable
             NameIndex = nameIndex,
             ModuleIndex = moduleIndex,
             FaceIndex = faceIndex,
-            Rotation = rot,
+            // The engine reports the rotation in quarter turns (one byte); connectors take degrees.
+            Rotation = rot * 90,
         };
         GC.KeepAlive(this);
         return entry;

@@ -25,14 +25,16 @@ static std::string variant_name(const std::string& base, int rotation, int part)
 }
 
 // The expanded faces a rule end names: every variant of the authored module's cell (its face
-// turned by the variant's orientation), or one expanded module by its own name.
+// turned by the variant's orientation; ordinal -1 names that face on every cell where it is not
+// internal), or one expanded module by its own name.
 static std::vector<std::pair<int, int>> ends(const Assembly& a, const std::string& module, int face, int ordinal) {
     std::vector<std::pair<int, int>> out;
     bool authored = false;
     for (size_t e = 0; e < a.ex.size(); e++)
         if (a.ex[e].authored == module) {
             authored = true;
-            if (a.ex[e].part == ordinal) out.push_back({(int)e, cube::rotate_face(a.ex[e].rotation, face)});
+            int engine = cube::rotate_face(a.ex[e].rotation, face);
+            if (a.ex[e].part == ordinal || (ordinal < 0 && (a.internal.empty() || a.internal[e * 6 + engine] < 0))) out.push_back({(int)e, engine});
         }
     if (!authored) {
         auto it = a.index.find(module);
@@ -149,7 +151,8 @@ SoltanixResult rebuild(Assembly& A) {
                 int engine = cube::rotate_face(A.ex[e].rotation, f);
                 if (A.internal[key(e, engine)] >= 0) continue;
                 const Expanded& x = A.ex[e];
-                if (!used.count(x.authored + '\0' + std::to_string(x.part) + ':' + std::to_string(f))) open[engine].push_back(e);
+                if (!used.count(x.authored + '\0' + std::to_string(x.part) + ':' + std::to_string(f)) &&
+                    !used.count(x.authored + '\0' + std::to_string(-1) + ':' + std::to_string(f))) open[engine].push_back(e);
             }
         for (int f = 0; f < 3; f++)
             for (int a : open[f])
@@ -217,10 +220,12 @@ SoltanixResult rebuild(Assembly& A) {
     if (E == 0) { A.problems.push_back("the assembly has no modules"); A.valid = false; }
 
     A.rule_recs.clear(); A.indifferent_recs.clear();
+    // The rule table is every rule, explicit then indifferent; the indifferent list is its tail.
     for (int k = 0; k < 2; k++)
         for (auto& x : k ? A.indifferent : A.rules) {
-            RuleRec r; r.src = A.ex[x.a].name; r.sf = (uint8_t)x.fa; r.tgt = A.ex[x.b].name; r.tf = (uint8_t)x.fb;
-            (k ? A.indifferent_recs : A.rule_recs).push_back(r);
+            RuleRec r; r.src = A.ex[x.a].name; r.sf = (uint8_t)x.fa; r.so = -1; r.tgt = A.ex[x.b].name; r.tf = (uint8_t)x.fb; r.to = -1;
+            A.rule_recs.push_back(r);
+            if (k) A.indifferent_recs.push_back(r);
         }
     return Ok;
 }
@@ -447,7 +452,7 @@ FFI SoltanixResult soltanix_assembly_set_slots_allowed(Assembly* a, size_t slot_
 FFI uint32_t soltanix_assembly_module_count(Assembly* a) { return a ? (uint32_t)a->ex.size() : 0; }
 FFI uint32_t soltanix_assembly_expanded_module_count(Assembly* a) { return a ? (uint32_t)a->ex.size() : 0; }
 FFI uint32_t soltanix_assembly_slot_count(Assembly* a) { return a ? (uint32_t)a->in.pos.size() : 0; }
-FFI uint32_t soltanix_assembly_rule_count(Assembly* a) { return a ? (uint32_t)a->rules.size() : 0; }
+FFI uint32_t soltanix_assembly_rule_count(Assembly* a) { return a ? (uint32_t)a->rule_recs.size() : 0; }
 FFI uint32_t soltanix_assembly_indifferent_rule_count(Assembly* a) { return a ? (uint32_t)a->indifferent.size() : 0; }
 
 // The solver's modules: each expanded module's name (zero-terminated) with its part index and count.
@@ -524,8 +529,8 @@ FFI SoltanixResult soltanix_assembly_indifferent_rules_all(Assembly* a, FfiRule*
     return a ? rules_out(a->indifferent_recs, out, count) : null_fail("assembly");
 }
 
-// Realizable: the rule names faces of known modules that meet in some pair of allowed variants,
-// and at least one such pair is allowed by the built rule table.
+// Realizable: some allowed orientations bring the two faces into opposition, and the two variants
+// may sit in neighbouring slots across that face.
 FFI SoltanixResult soltanix_assembly_rule_realizable(Assembly* a, const uint8_t* sm, size_t sl, uint8_t sf, int32_t so,
                                                      const uint8_t* tm, size_t tl, uint8_t tf, int32_t to, uint8_t* out) {
     clear_error();
@@ -533,7 +538,13 @@ FFI SoltanixResult soltanix_assembly_rule_realizable(Assembly* a, const uint8_t*
     RuleRec r; r.src = str(sm, sl); r.sf = sf; r.so = so; r.tgt = str(tm, tl); r.tf = tf; r.to = to;
     *out = 0;
     for (auto& x : expand_rule(*a, r))
-        if (bit(a->allowed[key(x.a, x.fa)], x.b)) { *out = 1; break; }
+        for (size_t s = 0; s < a->domain.size() && !*out; s++) {
+            int n = a->neighbor[s][x.fa];
+            if (n < 0) continue;
+            auto& d = a->domain[s];
+            auto& dn = a->domain[n];
+            if (std::find(d.begin(), d.end(), x.a) != d.end() && std::find(dn.begin(), dn.end(), x.b) != dn.end()) *out = 1;
+        }
     return Ok;
 }
 
@@ -548,18 +559,18 @@ FFI SoltanixResult soltanix_assembly_clean_up(Assembly* a, uint32_t* contradicti
     std::vector<std::vector<uint64_t>> dom(S, std::vector<uint64_t>(a->words, 0));
     for (size_t s = 0; s < S; s++) for (int e : a->domain[s]) set_bit(dom[s], e);
     *contradictions = propagate_domains(*a, dom);
+    *removed_modules = *removed_rules = 0;
+    if (*contradictions) return Ok;  // reported, and the assembly is left as it is
     // Modules that remain possible in no slot are removed, with every rule that names them.
     std::vector<char> alive(E, 0);
     for (auto& d : dom) for (size_t e = 0; e < E; e++) if (bit(d, (int)e)) alive[e] = 1;
     size_t rules_before = a->rules.size() + a->indifferent.size();
     uint32_t gone = 0;
     for (size_t e = 0; e < E; e++) if (!alive[e]) { a->removed.push_back(a->ex[e].name); gone++; }
-    if (*contradictions == 0 || gone < E) {
-        std::vector<std::vector<std::string>> names(S);
-        for (size_t s = 0; s < S; s++)
-            for (size_t e = 0; e < E; e++) if (bit(dom[s], (int)e)) names[s].push_back(a->ex[e].name);
-        a->slot_override = names; a->has_override = true;
-    }
+    std::vector<std::vector<std::string>> names(S);
+    for (size_t s = 0; s < S; s++)
+        for (size_t e = 0; e < E; e++) if (bit(dom[s], (int)e)) names[s].push_back(a->ex[e].name);
+    a->slot_override = names; a->has_override = true;
     SoltanixResult r = rebuild(*a);
     if (r != Ok) return r;
     *removed_modules = gone;
@@ -589,7 +600,7 @@ static std::string analytics(const Assembly* a, const Inputs& in) {
     std::set<std::string> connectors, unknown_rule, unknown_conn, unknown_pair, unknown_term;
     for (auto& c : in.assignments) connectors.insert(c.conn);
     std::string out = "{\"module_count\":" + std::to_string(in.modules.size()) + ",\"slot_count\":" + std::to_string(in.pos.size());
-    if (a) out += ",\"expanded_module_count\":" + std::to_string(a->ex.size()) + ",\"rule_count\":" + std::to_string(a->rules.size()) +
+    if (a) out += ",\"expanded_module_count\":" + std::to_string(a->ex.size()) + ",\"rule_count\":" + std::to_string(a->rule_recs.size()) +
                   ",\"indifferent_rule_count\":" + std::to_string(a->indifferent.size());
     out += ",\"connector_count\":" + std::to_string(in.assignments.size()) + ",\"connector_pair_count\":" + std::to_string(in.pairs.size()) +
            ",\"terminator_count\":" + std::to_string(in.terminators.size()) + ",\"dangling_references\":{";

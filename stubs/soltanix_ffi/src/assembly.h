@@ -48,7 +48,8 @@ struct Assembly : Object {
     std::vector<std::array<int, 6>> neighbor;    // per slot and face, neighbouring slot or -1
     std::vector<std::string> problems;
     bool valid = true;
-    // Rule records for the readers (names live here so FfiRule views stay valid).
+    // Rule records for the readers (names live here so FfiRule views stay valid): every rule
+    // (explicit, then indifferent) and the indifferent ones.
     std::vector<RuleRec> rule_recs, indifferent_recs;
 };
 

@@ -78,20 +78,25 @@ FFI SoltanixResult soltanix_audit_build(uint32_t module_count, const uint32_t* s
         if (!in_rules[m]) a->not_in_rules.push_back(m);
         if (in_rules[m] && !other_partner[m]) a->self_loop_only.push_back(m);
     }
-    std::map<uint32_t, std::vector<uint32_t>> comps;
-    for (uint32_t m = 0; m < M; m++) comps[find(m)].push_back(m);
-    for (auto& kv : comps) a->components.push_back(kv.second);
+    std::map<uint32_t, size_t> component_of;  // components in the order of their first module
+    for (uint32_t m = 0; m < M; m++) {
+        auto it = component_of.find(find(m));
+        if (it == component_of.end()) { component_of[find(m)] = a->components.size(); a->components.push_back({m}); }
+        else a->components[it->second].push_back(m);
+    }
 
-    // Face statistics: a face is effectively indifferent when it pairs with the opposite face of
-    // every module, singly constrained with one partner; its disallowed fraction is the share of
-    // modules it may not meet across that face.
+    // Face statistics, over the faces that can meet a neighbour (axes along which the grid is more
+    // than one cell deep; a dimension of 0 means unknown): a face is effectively indifferent when
+    // it pairs with the opposite face of every module, singly constrained with one partner; its
+    // disallowed fraction is the share of modules it may not meet across that face.
     bool all = M > 0;
     for (uint32_t m = 0; m < M; m++)
         for (uint8_t f = 0; f < 6; f++) {
             auto& p = partners[m * 6 + f];
             FaceRef ref{m, f};
             if (uses[m * 6 + f]) { a->use_faces.push_back(ref); a->use_counts.push_back(uses[m * 6 + f]); }
-            else a->faces_not_in_rules.push_back(ref);
+            if (grid_dims && grid_dims[f % 3] == 1) continue;
+            if (!uses[m * 6 + f]) a->faces_not_in_rules.push_back(ref);
             uint32_t across = 0;
             for (auto& q : p) if (q.second == (f + 3) % 6) across++;
             if (across == M && M > 0) a->effectively_indifferent.push_back(ref); else all = false;

@@ -27,7 +27,7 @@ static bool has_reserved_module_char(const std::string& s) { return s.find('#') 
 static bool connector_name_bad(const std::string& s) {
     if (s.empty()) return true;
     for (unsigned char c : s)
-        if (c < 0x20 || c == '#' || c == ':' || c == ',' || c == ';' || c == '|' || c == '"' || c == '\\') return true;
+        if (c < 0x20 || c == '#' || c == '@' || c == ':' || c == ',' || c == ';' || c == '|' || c == '"' || c == '\\') return true;
     return false;
 }
 
@@ -152,7 +152,6 @@ FFI SoltanixResult soltanix_module_set_footprint(Module* m, const int32_t* cells
         for (size_t j = 0; j < i; j++)
             if (cells[3 * i] == cells[3 * j] && cells[3 * i + 1] == cells[3 * j + 1] && cells[3 * i + 2] == cells[3 * j + 2])
                 return fail(ErrInvalidInput, "footprint cell " + std::to_string(i) + " repeats cell " + std::to_string(j));
-    if (!cells_connected(cells, count)) return fail(ErrInvalidInput, "footprint cells of module '" + m->name + "' are not face-connected");
     m->footprint.assign(cells, cells + 3 * count);
     return Ok;
 }
@@ -274,15 +273,8 @@ RuleRec get_rule(Reader& r) {
 static SoltanixResult rule_check(const RuleRec& x) {
     if (x.src.empty() || x.tgt.empty()) return fail(ErrInvalidInput, "rule module name is empty");
     if (x.sf >= 6 || x.tf >= 6) return fail(ErrInvalidInput, "rule face index is out of range 0..5");
-    if (x.so < 0 || x.to < 0) return fail(ErrInvalidInput, "rule cell ordinal is negative");
+    if (x.so < -1 || x.to < -1) return fail(ErrInvalidInput, "rule cell ordinal is below -1 (-1 names the face of every cell)");
     return Ok;
-}
-
-static RuleRec rule_from(const FfiRule* v) {
-    RuleRec x;
-    x.src = str(v->source_module_ptr, v->source_module_len); x.sf = v->source_face; x.so = v->source_cell_ordinal;
-    x.tgt = str(v->target_module_ptr, v->target_module_len); x.tf = v->target_face; x.to = v->target_cell_ordinal;
-    return x;
 }
 
 FFI SoltanixResult soltanix_rule_new(const uint8_t* sm, size_t sl, uint8_t sf, int32_t so, const uint8_t* tm, size_t tl, uint8_t tf, int32_t to, RuleObj** out) {
@@ -322,20 +314,6 @@ FFI SoltanixResult soltanix_rule_target_module_copy(RuleObj* r, uint8_t* b, size
 FFI uint8_t soltanix_rule_target_face_index(RuleObj* r) { return r ? r->r.tf : 0; }
 FFI int32_t soltanix_rule_target_cell_ordinal(RuleObj* r) { return r ? r->r.to : 0; }
 
-// FNV-1a over the rule with its two ends in a fixed order, so a rule and its reverse hash alike.
-FFI SoltanixResult soltanix_rule_canonical_hash(const FfiRule* v, uint64_t* out) {
-    clear_error();
-    if (!v || !out) return null_fail("rule hash");
-    RuleRec x = rule_from(v);
-    std::string a = x.src + '\0' + char('0' + x.sf) + std::to_string(x.so);
-    std::string b = x.tgt + '\0' + char('0' + x.tf) + std::to_string(x.to);
-    std::string key = a < b ? a + '\1' + b : b + '\1' + a;
-    uint64_t h = 1469598103934665603ull;
-    for (unsigned char c : key) { h ^= c; h *= 1099511628211ull; }
-    *out = h;
-    return Ok;
-}
-
 // ---------------------------------------------------------------- rule set
 
 FFI SoltanixResult soltanix_rule_set_new(RuleSet** out) {
@@ -352,15 +330,6 @@ FFI SoltanixResult soltanix_rule_set_get(RuleSet* s, uint32_t i, FfiRule* out) {
     if (!s || !out) return null_fail("rule set");
     if (i >= s->rules.size()) return fail(ErrOutOfBounds, "rule index " + std::to_string(i) + " of " + std::to_string(s->rules.size()));
     rule_view(s->rules[i], out);
-    return Ok;
-}
-
-FFI SoltanixResult soltanix_rule_set_insert(RuleSet* s, const FfiRule* v) {
-    clear_error();
-    if (!s || !v) return null_fail("rule set");
-    RuleRec x = rule_from(v);
-    if (rule_check(x) != Ok) return ErrInvalidInput;
-    s->insert(x);
     return Ok;
 }
 
@@ -419,7 +388,7 @@ FFI SoltanixResult soltanix_rule_set_from_named_connector_pairs(const ConnectorA
     if (!out || (!a && an) || (!p && pn)) return null_fail("connector rules");
     auto as = read_assignments(a, an);
     for (auto& x : as)
-        if (x.face >= 6 || x.ord < 0 || x.module.empty()) return fail(ErrInvalidInput, "connector assignment of '" + x.conn + "' has an invalid module, face or cell ordinal");
+        if (x.face >= 6 || x.ord < -1 || x.module.empty()) return fail(ErrInvalidInput, "connector assignment of '" + x.conn + "' has an invalid module, face or cell ordinal");
     auto* s = new RuleSet();
     s->rules = connector_rules(as, read_pairs(p, pn));
     *out = s;

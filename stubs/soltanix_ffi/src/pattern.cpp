@@ -136,8 +136,9 @@ static std::vector<SlotEntry> slot_entries(const Json& arr) {
 
 // Every placement of the pattern in the envelope under the 24 orientations and integer offsets
 // where each pattern slot lands on an envelope slot of the same (turned) dimensions and module
-// names. Each occurrence is the list of envelope indices in pattern order; repeats are dropped;
-// sorted by offset x, y, z, then orientation.
+// names. Each occurrence is the list of envelope indices in pattern order; a placement covering
+// the same envelope slots as an earlier one (in orientation, then anchor order) is dropped; sorted
+// by offset x, y, z, then orientation.
 FFI size_t soltanix_grid_find_pattern(const uint8_t* env_json, size_t env_len, const uint8_t* pat_json, size_t pat_len, double eps,
                                       uint8_t* out, size_t out_len) {
     clear_error();
@@ -169,7 +170,10 @@ FFI size_t soltanix_grid_find_pattern(const uint8_t* env_json, size_t env_len, c
                     if (!ok) break;
                     slots.push_back(it->second);
                 }
-                if (slots.size() == pat.size() && seen.insert(slots).second) hits.push_back({t, o, slots});
+                if (slots.size() != pat.size()) continue;
+                std::vector<size_t> key = slots;  // one occurrence per set of envelope slots
+                std::sort(key.begin(), key.end());
+                if (seen.insert(key).second) hits.push_back({t, o, slots});
             }
         }
     std::sort(hits.begin(), hits.end(), [](const Hit& a, const Hit& b) { return a.offset != b.offset ? a.offset < b.offset : a.orientation < b.orientation; });

@@ -8,6 +8,8 @@
 #include <cmath>
 #include <map>
 #include <memory>
+#include <set>
+#include <tuple>
 
 using geo::json_string;
 
@@ -52,7 +54,27 @@ struct Session : Object {
     bool growth = false;
     std::vector<uint8_t> gstatus;
     std::map<std::string, uint32_t> caps, used;
+    std::set<std::tuple<int, int, int, int, int>> started;  // placed instances: module, rotation, anchor cell
 };
+
+// The instance a placement of expanded module e at slot s belongs to: its module, orientation and
+// the grid cell of its first part.
+static std::tuple<int, int, int, int, int> instance(const Session& x, int s, int e) {
+    const Expanded& m = x.a->ex[e];
+    const Module& mod = x.a->in.modules[m.module];
+    int d[3] = {mod.footprint[0] - m.cell[0], mod.footprint[1] - m.cell[1], mod.footprint[2] - m.cell[2]}, r[3];
+    cube::rotate_cell(m.rotation, d, r);
+    const auto& p = x.a->in.pos[s];
+    return std::make_tuple(m.module, m.rotation, p[0] + r[0], p[1] + r[1], p[2] + r[2]);
+}
+
+// Supply bookkeeping: a cap on an authored name counts its instances, a cap on an expanded name
+// counts that variant's placements.
+static void count_placement(Session& x, int s, int e) {
+    const Expanded& m = x.a->ex[e];
+    if (x.started.insert(instance(x, s, e)).second) x.used[m.authored]++;
+    if (m.name != m.authored) x.used[m.name]++;
+}
 
 // Narrows the domains until every module in a slot has a partner beyond each face (or may face
 // the exterior, for faces with no neighbouring slot or an empty one). `gone` marks slots that
@@ -163,9 +185,7 @@ static Session* create(Assembly* a, uint64_t lo, uint64_t hi, bool growth) {
         for (size_t s = 0; s < S; s++)
             if (x->gstatus[s] == Undetermined && popcount(x->dom[s]) == 1) {
                 x->gstatus[s] = Placed;
-                const Expanded& e = x->a->ex[first(x->dom[s])];
-                if (e.part == 0) x->used[e.authored]++;
-                x->used[e.name]++;
+                count_placement(*x, (int)s, first(x->dom[s]));
             }
     update_status(*x);
     return x;
@@ -225,6 +245,13 @@ static void collapse(Session& x, int s, int e) {
     track(x);
 }
 
+// Slots of higher priority go first; among equals, the lower entropy.
+static bool better(const Session& x, int s, double h, int best, double best_h) {
+    if (best < 0) return true;
+    int p = x.a->in.priority[s], q = x.a->in.priority[best];
+    return p != q ? p > q : h < best_h;
+}
+
 // One observation: the undetermined slot of lowest entropy takes one module.
 static void observe(Session& x) {
     int best = -1;
@@ -232,7 +259,7 @@ static void observe(Session& x) {
     for (size_t s = 0; s < x.dom.size(); s++) {
         if (popcount(x.dom[s]) < 2) continue;
         double h = entropy(x, (int)s, x.dom[s]);
-        if (best < 0 || h < best_h) { best = (int)s; best_h = h; }
+        if (better(x, (int)s, h, best, best_h)) { best = (int)s; best_h = h; }
     }
     if (best < 0) return;
     collapse(x, best, pick(x, best, x.dom[best]));
@@ -329,9 +356,11 @@ FFI size_t soltanix_session_placed_instances_json(Session* h, uint8_t* buf, size
 
 // ---------------------------------------------------------------- growth
 
-static bool under_cap(const Session& x, int e) {
+static bool under_cap(const Session& x, int s, int e) {
     const Expanded& m = x.a->ex[e];
     for (const std::string* n : {&m.authored, &m.name}) {
+        if (n == &m.authored && x.started.count(instance(x, s, e))) continue;  // completes a counted instance
+        if (n == &m.name && m.name == m.authored) continue;
         auto c = x.caps.find(*n);
         if (c == x.caps.end()) continue;
         auto u = x.used.find(*n);
@@ -343,7 +372,7 @@ static bool under_cap(const Session& x, int e) {
 static Bits candidates(const Session& x, int s) {
     Bits b = x.dom[s];
     for (size_t e = 0; e < x.a->ex.size(); e++)
-        if (bit(b, (int)e) && !under_cap(x, (int)e)) b[e >> 6] &= ~(1ull << (e & 63));
+        if (bit(b, (int)e) && !under_cap(x, s, (int)e)) b[e >> 6] &= ~(1ull << (e & 63));
     return b;
 }
 
@@ -361,9 +390,7 @@ static std::vector<uint32_t> frontier(const Session& x) {
 
 static void place(Session& x, int s, int e) {
     x.gstatus[s] = Placed;
-    const Expanded& m = x.a->ex[e];
-    if (m.part == 0) x.used[m.authored]++;
-    x.used[m.name]++;
+    count_placement(x, s, e);
     collapse(x, s, e);
 }
 
@@ -376,7 +403,7 @@ static int choose(Session& x, const std::vector<uint32_t>& slots, int& module) {
         Bits c = candidates(x, (int)s);
         if (popcount(c) == 0) continue;
         double h = entropy(x, (int)s, c);
-        if (best < 0 || h < best_h) { best = (int)s; best_h = h; best_c = c; }
+        if (better(x, (int)s, h, best, best_h)) { best = (int)s; best_h = h; best_c = c; }
     }
     if (best >= 0) module = pick(x, best, best_c);
     return best;

@@ -19,7 +19,8 @@ FFI SoltanixResult soltanix_module_face_terminator_new(const uint8_t* module, si
     if (!out || (!module && module_len)) return fail(ErrNullPointer, "terminator: null pointer");
     if (module_len == 0) return fail(ErrInvalidInput, "terminator: module name is empty");
     if (check_face(face) != Ok) return ErrInvalidInput;
-    if (cell_ordinal < 0) return fail(ErrInvalidInput, "terminator: cell ordinal " + std::to_string(cell_ordinal) + " is negative");
+    // -1 names the face on every cell of the module.
+    if (cell_ordinal < -1) return fail(ErrInvalidInput, "terminator: cell ordinal " + std::to_string(cell_ordinal) + " is below -1");
     auto* t = new Terminator();
     t->module = str(module, module_len);
     t->face = face;
