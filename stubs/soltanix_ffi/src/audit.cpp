@@ -88,7 +88,8 @@ FFI SoltanixResult soltanix_audit_build(uint32_t module_count, const uint32_t* s
     // Face statistics, over the faces that can meet a neighbour (axes along which the grid is more
     // than one cell deep; a dimension of 0 means unknown): a face is effectively indifferent when
     // it pairs with the opposite face of every module, singly constrained with one partner; its
-    // disallowed fraction is the share of modules it may not meet across that face.
+    // disallowed fraction is the share of modules it may not meet across that face. A module
+    // allowed in a slot with such a face in no rule is a potential over-constraint.
     bool all = M > 0;
     for (uint32_t m = 0; m < M; m++)
         for (uint8_t f = 0; f < 6; f++) {
@@ -96,7 +97,7 @@ FFI SoltanixResult soltanix_audit_build(uint32_t module_count, const uint32_t* s
             FaceRef ref{m, f};
             if (uses[m * 6 + f]) { a->use_faces.push_back(ref); a->use_counts.push_back(uses[m * 6 + f]); }
             if (grid_dims && grid_dims[f % 3] == 1) continue;
-            if (!uses[m * 6 + f]) a->faces_not_in_rules.push_back(ref);
+            if (!uses[m * 6 + f]) { a->faces_not_in_rules.push_back(ref); if (in_slots[m]) a->over_constraint = true; }
             uint32_t across = 0;
             for (auto& q : p) if (q.second == (f + 3) % 6) across++;
             if (across == M && M > 0) a->effectively_indifferent.push_back(ref); else all = false;
@@ -112,7 +113,6 @@ FFI SoltanixResult soltanix_audit_build(uint32_t module_count, const uint32_t* s
     double lhs = std::exp(1.0) * a->worst_fraction * (a->dependency_bound + 1);
     a->guaranteed = lhs <= 1.0;
     a->margin = 1.0 - lhs;
-    a->over_constraint = a->lll_valid && !a->guaranteed && a->worst_fraction > 0.5;
 
     // Slots.
     at = 0;

@@ -66,17 +66,17 @@ static SoltanixResult build_fingerprint(const MeshBvh& m, double ox, double oy, 
     const int count[3] = {(int)nu, (int)nv, (int)f->nd};
     auto local = [&](const V3& p) { V3 d = p - o; return V3(dot(d, U), dot(d, V), dot(d, N)); };
     auto centre = [&](int i, int j, int d) { return V3(start[0] + (i + 0.5) * step[0], start[1] + (j + 0.5) * step[1], start[2] + (d + 0.5) * step[2]); };
-    // Voxels are shrunk by a hair so that a surface lying exactly on a voxel boundary does not
-    // mark the voxels on both sides of it.
-    const V3 half(step[0] * (0.5 - 1e-9), step[1] * (0.5 - 1e-9), step[2] * (0.5 - 1e-9));
+    // Voxels are grown by a hair so that a surface lying exactly on a voxel boundary (a cap flush
+    // with the face, a wall on a grid line) marks the voxels on both sides of it, not neither.
+    const V3 half(step[0] * (0.5 + 1e-9), step[1] * (0.5 + 1e-9), step[2] * (0.5 + 1e-9));
     for (const auto& t : m.mesh.t) {
         V3 a = local(m.mesh.v[t[0]]), b = local(m.mesh.v[t[1]]), c = local(m.mesh.v[t[2]]);
         int lo[3], hi[3];
         bool outside = false;
         for (int k = 0; k < 3 && !outside; k++) {
             double mn = std::min({a[k], b[k], c[k]}), mx = std::max({a[k], b[k], c[k]});
-            lo[k] = std::max(0, (int)std::floor((mn - start[k]) / step[k]));
-            hi[k] = std::min(count[k] - 1, (int)std::floor((mx - start[k]) / step[k]));
+            lo[k] = std::max(0, (int)std::floor((mn - start[k]) / step[k] - 1e-9));
+            hi[k] = std::min(count[k] - 1, (int)std::floor((mx - start[k]) / step[k] + 1e-9));
             outside = lo[k] > hi[k];
         }
         if (outside) continue;

@@ -167,7 +167,7 @@ static Cell cell_of(const V3& p) { return {(int)std::floor(p.x + 0.5), (int)std:
 // Surface cells: the unit cells a triangle meets, each cell shrunk by eps so that a triangle only
 // grazing a cell boundary does not mark the neighbour; a triangle lying within eps of a grid plane
 // marks the cells behind it (against its normal). Fill cells: cells whose centre is inside a
-// closed mesh.
+// closed mesh; a mesh that encloses no volume gives its surface cells instead.
 FFI SoltanixResult soltanix_mesh_voxelize_cells_build(const double* verts, size_t nv, const uint32_t* faces, size_t nf,
                                                       uint32_t surface, uint32_t fill, double eps, SurfaceCells** out,
                                                       uint32_t* out_encloses_volume, uint32_t* out_eps_capped, uint32_t* out_shortfall) {
@@ -181,7 +181,7 @@ FFI SoltanixResult soltanix_mesh_voxelize_cells_build(const double* verts, size_
     double e = std::max(1e-9, std::min(eps, kMaxEps));
     bool closed = m.closed();
     auto* s = new SurfaceCells();
-    if (surface) {
+    if (surface || (fill && !closed)) {
         V3 h(0.5 - e, 0.5 - e, 0.5 - e);
         for (const auto& tri : m.t) {
             V3 a = m.v[tri[0]], b = m.v[tri[1]], c = m.v[tri[2]];
