@@ -1,7 +1,7 @@
 /*
- * Escapes text for use inside a JSON string literal. Only the characters JSON requires are
- * escaped: the quote, the backslash and the control characters below 0x20. The surrounding quotes
- * are left to the caller.
+ * Escapes text for use inside a JSON string literal, as LicenseState.JsonEscape does: the quote,
+ * the backslash and the control characters below 0x20. The surrounding quotes are left to the
+ * caller.
  */
 using System.Text;
 
@@ -15,21 +15,9 @@ namespace Mivora
         /// </summary>
         internal static void AppendEscaped(StringBuilder sb, string s)
         {
-            foreach (char c in s)
-            {
-                switch (c)
-                {
-                    case '"':  sb.Append("\\\""); break;
-                    case '\\': sb.Append("\\\\"); break;
-                    case '\n': sb.Append("\\n");  break;
-                    case '\r': sb.Append("\\r");  break;
-                    case '\t': sb.Append("\\t");  break;
-                    default:
-                        if (c < 0x20) sb.Append("\\u").Append(((int)c).ToString("x4"));
-                        else sb.Append(c);
-                        break;
-                }
-            }
+            // LicenseState.JsonEscape escapes the same way and adds the quotes, which are left out.
+            string quoted = LicenseState.JsonEscape(s);
+            sb.Append(quoted, 1, quoted.Length - 2);
         }
     }
 }

@@ -37,7 +37,7 @@ namespace Mivora
 
         // JSON string escaping. Avoids pulling in System.Web / DataContractJsonSerializer
         // for what is ultimately a one-shot string-keyed payload.
-        private static string JsonEscape(string s)
+        internal static string JsonEscape(string s)
         {
             var sb = new StringBuilder(s.Length + 4);
             sb.Append('"');
