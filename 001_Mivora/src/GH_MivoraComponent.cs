@@ -83,8 +83,8 @@ namespace Mivora
 
         /// <summary>
         /// Shows the EULA. Accepting an agreement not yet accepted stores it and follows up as the
-        /// startup dialog does (analytics, a fresh licence validation), then recomputes this
-        /// component so that the gate is asked again.
+        /// startup dialog does (analytics, a fresh licence validation), then solves the whole
+        /// document again, since every component asks the gate.
         /// </summary>
         private void OnLicenseAgreementClick(object sender, EventArgs e)
         {
@@ -95,16 +95,16 @@ namespace Mivora
             Analytics.Track(new AnalyticsEvent { Event = "eula_accepted" });
             Analytics.Track(new AnalyticsEvent { Event = "session_start" });
             LicenseState.ValidateInBackground();
-            ExpireSolution(true);
+            OnPingDocument()?.NewSolution(true);
         }
 
         /// <summary>
-        /// Shows the registration dialog; a verified registration recomputes this component.
+        /// Shows the registration dialog; a verified registration solves the whole document again.
         /// </summary>
         private void OnLogInClick(object sender, EventArgs e)
         {
             RegistrationDialog reg = new RegistrationDialog();
-            if (reg.ShowModal()) ExpireSolution(true);
+            if (reg.ShowModal()) OnPingDocument()?.NewSolution(true);
         }
     }
 }

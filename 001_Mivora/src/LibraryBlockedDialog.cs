@@ -30,9 +30,8 @@ namespace Mivora
             // Any OS that is not Windows gets the macOS branch below, because there is no separate
             // check for other systems.
             bool isWindows = RuntimeInformation.IsOSPlatform(OSPlatform.Windows);
-            // The version string is used as the bare file stem, so a version of "lib_1" gives
-            // "lib_1.dll" on Windows and "lib_1.dylib" on any other OS.
-            string currentLibName = libraryVersion + (isWindows ? ".dll" : ".dylib");
+            // The caller hands over the full file name (SoltanixNative.LibraryFileName).
+            string currentLibName = libraryVersion;
             // The empty fallback makes the later Path.Combine calls return bare file names, which
             // then resolve against the process's working directory.
             string componentDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? "";

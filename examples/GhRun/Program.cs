@@ -5,7 +5,8 @@
 //
 //   mono GhRun.exe definition.json
 //
-// Definition: { "dialogs": { "<dialog title>": "<button to click>" },
+// Definition: { "dialogs": { "<dialog title>": "<button to click>", or a list of buttons for the
+//                            dialogs of that title in the order they open },
 //               "components": [ { "id": "a", "component": "<name or nickname>",
 //                                 "inputs": { "<input name or nickname>": <value, list of values, or
 //                                             { "from": "<id>", "output": "<output name or nickname>" }, or a
@@ -142,25 +143,29 @@ internal static class Program
         var app = new Eto.Forms.Application(Eto.Platforms.Gtk);
         var answered = new HashSet<string>();
         var clicked = new HashSet<Gtk.Dialog>();
+        var turns = new Dictionary<string, int>();
+        string Button(string title) => answers[title] is object[] list
+            ? (string)list[Math.Min(turns.TryGetValue(title, out int turn) ? turn : 0, list.Length - 1)] : (string)answers[title];
         var timer = new Eto.Forms.UITimer { Interval = 0.2 };
         timer.Elapsed += (s, e) =>
         {
             foreach (var dialog in app.Windows.Where(w => w.Visible && answers.ContainsKey(w.Title ?? "")).ToList())
             {
                 var button = ((Eto.Forms.Container)dialog).Children.OfType<Eto.Forms.Button>()
-                    .FirstOrDefault(b => b.Text == (string)answers[dialog.Title]);
+                    .FirstOrDefault(b => b.Text == Button(dialog.Title));
                 if (button == null) continue;
                 Console.WriteLine($"Dialog '{dialog.Title}': {button.Text}");
                 answered.Add(dialog.Title);
+                turns[dialog.Title] = turns.TryGetValue(dialog.Title, out int turn) ? turn + 1 : 1;
                 button.PerformClick();
             }
             // Eto's file dialogs are no Eto windows but Gtk's own: their buttons ("_Save") are Gtk's.
             // Gtk's file chooser lets a click pass while it is still busy, so it is clicked until it closes.
             foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().Where(w => w.Visible && answers.ContainsKey(w.Title ?? "")).ToList())
             {
-                var button = dialog.ActionArea.Children.OfType<Gtk.Button>().FirstOrDefault(b => b.Label?.Replace("_", "") == (string)answers[dialog.Title]);
+                var button = dialog.ActionArea.Children.OfType<Gtk.Button>().FirstOrDefault(b => b.Label?.Replace("_", "") == Button(dialog.Title));
                 if (button == null) continue;
-                if (clicked.Add(dialog)) Console.WriteLine($"Dialog '{dialog.Title}': {answers[dialog.Title]}");
+                if (clicked.Add(dialog)) Console.WriteLine($"Dialog '{dialog.Title}': {Button(dialog.Title)}");
                 answered.Add(dialog.Title);
                 button.Click();
             }

@@ -109,12 +109,11 @@ namespace Rhino.DocObjects
 
     public class InstanceObject : RhinoObject
     {
-        internal InstanceObject(Guid id, InstanceDefinition definition, Transform xform, ObjectAttributes attributes) : base(id, null, attributes)
+        internal InstanceObject(Guid id, InstanceDefinition definition, ObjectAttributes attributes) : base(id, null, attributes)
         {
-            InstanceDefinition = definition; InstanceXform = xform;
+            InstanceDefinition = definition;
         }
         public InstanceDefinition InstanceDefinition { get; }
-        public Transform InstanceXform { get; }
     }
 }
 
@@ -152,7 +151,7 @@ namespace Rhino.DocObjects.Tables
         {
             var defs = Document.InstanceDefinitions;
             if (instanceDefinitionIndex < 0 || instanceDefinitionIndex >= defs.Count) return Guid.Empty;
-            var obj = new InstanceObject(Guid.NewGuid(), defs[instanceDefinitionIndex], instanceXform, attributes?.Duplicate());
+            var obj = new InstanceObject(Guid.NewGuid(), defs[instanceDefinitionIndex], attributes?.Duplicate());
             m_items.Add(obj);
             return obj.Id;
         }

@@ -283,5 +283,17 @@ namespace Mivora.Tests
             Assert.Contains("Menu: WFC Solver > Export Project…\nDialog 'Export Soltanix Project': Save", output);
             Assert.True(new FileInfo(Path.Combine(folder, "soltanix-project.json")).Length > 0);
         }
+
+        [Fact]
+        public void AcceptingTheEulaFromAComponentsMenuSolvesTheWholeDocument()
+        {
+            // Declined at the start, accepted from the last component's menu: the ones upstream solve too.
+            string output = RunGhRun("{ 'component': 'Deconstruct Assembly', 'inputs': { 'Assembly': " + Wire("asm", "Assembly") + " }, 'menu': 'License Agreement' }",
+                ", 'Soltanix 3 - License Agreement': ['Decline', 'I Accept']", out _);
+            Assert.Contains("Dialog 'Soltanix 3 - License Agreement': Decline", output);
+            Assert.Contains("Menu: Deconstruct Assembly > License Agreement\nDialog 'Soltanix 3 - License Agreement': I Accept", output);
+            Assert.DoesNotContain("[Error]", output);
+            Assert.Contains("Assembly (1 modules, 1 slots", Of(output, "Construct Assembly"));
+        }
     }
 }

@@ -87,8 +87,7 @@ public sealed class SoltanixAssembly : IDisposable
     /// The solver's rebuild form of BuildFull: the rules it is given are already complete, so
     /// connectors and terminator requirements are not used. includeSymmetryRules asks the engine to
     /// add the rotated variants of each rule and indifferentIsSymmetric to add the indifference rules.
-    /// When given, the trace receives the rule count of the built assembly and the text sinks
-    /// one line per rule of their kind.
+    /// The trace and the text sinks are not filled.
     /// </summary>
     public static SoltanixAssembly BuildFull(
         Module[] moduleWrappers,
@@ -108,24 +107,12 @@ public sealed class SoltanixAssembly : IDisposable
         StringBuilder sourceRulesText,
         StringBuilder indifferentRulesText,
         StringBuilder symmetryRulesText,
-        StringBuilder checkRulesText)
-    {
-        var assembly = BuildFull(
+        StringBuilder checkRulesText) =>
+        BuildFull(
             moduleWrappers, slots, frame, xSizes, ySizes, zSizes,
             explicitRules, disallowRules, exclusiveRules, terminatorWrappers,
             includeSymmetryRules, indifferentIsSymmetric, requireTerminators: false,
             null, null, null, null);
-        incrementalRuleCountTrace?.Add(assembly.RuleCount());
-        foreach (var rule in sourceRulesText == null ? new RuleData[0] : assembly.RulesAll())
-        {
-            sourceRulesText.AppendLine($"{rule.SourceModule}:{rule.SourceFace} -> {rule.TargetModule}:{rule.TargetFace}");
-        }
-        foreach (var rule in indifferentRulesText == null ? new RuleData[0] : assembly.IndifferentRulesAll())
-        {
-            indifferentRulesText.AppendLine($"{rule.SourceModule}:{rule.SourceFace} -> {rule.TargetModule}:{rule.TargetFace}");
-        }
-        return assembly;
-    }
 
     /// <summary>Every expanded module: its variant name, authored name, rotation index,
     /// rotation matrix and face permutation.</summary>

@@ -36,8 +36,6 @@ namespace GH_IO.Serialization
 
         public string Name { get; }
         public int Index { get; }
-        public int ItemCount => _items.Count;
-        public int ChunkCount => _chunks.Count;
 
         private static bool Same(string a, int ai, string b, int bi) =>
             ai == bi && string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
@@ -93,7 +91,6 @@ namespace GH_IO.Serialization
         public void SetByteArray(string itemName, byte[] itemValue) => Set(itemName, -1, Kind.ByteArray, (byte[])itemValue?.Clone());
         public void SetByteArray(string itemName, int itemIndex, byte[] itemValue) => Set(itemName, itemIndex, Kind.ByteArray, (byte[])itemValue?.Clone());
         public void SetGuid(string itemName, Guid itemValue) => Set(itemName, -1, Kind.Guid, itemValue);
-        public void SetGuid(string itemName, int itemIndex, Guid itemValue) => Set(itemName, itemIndex, Kind.Guid, itemValue);
 
         public bool GetBoolean(string itemName) => (bool)Get(itemName, -1, Kind.Boolean);
         public bool GetBoolean(string itemName, int itemIndex) => (bool)Get(itemName, itemIndex, Kind.Boolean);
@@ -106,7 +103,6 @@ namespace GH_IO.Serialization
         public byte[] GetByteArray(string itemName) => (byte[])((byte[])Get(itemName, -1, Kind.ByteArray))?.Clone();
         public byte[] GetByteArray(string itemName, int itemIndex) => (byte[])((byte[])Get(itemName, itemIndex, Kind.ByteArray))?.Clone();
         public Guid GetGuid(string itemName) => (Guid)Get(itemName, -1, Kind.Guid);
-        public Guid GetGuid(string itemName, int itemIndex) => (Guid)Get(itemName, itemIndex, Kind.Guid);
 
         // ---------- binary form (used by GH_Archive) ----------
         internal void WriteTo(BinaryWriter w)

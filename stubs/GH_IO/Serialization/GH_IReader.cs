@@ -13,8 +13,6 @@ namespace GH_IO.Serialization
     {
         string Name { get; }
         int Index { get; }
-        int ItemCount { get; }
-        int ChunkCount { get; }
 
         bool ItemExists(string itemName);
         bool ItemExists(string itemName, int itemIndex);
@@ -33,6 +31,5 @@ namespace GH_IO.Serialization
         byte[] GetByteArray(string itemName);
         byte[] GetByteArray(string itemName, int itemIndex);
         Guid GetGuid(string itemName);
-        Guid GetGuid(string itemName, int itemIndex);
     }
 }

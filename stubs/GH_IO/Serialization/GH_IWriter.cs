@@ -24,6 +24,5 @@ namespace GH_IO.Serialization
         void SetByteArray(string itemName, byte[] itemValue);
         void SetByteArray(string itemName, int itemIndex, byte[] itemValue);
         void SetGuid(string itemName, Guid itemValue);
-        void SetGuid(string itemName, int itemIndex, Guid itemValue);
     }
 }

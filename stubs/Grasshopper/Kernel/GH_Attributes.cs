@@ -8,7 +8,6 @@ namespace Grasshopper.Kernel
 {
     public interface IGH_Attributes
     {
-        IGH_DocumentObject DocObject { get; }
         bool Selected { get; set; }
         RectangleF Bounds { get; set; }
         PointF Pivot { get; set; }
@@ -19,7 +18,6 @@ namespace Grasshopper.Kernel
         protected GH_Attributes(T owner) { Owner = owner; }
 
         public T Owner { get; }
-        public IGH_DocumentObject DocObject => Owner;
         public bool Selected { get; set; }
         public virtual RectangleF Bounds { get; set; }
         public virtual PointF Pivot { get; set; }

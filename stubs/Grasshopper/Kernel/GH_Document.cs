@@ -135,12 +135,5 @@ namespace Grasshopper.Kernel
         {
             if (document != null && !_documents.Contains(document)) _documents.Add(document);
         }
-
-        /// <summary>Removes <paramref name="document"/> and raises DocumentRemoved, as closing it does.</summary>
-        public void RemoveDocument(GH_Document document)
-        {
-            if (!_documents.Remove(document)) return;
-            DocumentRemoved?.Invoke(this, document);
-        }
     }
 }

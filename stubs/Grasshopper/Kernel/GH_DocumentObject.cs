@@ -175,10 +175,6 @@ namespace Grasshopper.Kernel
 
         public void ClearRuntimeMessages() => _messages.Clear();
 
-        /// <summary>The highest level that holds a message (Blank when there is none).</summary>
-        public GH_RuntimeMessageLevel RuntimeMessageLevel =>
-            _messages.Where(m => m.Value.Count > 0).Select(m => m.Key).DefaultIfEmpty(GH_RuntimeMessageLevel.Blank).Max();
-
         /// <summary>Clears this object's data and messages and expires the objects downstream; with recompute, solves the document again.</summary>
         public override void ExpireSolution(bool recompute)
         {

@@ -42,4 +42,4 @@ FREE(bytes) FREE(module) FREE(rule_set) FREE(slots) FREE(assembly_inputs) FREE(a
 FREE(growth_frontier) FREE(inspect) FREE(pattern_result) FREE(cell_grid) FREE(sparse_cell_grid)
 FREE(surface_cells) FREE(rule) FREE(module_face_terminator) FREE(connector) FREE(grid_build)
 FREE(cell_layout) FREE(mesh_bvh) FREE(face_fingerprint) FREE(detect_connectors_result)
-FREE(connector_suggestions) FREE(expanded_modules) FREE(audit)
+FREE(expanded_modules) FREE(audit)
