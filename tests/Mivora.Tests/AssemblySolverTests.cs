@@ -78,6 +78,17 @@ namespace Mivora.Tests
         }
 
         [Fact]
+        public void CellOrdinalsOfAMultiCellModuleCountItsExposedCellsPerDirection()
+        {
+            // A bar of two cells along X: "bar:+X0" is the +X face of cell 1, the only cell
+            // exposed that way, and it meets "bar:-X0", the -X face of cell 0.
+            string output = Run("{ 'id': 'bar', 'component': 'Construct Module', 'inputs': { 'Module Name': 'bar', 'Cells': " + Wire("pair", "Cells") + " } }," +
+                "{ 'id': 'bars', 'component': 'Construct Assembly', 'inputs': { 'Modules': " + Wire("bar", "Module") + ", 'Slots': " + Wire("slots", "Slot") +
+                ", 'Allowed Rules': 'bar:+X0 -> bar:-X0', 'Indifference': false } },");
+            Assert.Contains("[Remark] Assembly: 2 modules, 3 slots, 1 rules.", Of(output, "Construct Assembly", 1));
+        }
+
+        [Fact]
         public void RequiredTerminatorsLetOnlyTerminatedFacesMeetTheBoundary()
         {
             // a may go left of a or b; a's -X and b's +X are terminated (and all Y and Z faces):

@@ -24,9 +24,25 @@ static std::string variant_name(const std::string& base, int rotation, int part)
     return s;
 }
 
-// The expanded faces a rule end names: every variant of the authored module's cell (its face
-// turned by the variant's orientation; ordinal -1 names that face on every cell where it is not
-// internal), or one expanded module by its own name.
+// The cell a cell ordinal names on face f of a module, as the plug-in numbers its face names: the
+// ordinal-th of the cells whose face f is exposed (no cell of the module beyond it), read by z,
+// then y, then x; -1 when there is no such cell.
+static int ordinal_cell(const Module& m, int f, int ordinal) {
+    std::vector<std::pair<std::array<int32_t, 3>, int>> cells;
+    for (int p = 0; p < m.cells(); p++) cells.push_back({{m.footprint[3 * p + 2], m.footprint[3 * p + 1], m.footprint[3 * p]}, p});
+    std::sort(cells.begin(), cells.end());
+    int u[3]; cube::face_unit(f, u);
+    for (auto& c : cells) {
+        bool exposed = true;
+        for (auto& d : cells) exposed &= d.first != std::array<int32_t, 3>{c.first[0] + u[2], c.first[1] + u[1], c.first[2] + u[0]};
+        if (exposed && ordinal-- == 0) return c.second;
+    }
+    return -1;
+}
+
+// The expanded faces a rule end names: every variant of the authored module's cell (the cell its
+// ordinal names, see ordinal_cell; its face turned by the variant's orientation; ordinal -1 names
+// that face on every cell where it is not internal), or one expanded module by its own name.
 static std::vector<std::pair<int, int>> ends(const Assembly& a, const std::string& module, int face, int ordinal) {
     std::vector<std::pair<int, int>> out;
     bool authored = false;
@@ -34,7 +50,8 @@ static std::vector<std::pair<int, int>> ends(const Assembly& a, const std::strin
         if (a.ex[e].authored == module) {
             authored = true;
             int engine = cube::rotate_face(a.ex[e].rotation, face);
-            if (a.ex[e].part == ordinal || (ordinal < 0 && (a.internal.empty() || a.internal[e * 6 + engine] < 0))) out.push_back({(int)e, engine});
+            if (ordinal < 0 ? a.internal.empty() || a.internal[e * 6 + engine] < 0 : a.ex[e].part == ordinal_cell(a.in.modules[a.ex[e].module], face, ordinal))
+                out.push_back({(int)e, engine});
         }
     if (!authored) {
         auto it = a.index.find(module);
@@ -139,8 +156,8 @@ SoltanixResult rebuild(Assembly& A) {
 
     // Indifference pairs opposing faces whose authored face no rule, connector or terminator uses.
     if (in.indifference) {
-        std::set<std::string> used;
-        auto use = [&](const std::string& m, int f, int o) { used.insert(m + '\0' + std::to_string(o) + ':' + std::to_string(f)); };
+        std::set<uint64_t> used;
+        auto use = [&](const std::string& m, int f, int o) { for (auto& end : ends(A, m, f, o)) used.insert(key(end.first, end.second)); };
         for (auto* list : {&allowed, &disallow, &exclusive})
             for (auto& r : *list) { use(r.src, r.sf, r.so); use(r.tgt, r.tf, r.to); }
         for (auto& c : in.assignments) use(c.module, c.face, c.ord);
@@ -149,10 +166,7 @@ SoltanixResult rebuild(Assembly& A) {
         for (int e = 0; e < E; e++)
             for (int f = 0; f < 6; f++) {
                 int engine = cube::rotate_face(A.ex[e].rotation, f);
-                if (A.internal[key(e, engine)] >= 0) continue;
-                const Expanded& x = A.ex[e];
-                if (!used.count(x.authored + '\0' + std::to_string(x.part) + ':' + std::to_string(f)) &&
-                    !used.count(x.authored + '\0' + std::to_string(-1) + ':' + std::to_string(f))) open[engine].push_back(e);
+                if (A.internal[key(e, engine)] < 0 && !used.count(key(e, engine))) open[engine].push_back(e);
             }
         for (int f = 0; f < 3; f++)
             for (int a : open[f])

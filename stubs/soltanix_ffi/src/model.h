@@ -40,7 +40,7 @@ struct Module : Object {
     int cells() const { return (int)footprint.size() / 3; }
 };
 
-// One face-to-face adjacency: source module face (of the cell with that ordinal) meets target's.
+// One face-to-face adjacency: source module face (of the cell its ordinal names) meets target's.
 struct RuleRec {
     std::string src; uint8_t sf = 0; int32_t so = 0;
     std::string tgt; uint8_t tf = 0; int32_t to = 0;
