@@ -120,6 +120,20 @@ namespace Mivora.Tests
         }
 
         [Fact]
+        public void GroupFacesByVoxelsGroupsTheSameBarFarFromTheOrigin()
+        {
+            // The bar's walls lie on voxel grid lines; far from the origin the host's single-precision
+            // vertices miss them by a float rounding.
+            string Bar(string name, string centre, string min, string max) =>
+                @"{ ""id"": """ + name + @"g"", ""component"": ""Homogeneous Grid"", ""inputs"": { ""P"": { ""plane"": { ""origin"": [" + centre + @", 0], ""x"": [1, 0, 0], ""y"": [0, 1, 0] } } } }," +
+                @"{ ""id"": """ + name + @""", ""component"": ""Construct Module"", ""inputs"": { ""MN"": """ + name + @""", ""B"": { ""from"": """ + name + @"g"", ""output"": ""Cells"" }, " +
+                @"""G"": { ""box"": { ""min"": [" + min + @", -0.125], ""max"": [" + max + @", 0.125] } } } },";
+            string output = Run(Bar("a", "0, 0", "-0.5, -0.125", "0.5, 0.125") + Bar("b", "1000.7, 3.3", "1000.2, 3.175", "1001.2, 3.425") +
+                Json("Group Faces by Voxels", @"""M"": [{ ""from"": ""a"", ""output"": ""M"" }, { ""from"": ""b"", ""output"": ""M"" }]"));
+            Assert.Equal(new[] { "{0} (4)", "a:+X", "a:-X", "b:+X", "b:-X" }, Output(output, "Group Faces by Voxels", "Face Groups"));
+        }
+
+        [Fact]
         public void DetectRulesFromVoxelsPairsOppositeFacesWhoseVoxelsMeet()
         {
             string output = Run(Bars + Json("Detect Rules from Voxels", @"""M"": " + Modules));

@@ -66,17 +66,21 @@ static SoltanixResult build_fingerprint(const MeshBvh& m, double ox, double oy, 
     const int count[3] = {(int)nu, (int)nv, (int)f->nd};
     auto local = [&](const V3& p) { V3 d = p - o; return V3(dot(d, U), dot(d, V), dot(d, N)); };
     auto centre = [&](int i, int j, int d) { return V3(start[0] + (i + 0.5) * step[0], start[1] + (j + 0.5) * step[1], start[2] + (d + 0.5) * step[2]); };
-    // Voxels are grown by a hair so that a surface lying exactly on a voxel boundary (a cap flush
-    // with the face, a wall on a grid line) marks the voxels on both sides of it, not neither.
-    const V3 half(step[0] * (0.5 + 1e-9), step[1] * (0.5 + 1e-9), step[2] * (0.5 + 1e-9));
+    // Voxels are grown by a hair so that a surface lying on a voxel boundary (a cap flush with the
+    // face, a wall on a grid line) marks the voxels on both sides of it, not neither. The host hands
+    // vertices over in single precision, so the hair covers four float epsilons (1.2e-7) of the
+    // largest coordinate as well as the rounding of the steps.
+    const double hair = 4 * 1.2e-7 * std::max({std::fabs(m.mesh.lo.x), std::fabs(m.mesh.lo.y), std::fabs(m.mesh.lo.z),
+                                               std::fabs(m.mesh.hi.x), std::fabs(m.mesh.hi.y), std::fabs(m.mesh.hi.z)});
+    const V3 half(step[0] * (0.5 + 1e-9) + hair, step[1] * (0.5 + 1e-9) + hair, step[2] * (0.5 + 1e-9) + hair);
     for (const auto& t : m.mesh.t) {
         V3 a = local(m.mesh.v[t[0]]), b = local(m.mesh.v[t[1]]), c = local(m.mesh.v[t[2]]);
         int lo[3], hi[3];
         bool outside = false;
         for (int k = 0; k < 3 && !outside; k++) {
             double mn = std::min({a[k], b[k], c[k]}), mx = std::max({a[k], b[k], c[k]});
-            lo[k] = std::max(0, (int)std::floor((mn - start[k]) / step[k] - 1e-9));
-            hi[k] = std::min(count[k] - 1, (int)std::floor((mx - start[k]) / step[k] + 1e-9));
+            lo[k] = std::max(0, (int)std::floor((mn - hair - start[k]) / step[k] - 1e-9));
+            hi[k] = std::min(count[k] - 1, (int)std::floor((mx + hair - start[k]) / step[k] + 1e-9));
             outside = lo[k] > hi[k];
         }
         if (outside) continue;
