@@ -283,5 +283,19 @@ namespace Mivora.Tests
             Assert.Contains("Menu: WFC Solver > Export Project…\nDialog 'Export Soltanix Project': Save", output);
             Assert.True(new FileInfo(Path.Combine(folder, "soltanix-project.json")).Length > 0);
         }
+
+        [Fact]
+        public void TheExportedProjectIsJsonWithTheModulesMeshAsInlineObj()
+        {
+            // The project of the assembly wired into the solver, with module g's triangle as OBJ lines.
+            RunGhRun("{ 'id': 'g', 'component': 'Construct Module', 'inputs': { 'Module Name': 'g', 'Cells': " + Wire("cell", "Cells") +
+                ", 'Geometry': { 'mesh': { 'vertices': [[0, 0, 0], [0.5, 0, 0], [0.5, 0.5, 0]], 'faces': [[0, 1, 2]] } } } }," +
+                "{ 'id': 'gasm', 'component': 'Construct Assembly', 'inputs': { 'Modules': " + Wire("g", "Module") + ", 'Slots': " + Wire("s", "Slot") + " } }," +
+                "{ 'component': 'WFC Solver', 'inputs': { 'Assembly': " + Wire("gasm", "Assembly") + " }, 'menu': 'Export Project…' }",
+                ", 'Export Soltanix Project': 'Save'", out string folder);
+            string json = File.ReadAllText(Path.Combine(folder, "soltanix-project.json"));
+            Assert.StartsWith("{\"modules\":[{\"name\":\"g\",", json);
+            Assert.Contains("\"geometry\":\"v 0 0 0\\nv 0.5 0 0\\nv 0.5 0.5 0\\nf 1 2 3\\n\"", json);
+        }
     }
 }

@@ -1,16 +1,19 @@
 // Stand-in for the missing native engine soltanix_ffi (not the real engine): assembly build (module
 // expansion into orientation and cell variants, connector / explicit / disallowed / exclusive /
-// indifferent rules, terminators, slot domains), collected inputs, serialization, the readers,
-// rule realizability, clean up, build problems and analytics JSON.
+// indifferent rules, terminators, slot domains), collected inputs, serialization (the project as
+// JSON with each module's mesh as inline OBJ text), the readers, rule realizability, clean up, build
+// problems and analytics JSON.
 #include "assembly.h"
 #include "json.h"
 #include <algorithm>
 #include <set>
+#include <sstream>
 
+using geo::Json;
+using geo::JsonReader;
 using geo::json_string;
 
 static const char kAssemblyTag[4] = {'S', 'X', 'A', '1'};
-static const char kProjectTag[4] = {'S', 'X', 'P', '1'};
 
 static SoltanixResult null_fail(const char* what) { return fail(ErrNullPointer, std::string(what) + ": null pointer"); }
 
@@ -375,20 +378,135 @@ FFI SoltanixResult soltanix_assembly_build_from_inputs(Inputs* in, Assembly** ou
     return finish(a, out);
 }
 
+// ---------------------------------------------------------------- the project
+
+// The project is the collected inputs as JSON, each module's mesh as inline OBJ text.
+static std::string num(double d) { char b[32]; snprintf(b, sizeof b, "%.17g", d); return b; }
+
+template <class T, class F> static std::string list(const std::vector<T>& v, F f) {
+    std::string o = "[";
+    for (size_t i = 0; i < v.size(); i++) o += (i ? "," : "") + f(v[i]);
+    return o + "]";
+}
+
+static std::string rule_json(const RuleRec& r) {
+    return "{\"source_module\":" + json_string(r.src) + ",\"source_face\":" + num(r.sf) + ",\"source_cell_ordinal\":" + num(r.so) +
+           ",\"target_module\":" + json_string(r.tgt) + ",\"target_face\":" + num(r.tf) + ",\"target_cell_ordinal\":" + num(r.to) + "}";
+}
+
+static const std::pair<const char*, std::vector<RuleRec> Inputs::*> kRuleLists[3] = {
+    {"allowed_rules", &Inputs::explicit_rules}, {"disallow_rules", &Inputs::disallow_rules}, {"exclusive_rules", &Inputs::exclusive_rules}};
+static const std::pair<const char*, std::vector<ConnPair> Inputs::*> kPairLists[3] = {
+    {"connector_pairs", &Inputs::pairs}, {"disallow_connector_pairs", &Inputs::disallow_pairs}, {"exclusive_connector_pairs", &Inputs::exclusive_pairs}};
+static const char* const kSizeKeys[3] = {"x_sizes", "y_sizes", "z_sizes"};
+
+static std::string project_json(const Inputs& in) {
+    std::string j = "{\"modules\":" + list(in.modules, [](const Module& m) {
+        std::string obj;
+        for (size_t i = 0; i + 2 < m.vertices.size(); i += 3) obj += "v " + num(m.vertices[i]) + " " + num(m.vertices[i + 1]) + " " + num(m.vertices[i + 2]) + "\n";
+        for (size_t i = 0; i + 2 < m.faces.size(); i += 3) obj += "f " + num(m.faces[i] + 1.0) + " " + num(m.faces[i + 1] + 1.0) + " " + num(m.faces[i + 2] + 1.0) + "\n";
+        return "{\"name\":" + json_string(m.name) + ",\"orientation_mask\":" + num(m.mask) + ",\"rotational_freedom\":" + num(m.freedom) +
+               ",\"footprint\":" + list(m.footprint, num) + ",\"cell_sizes\":" + list(m.boxes, num) + ",\"geometry\":" + json_string(obj) +
+               ",\"materials\":" + list(m.colors, num) + ",\"face_materials\":" + list(m.face_materials, num) + "}";
+    }) + ",\"slots\":[";
+    for (size_t s = 0; s < in.pos.size(); s++)
+        j += std::string(s ? "," : "") + "{\"cell\":" + list(std::vector<int32_t>(in.pos[s].begin(), in.pos[s].end()), num) + ",\"priority\":" + num(in.priority[s]) +
+             ",\"modules\":" + list(in.names[s], json_string) + ",\"weights\":" + list(in.weights[s], num) + "}";
+    j += "],\"frame\":" + list(in.frame, num);
+    for (int a = 0; a < 3; a++) j += ",\"" + std::string(kSizeKeys[a]) + "\":" + list(in.sizes[a], num);
+    for (auto& k : kRuleLists) j += ",\"" + std::string(k.first) + "\":" + list(in.*k.second, rule_json);
+    j += ",\"module_face_terminators\":" + list(in.terminators, [](const TermRec& t) {
+        return "{\"module\":" + json_string(t.module) + ",\"face\":" + num(t.face) + ",\"cell_ordinal\":" + num(t.ord) + "}";
+    });
+    j += std::string(",\"enable_rotation\":") + (in.rotation ? "true" : "false") + ",\"indifference\":" + (in.indifference ? "true" : "false") +
+         ",\"require_terminators\":" + (in.require_terminators ? "true" : "false");
+    j += ",\"connector_assignments\":" + list(in.assignments, [](const ConnAssign& c) {
+        return "{\"module\":" + json_string(c.module) + ",\"face\":" + num(c.face) + ",\"cell_ordinal\":" + num(c.ord) +
+               ",\"connector\":" + json_string(c.conn) + ",\"rotation\":" + num(c.rot) + "}";
+    });
+    for (auto& k : kPairLists)
+        j += ",\"" + std::string(k.first) + "\":" + list(in.*k.second, [](const ConnPair& p) {
+            std::string r = "[";
+            for (int q = 0; q < 4; q++) r += std::string(q ? "," : "") + (p.compat[q] ? "true" : "false");
+            return "{\"source\":" + json_string(p.src) + ",\"target\":" + json_string(p.tgt) + ",\"compatible_rotations\":" + r + "]}";
+        });
+    return j + "}";
+}
+
+template <class T> static std::vector<T> numbers(const Json& j) {
+    std::vector<T> v;
+    for (auto& x : j.items) v.push_back((T)x.number());
+    return v;
+}
+
+static bool project_inputs(const Json& j, Inputs& in) {
+    if (j.kind != Json::Object) return false;
+    for (auto& x : j["modules"].items) {
+        Module m;
+        m.name = x["name"].str; m.mask = (uint32_t)x["orientation_mask"].number(); m.freedom = (uint32_t)x["rotational_freedom"].number();
+        m.footprint = numbers<int32_t>(x["footprint"]); m.boxes = numbers<double>(x["cell_sizes"]);
+        std::istringstream obj(x["geometry"].str);
+        for (std::string l; std::getline(obj, l);) {
+            double p[3]; uint32_t f[3];
+            if (std::sscanf(l.c_str(), "v %lf %lf %lf", &p[0], &p[1], &p[2]) == 3) m.vertices.insert(m.vertices.end(), p, p + 3);
+            else if (std::sscanf(l.c_str(), "f %u %u %u", &f[0], &f[1], &f[2]) == 3) m.faces.insert(m.faces.end(), {f[0] - 1, f[1] - 1, f[2] - 1});
+        }
+        m.colors = numbers<float>(x["materials"]); m.face_materials = numbers<uint32_t>(x["face_materials"]);
+        if (m.footprint.empty() || m.footprint.size() % 3) return false;
+        in.modules.push_back(m);
+    }
+    for (auto& x : j["slots"].items) {
+        auto c = numbers<int32_t>(x["cell"]);
+        if (c.size() != 3) return false;
+        in.pos.push_back({c[0], c[1], c[2]});
+        in.priority.push_back(x["priority"].integer());
+        in.names.emplace_back();
+        for (auto& n : x["modules"].items) in.names.back().push_back(n.str);
+        in.weights.push_back(numbers<float>(x["weights"]));
+    }
+    in.frame = numbers<double>(j["frame"]);
+    for (int a = 0; a < 3; a++) in.sizes[a] = numbers<double>(j[kSizeKeys[a]]);
+    for (auto& k : kRuleLists)
+        for (auto& x : j[k.first].items) {
+            RuleRec r;
+            r.src = x["source_module"].str; r.sf = (uint8_t)x["source_face"].integer(); r.so = x["source_cell_ordinal"].integer();
+            r.tgt = x["target_module"].str; r.tf = (uint8_t)x["target_face"].integer(); r.to = x["target_cell_ordinal"].integer();
+            (in.*k.second).push_back(r);
+        }
+    for (auto& x : j["module_face_terminators"].items) {
+        TermRec t; t.module = x["module"].str; t.face = (uint8_t)x["face"].integer(); t.ord = x["cell_ordinal"].integer();
+        in.terminators.push_back(t);
+    }
+    in.rotation = j["enable_rotation"].b; in.indifference = j["indifference"].b; in.require_terminators = j["require_terminators"].b;
+    for (auto& x : j["connector_assignments"].items) {
+        ConnAssign c; c.module = x["module"].str; c.face = (uint8_t)x["face"].integer(); c.ord = x["cell_ordinal"].integer();
+        c.conn = x["connector"].str; c.rot = x["rotation"].integer();
+        in.assignments.push_back(c);
+    }
+    for (auto& k : kPairLists)
+        for (auto& x : j[k.first].items) {
+            ConnPair p; p.src = x["source"].str; p.tgt = x["target"].str;
+            for (int q = 0; q < 4; q++) p.compat[q] = x["compatible_rotations"][q].b;
+            (in.*k.second).push_back(p);
+        }
+    return true;
+}
+
 FFI Bytes* soltanix_project_serialize_bytes(Inputs* in) {
     clear_error();
     if (!in) { null_fail("assembly inputs"); return nullptr; }
-    Writer w(kProjectTag);
-    put_inputs(w, *in);
-    return w.bytes();
+    std::string j = project_json(*in);
+    auto* b = new Bytes();
+    b->data.assign(j.begin(), j.end());
+    return b;
 }
 
 FFI SoltanixResult soltanix_project_deserialize(const uint8_t* buf, size_t len, Inputs** out) {
     clear_error();
     if (!out) return null_fail("project");
-    Reader r(buf, len, kProjectTag);
+    Json j;
     auto* in = new Inputs();
-    if (!get_inputs(r, *in) || !r.done()) { delete in; return fail(ErrDeserializeFailed, "project: bytes are not a serialized project"); }
+    if (!JsonReader::parse(buf, len, j) || !project_inputs(j, *in)) { delete in; return fail(ErrDeserializeFailed, "project: bytes are not a project's JSON"); }
     *out = in;
     return Ok;
 }

@@ -48,7 +48,7 @@ inline size_t copy_out(const std::string& s, uint8_t* buf, size_t cap) {
 // The stand-in's own serialization format: a four-byte tag, then little-endian fields.
 struct Writer {
     std::vector<uint8_t> out;
-    explicit Writer(const char tag[4]) { out.insert(out.end(), tag, tag + 4); }
+    explicit Writer(const char tag[4]) : out(tag, tag + 4) {}
     template <class T> void put(T v) { const uint8_t* p = (const uint8_t*)&v; out.insert(out.end(), p, p + sizeof(T)); }
     void put_str(const std::string& s) { put<uint32_t>((uint32_t)s.size()); out.insert(out.end(), s.begin(), s.end()); }
     Bytes* bytes() { auto* b = new Bytes(); b->data = std::move(out); return b; }
