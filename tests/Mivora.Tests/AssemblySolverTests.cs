@@ -10,7 +10,7 @@ using Xunit;
 namespace Mivora.Tests
 {
     // The assembly, solver, materialize and slot-result components as GhRun runs them. These tests
-    // make 6 solver runs in the free tier's window that the whole test run shares; the test that
+    // make 7 solver runs in the free tier's window that the whole test run shares; the test that
     // uses the limit up does so in a GhRun process of its own, with a HOME of its own.
     public class AssemblySolverTests
     {
@@ -168,6 +168,16 @@ namespace Mivora.Tests
             var slots = Of(output, "Dissolve Assembly").Split('\n').Where(l => l.Contains("Slot allows")).Select(l => l.Contains("2 Modules")).ToArray();
             Assert.Equal(new[] { true, true, false, false }, slots);
             Assert.Contains("[Error] Supply Names and Supply Caps must have the same length.", Of(output, "Growth Solver", 1));
+        }
+
+        [Fact]
+        public void GrowthSolverPlacesACappedModuleAtMostItsCapAndSettlesTheRestEmpty()
+        {
+            // The rules alternate a and b along the row: b in the middle calls for a at both ends,
+            // and with a capped at 1 the second end settles empty.
+            string output = Run(Solver("g", "'Supply Names': 'a', 'Supply Caps': 1, 'Run': true", "Growth Solver") + Dissolve("d", "g", "Assembly"));
+            Assert.Equal("b a", Placed(Of(output, "Dissolve Assembly")));
+            Assert.EndsWith("Empty:\n    {0} (1)\n      1", Of(output, "Growth Solver"));
         }
 
         [Fact]

@@ -359,21 +359,29 @@ FFI size_t soltanix_session_placed_instances_json(Session* h, uint8_t* buf, size
 static bool under_cap(const Session& x, int s, int e) {
     const Expanded& m = x.a->ex[e];
     for (const std::string* n : {&m.authored, &m.name}) {
-        if (n == &m.authored && x.started.count(instance(x, s, e))) continue;  // completes a counted instance
         if (n == &m.name && m.name == m.authored) continue;
         auto c = x.caps.find(*n);
         if (c == x.caps.end()) continue;
+        if (n == &m.authored && x.started.count(instance(x, s, e))) continue;  // completes a counted instance
         auto u = x.used.find(*n);
         if ((u == x.used.end() ? 0 : u->second) >= c->second) return false;
     }
     return true;
 }
 
-static Bits candidates(const Session& x, int s) {
-    Bits b = x.dom[s];
-    for (size_t e = 0; e < x.a->ex.size(); e++)
-        if (bit(b, (int)e) && !under_cap(x, s, (int)e)) b[e >> 6] &= ~(1ull << (e & 63));
-    return b;
+// Once a cap is reached, the variants that would start another instance leave every open slot
+// and the loss propagates; slots left with no module settle empty.
+static void cap(Session& x) {
+    std::vector<int> queue;
+    for (size_t s = 0; s < x.dom.size(); s++) {
+        Bits d = x.dom[s];
+        for (size_t e = 0; e < x.a->ex.size(); e++)
+            if (x.gstatus[s] == Undetermined && bit(d, (int)e) && !under_cap(x, (int)s, (int)e)) d[e >> 6] &= ~(1ull << (e & 63));
+        if (d != x.dom[s] && popcount(d) > 0) queue.push_back((int)s);  // the propagation finds the emptied ones
+        x.dom[s] = d;
+    }
+    settle(x, queue);
+    track(x);
 }
 
 static std::vector<uint32_t> frontier(const Session& x) {
@@ -392,20 +400,18 @@ static void place(Session& x, int s, int e) {
     x.gstatus[s] = Placed;
     count_placement(x, s, e);
     collapse(x, s, e);
+    cap(x);
 }
 
-// Picks the lowest-entropy slot among `slots` that still has a module within supply.
+// Picks the lowest-entropy slot among `slots`.
 static int choose(Session& x, const std::vector<uint32_t>& slots, int& module) {
     int best = -1;
     double best_h = 0;
-    Bits best_c;
     for (uint32_t s : slots) {
-        Bits c = candidates(x, (int)s);
-        if (popcount(c) == 0) continue;
-        double h = entropy(x, (int)s, c);
-        if (better(x, (int)s, h, best, best_h)) { best = (int)s; best_h = h; best_c = c; }
+        double h = entropy(x, (int)s, x.dom[s]);
+        if (better(x, (int)s, h, best, best_h)) { best = (int)s; best_h = h; }
     }
-    if (best >= 0) module = pick(x, best, best_c);
+    if (best >= 0) module = pick(x, best, x.dom[best]);
     return best;
 }
 
@@ -422,7 +428,6 @@ FFI SoltanixResult soltanix_session_grow_steps_auto(Session* h, uint32_t max_ste
         if (undetermined.empty()) { status = Determined; break; }
         auto f = frontier(*x);
         int module = -1, s = choose(*x, f, module);
-        if (s < 0 && !f.empty()) { status = OutOfBudget; break; }  // the supply blocks every frontier slot
         if (s < 0) {
             bool any_placed = false;
             for (auto g : x->gstatus) any_placed |= g == Placed;
@@ -450,6 +455,7 @@ FFI SoltanixResult soltanix_session_growth_set_supply(Session* h, const uint8_t*
     if (!h || !out || (count && (!names || !lens || !caps))) return null_fail("growth supply");
     auto* x = new Session(*h);
     for (size_t i = 0; i < count; i++) x->caps[str(names[i], lens[i])] = caps[i];
+    cap(*x);
     *out = x;
     return Ok;
 }
