@@ -106,6 +106,18 @@ namespace Mivora.Tests
         }
 
         [Fact]
+        public void SampleGeometryTellsTheOpenPiecesOfACutBarApartByTheirSurface()
+        {
+            // The bar's two ends (mirror images, each closed at one side) and its middle piece twice.
+            string output = Host.Run(@"{ ""components"": [
+                { ""id"": ""g"", ""component"": ""Homogeneous Grid"", ""inputs"": { ""X Count"": 4 } },
+                { ""component"": ""Sample Geometry"", ""inputs"": { ""Sampling Cells"": { ""from"": ""g"", ""output"": ""Cells"" },
+                    ""Geometry"": [{ ""box"": { ""min"": [-0.5, -0.25, -0.25], ""max"": [3.5, 0.25, 0.25] } }] } } ] }");
+            Assert.Contains("Module Count:\n    {0} (3)\n      1\n      2\n      1\n", output);
+            Assert.Contains("Box to Module Index:\n    {0} (4)\n      0\n      1\n      1\n      2\n", output);
+        }
+
+        [Fact]
         public void CellsThatDoNotFormAGridAreReportedByTheirGridStatus()
         {
             // Two grids of one cell each, flattened into one list: overlapping, and equally centred but not equally wide.

@@ -1,7 +1,8 @@
 // Stand-in for the missing native engine soltanix_ffi (not the real engine): voxel grids. A dense
-// cell grid from a mesh (each voxel centre tested against the mesh), sparse grids (set, union,
-// infill), cells of meshes, point clouds and polylines on the unit grid, the rotation survivors of
-// a module's voxels and the duplicate cull over voxel grids.
+// cell grid from a mesh (each voxel centre tested against a closed mesh, the voxels an open mesh's
+// triangles meet), sparse grids (set, union, infill), cells of meshes, point clouds and polylines
+// on the unit grid, the rotation survivors of a module's voxels and the duplicate cull over voxel
+// grids.
 #include <set>
 #include "ffi.h"
 #include "geom.h"
@@ -21,8 +22,37 @@ struct SurfaceCells : Object { std::set<Cell> cells; };
 
 static const char* kNull = "null pointer";
 
+// Unit cells of the slot grid are centred on integer points: cell (i, j, k) spans i +- 0.5 etc.
+static Cell cell_of(const V3& p) { return {(int)std::floor(p.x + 0.5), (int)std::floor(p.y + 0.5), (int)std::floor(p.z + 0.5)}; }
+
+// The unit cells the triangles meet, each cell shrunk by e so that a triangle only grazing a cell
+// boundary does not mark the neighbour; a triangle lying within e of a grid plane marks the cells
+// behind it (against its normal).
+static std::set<Cell> touched_cells(const TriMesh& m, double e) {
+    std::set<Cell> cells;
+    V3 h(0.5 - e, 0.5 - e, 0.5 - e);
+    for (const auto& tri : m.t) {
+        V3 a = m.v[tri[0]], b = m.v[tri[1]], c = m.v[tri[2]];
+        for (int pass = 0; pass < 2; pass++) {
+            bool any = false;
+            Cell lo = cell_of(V3(std::min({a.x, b.x, c.x}), std::min({a.y, b.y, c.y}), std::min({a.z, b.z, c.z})));
+            Cell hi = cell_of(V3(std::max({a.x, b.x, c.x}), std::max({a.y, b.y, c.y}), std::max({a.z, b.z, c.z})));
+            for (int x = lo[0]; x <= hi[0]; x++)
+                for (int y = lo[1]; y <= hi[1]; y++)
+                    for (int z = lo[2]; z <= hi[2]; z++)
+                        if (tri_box_overlap(a, b, c, V3(x, y, z), h)) { cells.insert({x, y, z}); any = true; }
+            if (any) break;
+            V3 n = unit(cross(b - a, c - a));  // nudge the triangle behind itself and retry once
+            a = a - n * (3 * e); b = b - n * (3 * e); c = c - n * (3 * e);
+        }
+    }
+    return cells;
+}
+
 // ---- dense grid ----
 
+// A closed mesh occupies the voxels whose centre lies inside it; an open mesh, which bounds
+// nothing, the voxels its triangles meet.
 FFI SoltanixResult soltanix_voxelize_mesh(const double* verts, size_t nv, const uint32_t* faces, size_t nf,
                                           uint32_t dx, uint32_t dy, uint32_t dz, double sx, double sy, double sz,
                                           double ox, double oy, double oz, CellGrid** out) {
@@ -34,10 +64,16 @@ FFI SoltanixResult soltanix_voxelize_mesh(const double* verts, size_t nv, const 
     if (!m.load(verts, nv, faces, nf)) return fail(ErrInvalidInput, "voxelize_mesh: a triangle index is out of range");
     auto* g = new CellGrid();
     g->dims[0] = dx; g->dims[1] = dy; g->dims[2] = dz;
-    for (uint32_t z = 0; z < dz; z++)
-        for (uint32_t y = 0; y < dy; y++)
-            for (uint32_t x = 0; x < dx; x++)
-                if (m.inside(V3(ox + (x + 0.5) * sx, oy + (y + 0.5) * sy, oz + (z + 0.5) * sz))) g->on.insert({x, y, z});
+    if (m.closed()) {
+        for (uint32_t z = 0; z < dz; z++)
+            for (uint32_t y = 0; y < dy; y++)
+                for (uint32_t x = 0; x < dx; x++)
+                    if (m.inside(V3(ox + (x + 0.5) * sx, oy + (y + 0.5) * sy, oz + (z + 0.5) * sz))) g->on.insert({x, y, z});
+    } else {
+        for (auto& p : m.v) p = V3((p.x - ox) / sx - 0.5, (p.y - oy) / sy - 0.5, (p.z - oz) / sz - 0.5);  // voxel units, centres on integers
+        for (const auto& c : touched_cells(m, 1e-6))
+            if (c[0] >= 0 && c[1] >= 0 && c[2] >= 0 && c[0] < (int)dx && c[1] < (int)dy && c[2] < (int)dz) g->on.insert({(uint32_t)c[0], (uint32_t)c[1], (uint32_t)c[2]});
+    }
     *out = g;
     return Ok;
 }
@@ -161,13 +197,8 @@ FFI SoltanixResult soltanix_surface_cells_get_all(SurfaceCells* s, int32_t* out,
     return write_cells(s->cells, out, len, written, "surface_cells_get_all");
 }
 
-// Unit cells of the slot grid are centred on integer points: cell (i, j, k) spans i +- 0.5 etc.
-static Cell cell_of(const V3& p) { return {(int)std::floor(p.x + 0.5), (int)std::floor(p.y + 0.5), (int)std::floor(p.z + 0.5)}; }
-
-// Surface cells: the unit cells a triangle meets, each cell shrunk by eps so that a triangle only
-// grazing a cell boundary does not mark the neighbour; a triangle lying within eps of a grid plane
-// marks the cells behind it (against its normal). Fill cells: cells whose centre is inside a
-// closed mesh; a mesh that encloses no volume gives its surface cells instead.
+// Surface cells: the unit cells a triangle meets (see touched_cells). Fill cells: cells whose centre
+// is inside a closed mesh; a mesh that encloses no volume gives its surface cells instead.
 FFI SoltanixResult soltanix_mesh_voxelize_cells_build(const double* verts, size_t nv, const uint32_t* faces, size_t nf,
                                                       uint32_t surface, uint32_t fill, double eps, SurfaceCells** out,
                                                       uint32_t* out_encloses_volume, uint32_t* out_eps_capped, uint32_t* out_shortfall) {
@@ -181,24 +212,7 @@ FFI SoltanixResult soltanix_mesh_voxelize_cells_build(const double* verts, size_
     double e = std::max(1e-9, std::min(eps, kMaxEps));
     bool closed = m.closed();
     auto* s = new SurfaceCells();
-    if (surface || (fill && !closed)) {
-        V3 h(0.5 - e, 0.5 - e, 0.5 - e);
-        for (const auto& tri : m.t) {
-            V3 a = m.v[tri[0]], b = m.v[tri[1]], c = m.v[tri[2]];
-            for (int pass = 0; pass < 2; pass++) {
-                bool any = false;
-                Cell lo = cell_of(V3(std::min({a.x, b.x, c.x}), std::min({a.y, b.y, c.y}), std::min({a.z, b.z, c.z})));
-                Cell hi = cell_of(V3(std::max({a.x, b.x, c.x}), std::max({a.y, b.y, c.y}), std::max({a.z, b.z, c.z})));
-                for (int x = lo[0]; x <= hi[0]; x++)
-                    for (int y = lo[1]; y <= hi[1]; y++)
-                        for (int z = lo[2]; z <= hi[2]; z++)
-                            if (tri_box_overlap(a, b, c, V3(x, y, z), h)) { s->cells.insert({x, y, z}); any = true; }
-                if (any) break;
-                V3 n = unit(cross(b - a, c - a));  // nudge the triangle behind itself and retry once
-                a = a - n * (3 * e); b = b - n * (3 * e); c = c - n * (3 * e);
-            }
-        }
-    }
+    if (surface || (fill && !closed)) s->cells = touched_cells(m, e);
     if (fill && closed) {
         Cell lo = cell_of(m.lo), hi = cell_of(m.hi);
         for (int x = lo[0]; x <= hi[0]; x++)
