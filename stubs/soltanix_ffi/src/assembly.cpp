@@ -49,11 +49,13 @@ static int ordinal_cell(const Module& m, int f, int ordinal) {
 static std::vector<std::pair<int, int>> ends(const Assembly& a, const std::string& module, int face, int ordinal) {
     std::vector<std::pair<int, int>> out;
     bool authored = false;
+    int cell = -1;  // every variant shares the authored module's cells: found at the first one
     for (size_t e = 0; e < a.ex.size(); e++)
         if (a.ex[e].authored == module) {
+            if (!authored && ordinal >= 0) cell = ordinal_cell(a.in.modules[a.ex[e].module], face, ordinal);
             authored = true;
             int engine = cube::rotate_face(a.ex[e].rotation, face);
-            if (ordinal < 0 ? a.internal.empty() || a.internal[e * 6 + engine] < 0 : a.ex[e].part == ordinal_cell(a.in.modules[a.ex[e].module], face, ordinal))
+            if (ordinal < 0 ? a.internal.empty() || a.internal[e * 6 + engine] < 0 : a.ex[e].part == cell)
                 out.push_back({(int)e, engine});
         }
     if (!authored) {

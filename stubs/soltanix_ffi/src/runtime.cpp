@@ -1,23 +1,14 @@
 // Stand-in for the missing native engine soltanix_ffi (not the real engine): ABI version, probe,
-// last-error state, byte buffers, and the free function of every handle kind.
+// last-error state, byte buffers, and the free function of every handle kind it makes.
 #include "ffi.h"
+#include "json.h"
 
 static thread_local std::string last_message;
 static thread_local std::string last_json;
 
-static std::string json_escape(const std::string& s) {
-    std::string o;
-    for (char c : s) {
-        if (c == '"' || c == '\\') { o += '\\'; o += c; }
-        else if ((unsigned char)c < 0x20) { char b[8]; snprintf(b, sizeof b, "\\u%04x", c); o += b; }
-        else o += c;
-    }
-    return o;
-}
-
 SoltanixResult fail(SoltanixResult code, const std::string& message) {
     last_message = message;
-    last_json = "{\"code\":" + std::to_string((unsigned)code) + ",\"message\":\"" + json_escape(message) + "\"}";
+    last_json = "{\"code\":" + std::to_string((unsigned)code) + ",\"message\":" + geo::json_string(message) + "}";
     return code;
 }
 

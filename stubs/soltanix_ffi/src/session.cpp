@@ -372,6 +372,7 @@ static bool under_cap(const Session& x, int s, int e) {
 // Once a cap is reached, the variants that would start another instance leave every open slot
 // and the loss propagates; slots left with no module settle empty.
 static void cap(Session& x) {
+    if (x.caps.empty()) return;  // no supply: nothing to remove
     std::vector<int> queue;
     for (size_t s = 0; s < x.dom.size(); s++) {
         Bits d = x.dom[s];
