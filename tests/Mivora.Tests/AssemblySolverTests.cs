@@ -10,7 +10,7 @@ using Xunit;
 namespace Mivora.Tests
 {
     // The assembly, solver, materialize and slot-result components as GhRun runs them. These tests
-    // make 7 solver runs in the free tier's window that the whole test run shares; the test that
+    // make 8 solver runs in the free tier's window that the whole test run shares; the test that
     // uses the limit up does so in a GhRun process of its own, with a HOME of its own.
     public class AssemblySolverTests
     {
@@ -185,10 +185,25 @@ namespace Mivora.Tests
         public void GrowthSolverPlacesACappedModuleAtMostItsCapAndSettlesTheRestEmpty()
         {
             // The rules alternate a and b along the row: b in the middle calls for a at both ends,
-            // and with a capped at 1 the second end settles empty.
-            string output = Run(Solver("g", "'Supply Names': 'a', 'Supply Caps': 1, 'Run': true", "Growth Solver") + Dissolve("d", "g", "Assembly"));
+            // and with a capped at 1 the second end settles empty. On a 3 x 3 grid with a, b, c in
+            // turn along X (and each over itself or the next along Y), the a placed last leaves
+            // one slot without modules in rows y = 0 and y = 2; those two settle empty, and the
+            // slots already placed stay placed.
+            string rules = "'a:+X0 -> b:-X0', 'b:+X0 -> c:-X0', 'c:+X0 -> a:-X0', 'a:+Y0 -> a:-Y0', 'b:+Y0 -> b:-Y0', 'c:+Y0 -> c:-Y0', 'a:+Y0 -> b:-Y0', 'b:+Y0 -> c:-Y0', 'c:+Y0 -> a:-Y0'";
+            string output = Run(Solver("g", "'Supply Names': 'a', 'Supply Caps': 1, 'Run': true", "Growth Solver") + Dissolve("d", "g", "Assembly") +
+                @"{ 'id': 'c', 'component': 'Construct Module', 'inputs': { 'Module Name': 'c', 'Cells': " + Wire("cell", "Cells") + @",
+                    'Geometry': { 'mesh': { 'vertices': [[0, 0, 0], [0.4, 0, 0], [0.4, 0.4, 0]], 'faces': [[0, 1, 2]] } } } },
+                { 'id': 'grid', 'component': 'Homogeneous Grid', 'inputs': { 'X Count': 3, 'Y Count': 3 } },
+                { 'id': 'all', 'component': 'Construct Slot', 'inputs': { 'Cell': " + Wire("grid", "Cells") + @" } },
+                { 'id': 'abc', 'component': 'Construct Assembly', 'inputs': { 'Modules': [" + Wire("m", "Module") + ", " + Wire("c", "Module") + "], 'Slots': " + Wire("all", "Slot") +
+                    ", 'Allowed Rules': [" + rules + @"], 'Indifference': false } },
+                { 'id': 'g3', 'component': 'Growth Solver', 'inputs': { 'Assembly': " + Wire("abc", "Assembly") + ", 'Random Seed': 4, 'Supply Names': 'a', 'Supply Caps': 1, 'Run': true } }," +
+                Dissolve("d3", "g3", "Assembly"));
             Assert.Equal("b a", Placed(Of(output, "Dissolve Assembly")));
             Assert.EndsWith("Empty:\n    {0} (1)\n      1", Of(output, "Growth Solver"));
+            var grid = Of(output, "Dissolve Assembly", 1).Split('\n').Where(l => l.Contains("Slot allows")).Select(l => l.Contains('"') ? l.Split('"')[1] : "-");
+            Assert.Equal("b b b - c c c a -", string.Join(" ", grid));
+            Assert.EndsWith("Empty:\n    {0} (1)\n      2", Of(output, "Growth Solver", 1));
         }
 
         [Fact]

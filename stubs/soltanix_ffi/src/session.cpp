@@ -101,7 +101,7 @@ static void propagate(const Assembly& a, std::vector<Bits>& dom, const std::vect
     for (size_t qi = 0; qi < queue.size(); qi++) {
         int n = queue[qi];
         queued[n] = 0;
-        if (gone && (*gone)[n] == Empty) continue;
+        if (wipe[n] || (gone && (*gone)[n] == Empty)) continue;
         for (int f = 0; f < 6; f++) {
             int s = a.neighbor[n][f];
             if (s < 0 || (gone && (*gone)[s] == Empty)) continue;
