@@ -253,8 +253,8 @@ namespace Mivora
 
                     // Stopping here preserves order: later batches are not sent past a failed one.
                     if (!ok) return; // Keep the batch; retry on the next flush.
-                    // Removes the same number of lines from the head of the file that were just
-                    // sent.
+                    // Removes the lines just sent from the head of the file, as far as they are
+                    // still there.
                     _log.RemoveHead(count);
                 }
             }
@@ -640,9 +640,11 @@ namespace Mivora
         private readonly int _maxLines;
         private readonly object _lock = new object();
         /// <summary>
-        /// In-memory mirror of the file, read by Count and PeekBatch without touching the disk.
+        /// In-memory mirror of the file, read by Count without touching the disk and refreshed by
+        /// PeekBatch.
         /// </summary>
         private readonly List<string> _lines = new List<string>();
+        private List<string> _peeked = new List<string>();
 
         /// <summary>
         /// The Global prefix makes the mutex visible across user sessions, so all instances on the
@@ -680,6 +682,7 @@ namespace Mivora
                     // too; with a bound of 2000 and 2003 lines on disk, the oldest 3 are dropped
                     // and the mirror is replaced by the file's contents.
                     var all = ReadAllValidLinesUnlocked();
+                    if (all == null) return;
                     if (all.Count > _maxLines)
                         all.RemoveRange(0, all.Count - _maxLines);
                     WriteLinesUnlocked(all);
@@ -694,13 +697,19 @@ namespace Mivora
         /// </summary>
         internal List<string> PeekBatch(int max)
         {
-            lock (_lock)
+            List<string> batch = null;
+            WithFileMutex(() =>
             {
+                // The mirror is refreshed from the file first, so lines another instance has
+                // already removed are not returned.
+                var all = ReadAllValidLinesUnlocked();
+                if (all != null) SyncMirrorUnlocked(all);
                 var n = _lines.Count < max ? _lines.Count : max;
-                var batch = new List<string>(n);
+                batch = new List<string>(n);
                 for (int i = 0; i < n; i++) batch.Add(_lines[i]);
-                return batch;
-            }
+                _peeked = new List<string>(batch);
+            });
+            return batch;
         }
 
         internal void RemoveHead(int count)
@@ -712,8 +721,11 @@ namespace Mivora
                 // Removal acts on the file's current head, and the mirror is then reloaded from
                 // the result.
                 var all = ReadAllValidLinesUnlocked();
-                // Clamped so a count larger than the file empties it instead of throwing.
-                var n = count < all.Count ? count : all.Count;
+                if (all == null) return;
+                // Only leading lines that still match the last peeked batch are removed, never
+                // more than count or than the file holds.
+                var n = 0;
+                while (n < count && n < all.Count && n < _peeked.Count && all[n] == _peeked[n]) n++;
                 all.RemoveRange(0, n);
                 WriteLinesUnlocked(all);
                 SyncMirrorUnlocked(all);
@@ -773,7 +785,7 @@ namespace Mivora
         /// </summary>
         private void LoadUnlocked()
         {
-            var all = ReadAllValidLinesUnlocked();
+            var all = ReadAllValidLinesUnlocked() ?? new List<string>();
             // Over the bound, only the first _maxLines lines go into the mirror; the file itself
             // is not rewritten here.
             if (all.Count > _maxLines)
@@ -782,8 +794,8 @@ namespace Mivora
         }
 
         /// <summary>
-        /// Reads the file fresh each time; a missing file or an I/O or access error yields an empty
-        /// list.
+        /// Reads the file fresh each time; a missing file or an access error yields an empty list,
+        /// and an I/O error yields null.
         /// </summary>
         private List<string> ReadAllValidLinesUnlocked()
         {
@@ -801,7 +813,7 @@ namespace Mivora
                     all.Add(t);
                 }
             }
-            catch (IOException) { /* transient share/lock, or path removed mid-read */ }
+            catch (IOException) { /* transient share/lock, or path removed mid-read */ return null; }
             catch (UnauthorizedAccessException) { /* access denied */ }
             return all;
         }
