@@ -57,15 +57,16 @@ namespace Mivora
                 _installed = true;
                 try
                 {
-                    Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(RESOURCE_NAME);
-                    if (stream == null) return;
-                    // A new GUID per call gives a name that does not already exist, which
-                    // FileMode.CreateNew on the next line needs: CreateNew throws if the file is
-                    // already there.
-                    _tempFontPath = Path.Combine(Path.GetTempPath(), "MarkPro_" + Guid.NewGuid().ToString("N") + ".otf");
-                    using (FileStream fs = new FileStream(_tempFontPath, FileMode.CreateNew, FileAccess.Write))
-                        stream.CopyTo(fs);
-                    stream.Dispose();
+                    using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(RESOURCE_NAME))
+                    {
+                        if (stream == null) return;
+                        // A new GUID per call gives a name that does not already exist, which
+                        // FileMode.CreateNew on the next line needs: CreateNew throws if the file is
+                        // already there.
+                        _tempFontPath = Path.Combine(Path.GetTempPath(), "MarkPro_" + Guid.NewGuid().ToString("N") + ".otf");
+                        using (FileStream fs = new FileStream(_tempFontPath, FileMode.CreateNew, FileAccess.Write))
+                            stream.CopyTo(fs);
+                    }
                     // AddFontResourceEx is Windows-only (gdi32.dll).
                     // Register the font with GDI on Windows and with GDI+ (PrivateFontCollection) elsewhere.
                     if (Environment.OSVersion.Platform == PlatformID.Win32NT)
