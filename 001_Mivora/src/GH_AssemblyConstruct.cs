@@ -937,12 +937,6 @@ namespace Mivora
 					var filteredDisallowedRules = disallowedRules;
 					if (removeCoveredIndifferentRotations) {
 						filteredDisallowedRules = new List<GH_Rule>();
-						foreach (var r in disallowedRules) {
-							if (main.RuleRealizable(r.SourceFaceId.GH_ModuleName.Name, r.SourceFaceId.GH_FaceIndex.IntIndex, r.SourceFaceId.GH_FaceIndex.CellOrdinal,
-								r.TargetFaceId.GH_ModuleName.Name, r.TargetFaceId.GH_FaceIndex.IntIndex, r.TargetFaceId.GH_FaceIndex.CellOrdinal)) {
-								filteredDisallowedRules.Add(r);
-							}
-						}
 						try {
 							// After CleanUp, rules are read again and modules pruned. Expanded
 							// modules keep authored names that survive; allModules keeps variant
@@ -989,6 +983,12 @@ namespace Mivora
 						} catch (SoltanixException ex) {
 							AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Clean up failed: {ex.Message}");
 						}
+						foreach (var r in disallowedRules) {
+							if (main.RuleRealizable(r.SourceFaceId.GH_ModuleName.Name, r.SourceFaceId.GH_FaceIndex.IntIndex, r.SourceFaceId.GH_FaceIndex.CellOrdinal,
+								r.TargetFaceId.GH_ModuleName.Name, r.TargetFaceId.GH_FaceIndex.IntIndex, r.TargetFaceId.GH_FaceIndex.CellOrdinal)) {
+								filteredDisallowedRules.Add(r);
+							}
+						}
 					}
 
 					// Every slot in a set gets that set's SlotSetTotal, so derivedSlots and
@@ -1028,6 +1028,8 @@ namespace Mivora
 					bool grid_is_ok = slotModulesGridStatus == GridStatus.OK;
 					if (!grid_is_ok) {
 						AddRuntimeMessage(GH_RuntimeMessageLevel.Error, GridTools.StatusMessage(slotModulesGridStatus));
+						main.Dispose();
+						DisposeTerminatorHandles(moduleTerminators);
 						return;
 					}
 
