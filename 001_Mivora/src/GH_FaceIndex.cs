@@ -116,12 +116,18 @@ namespace Mivora
       }
       if (inputData.GetType() == typeof(GH_String))
       {
-        return TryParse(((GH_String)inputData).Value, out IntIndex, out CellOrdinal);
+        if (!TryParse(((GH_String)inputData).Value, out int parsedIndex, out int parsedOrdinal)) return false;
+        IntIndex = parsedIndex;
+        CellOrdinal = parsedOrdinal;
+        return true;
       }
 
       if (inputData.GetType() == typeof(string))
       {
-        return TryParse((string)inputData, out IntIndex, out CellOrdinal);
+        if (!TryParse((string)inputData, out int parsedIndex, out int parsedOrdinal)) return false;
+        IntIndex = parsedIndex;
+        CellOrdinal = parsedOrdinal;
+        return true;
       }
 
       return false;
