@@ -274,9 +274,11 @@ namespace Mivora
                 local.ObjectColor = Config.ColorFromAxis(axis);
                 local.ColorSource = ObjectColorSource.ColorFromObject;
                 local.LayerIndex = currentLayerIndex;
-                // One group per face, named after the component, holds that face's rectangles,
+                // One group per face, named after the component while that name is free and
+                // otherwise given a unique name by the document, holds that face's rectangles,
                 // text dots and arrows together.
                 int groupIndex = doc.Groups.Add(Name);
+                if (groupIndex < 0) groupIndex = doc.Groups.Add();
 
                 foreach (Rectangle3d rect in rectangles)
                 {

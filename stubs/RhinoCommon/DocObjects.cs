@@ -211,11 +211,21 @@ namespace Rhino.DocObjects.Tables
         internal readonly List<List<Guid>> m_members = new List<List<Guid>>();
         internal GroupTable(RhinoDoc doc) { m_doc = doc; }
 
+        // Like Rhino, a name already in the table is refused with -1.
         public int Add(string groupName)
         {
+            foreach (var n in m_names) if (string.Equals(n, groupName, StringComparison.OrdinalIgnoreCase)) return -1;
             m_names.Add(groupName);
             m_members.Add(new List<Guid>());
             return m_names.Count - 1;
+        }
+
+        // The table names the group itself, with a name not yet in use.
+        public int Add()
+        {
+            int k = m_names.Count + 1;
+            while (m_names.Exists(n => string.Equals(n, "Group" + k.ToString("00"), StringComparison.OrdinalIgnoreCase))) k++;
+            return Add("Group" + k.ToString("00"));
         }
 
         public bool AddToGroup(int groupIndex, Guid objectId)
