@@ -216,6 +216,8 @@ namespace Mivora
                     // The output path is the input path plus the item index, so module {0}[2] goes
                     // to {0;2}. Skipped modules leave gaps instead of shifting later ones.
                     GH_Path outputPath = path.AppendElement(i);
+                    used.EnsurePath(outputPath);
+                    unused.EnsurePath(outputPath);
 
                     // Each face of the module lands in exactly one of the two trees, so together
                     // they hold all its faces once.

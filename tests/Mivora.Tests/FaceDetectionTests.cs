@@ -223,7 +223,7 @@ namespace Mivora.Tests
             Assert.Contains("[Warning] Point {0.2,0.1,0} does not mark any FaceId.", output);
             Assert.Equal(new[] { "{0} (0)" }, Output(output, "Faces from Point", "Faces"));
             Assert.Contains("[Error] Neither Rules, Connectors, nor Terminators provided. All Faces will be reported as unused.", output);
-            Assert.Empty(Output(output, "Used Faces", "Used Faces"));
+            Assert.Equal(new[] { "{0;0;0} (0)", "{0;1;0} (0)" }, Output(output, "Used Faces", "Used Faces"));
             Assert.Equal(14, Output(output, "Used Faces", "Unused Faces").Length);
 
             // Closed geometry leaves no naked edge, curve end or point on any face.
