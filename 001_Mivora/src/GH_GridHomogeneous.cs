@@ -107,7 +107,6 @@ namespace Mivora
                 }
                 else
                 {
-                    ClearRuntimeMessages();
                     // outputdata will be flattened later
                 }
                 // An empty root gives the cells plain {x;y;z} paths.
