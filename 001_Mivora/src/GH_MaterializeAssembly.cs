@@ -32,7 +32,7 @@ namespace Mivora
 
     /// <summary>
     /// Solving and baking share state only through _bakingRecipes, keyed by the module's index in
-    /// the assembly's module list.
+    /// the assembly's module list, offset so that each solve iteration uses its own keys.
     /// </summary>
     public class GH_MaterializeAssembly : GH_MivoraComponent, IGH_BakeAwareObject
     {
@@ -57,6 +57,8 @@ namespace Mivora
 
         private ConcurrentDictionary<int, GH_SlotToModule.ModuleBakingRecipe> _bakingRecipes =
             new ConcurrentDictionary<int, GH_SlotToModule.ModuleBakingRecipe>();
+
+        private int _recipeKeyBase;
 
         #endregion
 
@@ -149,6 +151,7 @@ namespace Mivora
         {
             base.CollectData();
             _bakingRecipes.Clear();
+            _recipeKeyBase = 0;
         }
 
         /// <summary>
@@ -178,9 +181,11 @@ namespace Mivora
 
             var modules = DA_Assembly.Modules;
             var slots = DA_Assembly.Slots;
+            int recipeKeyBase = _recipeKeyBase;
+            _recipeKeyBase += modules.Count;
 
             // One name can cover several variants of different sizes. The two lists stay
-            // index-aligned, so variants[v] is modules[indices[v]].
+            // index-aligned, so variants[v] is modules[indices[v] - recipeKeyBase].
             var modulesByName = new Dictionary<string, List<GH_Module>>();
             var moduleIndicesByName = new Dictionary<string, List<int>>();
             for (int i = 0; i < modules.Count; i++)
@@ -194,7 +199,7 @@ namespace Mivora
                     moduleIndicesByName[key] = new List<int>();
                 }
                 list.Add(module);
-                moduleIndicesByName[key].Add(i);
+                moduleIndicesByName[key].Add(recipeKeyBase + i);
             }
 
             // Phase 1 (parallel): deterministic geometry for every slot.

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -217,12 +218,25 @@ namespace Mivora.Tests
             Assert.Contains("[Warning] 3 non-deterministic slot(s) skipped.", Of(output, "Materialize Assembly", 1));
             Assert.Contains("Baked from Materialize Assembly: 3 object(s)", output);
             // The three instances use one block for a and one for b.
-            var blocks = output.Split('\n').Where(l => l.EndsWith(" InstanceObject"))
-                .Select(l => ((InstanceObject)RhinoDoc.ActiveDoc.Objects.FindId(Guid.Parse(l.Trim().Split(' ')[0]))).InstanceDefinition.Name).ToList();
+            var blocks = Blocks(output);
             Assert.Equal(3, blocks.Count);
             Assert.Equal(new[] { "a", "b" }, blocks.Select(n => n.Split('_')[0]).Distinct().OrderBy(n => n));
             Assert.Equal(2, blocks.Distinct().Count());
+
+            // Two assemblies in one solution, whose module 0 is a in the first and b in the
+            // second: each module bakes as its own block.
+            output = Run("{ 'id': 'ba', 'component': 'Construct Module', 'inputs': { 'Module Name': ['b', 'a'], 'Cells': " + Wire("cell", "Cells") +
+                    ", 'Geometry': { 'mesh': { 'vertices': [[0, 0, 0], [0.4, 0, 0], [0.4, 0.4, 0]], 'faces': [[0, 1, 2]] } } } }," +
+                "{ 'id': 'bbb', 'component': 'Construct Slot', 'inputs': { 'Cell': " + Wire("row", "Cells") + ", 'Allowed Module Names': 'b' } }," +
+                "{ 'id': 'asmA', 'component': 'Construct Assembly', 'inputs': { 'Modules': " + Wire("m", "Module") + ", 'Slots': " + Wire("aaa", "Slot") + " } }," +
+                "{ 'id': 'asmB', 'component': 'Construct Assembly', 'inputs': { 'Modules': " + Wire("ba", "Module") + ", 'Slots': " + Wire("bbb", "Slot") + " } }," +
+                "{ 'component': 'Materialize Assembly', 'inputs': { 'Assembly': [" + Wire("asmA", "Assembly") + ", " + Wire("asmB", "Assembly") + "] }, 'bake': true },");
+            Assert.Equal(new[] { "a", "a", "a", "b", "b", "b" }, Blocks(output).Select(n => n.Split('_')[0]).OrderBy(n => n));
         }
+
+        // The block names of the instances a bake printed.
+        private static List<string> Blocks(string output) => output.Split('\n').Where(l => l.EndsWith(" InstanceObject"))
+            .Select(l => ((InstanceObject)RhinoDoc.ActiveDoc.Objects.FindId(Guid.Parse(l.Trim().Split(' ')[0]))).InstanceDefinition.Name).ToList();
 
         [Fact]
         public void SlotPatternFindsEveryOccurrenceAndNeedsOneSlotPerCell()
