@@ -608,7 +608,7 @@ namespace Mivora
                 // Starts from the cells, then adds every face frame rectangle and every geometry,
                 // and tracks the largest face width or height along the way.
                 BoundingBox bbox = CellsBoundingBox;
-                double width = double.MinValue;
+                double width = 0;
                 foreach (FaceFrame face in Faces)
                     {
                     BoundingBox rectBox = FaceAnalysisTools.FaceFrameRect(face).BoundingBox;
