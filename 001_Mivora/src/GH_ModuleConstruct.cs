@@ -558,6 +558,7 @@ namespace Mivora {
                 // to bind) so the unit moves, copies and deletes together in Rhino.
                 if (baked.Count > 1) {
                     int groupIndex = doc.Groups.Add(module.GH_ModuleName.Name);
+                    if (groupIndex < 0) { groupIndex = doc.Groups.Add(); }
                     foreach (Guid id in baked) { doc.Groups.AddToGroup(groupIndex, id); }
                 }
 
