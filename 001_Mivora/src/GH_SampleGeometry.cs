@@ -299,7 +299,7 @@ namespace Mivora
                     // The box Brep is built only when curves or breps need it and the box mesh
                     // only when meshes do, so the unused one stays null and is never read.
                     Brep boxBrep = (curves.Count > 0 || breps.Count > 0) ? currentBox.ToBrep() : null;
-                    Mesh boxMesh = (meshes.Count > 0) ? Mesh.CreateFromBox(currentBox.BoundingBox, 1, 1, 1) : null;
+                    Mesh boxMesh = (meshes.Count > 0) ? Mesh.CreateFromBox(currentBox, 1, 1, 1) : null;
                     var output = new List<GeometryBase>();
                     foreach (Point3d point in points)
                     {

@@ -53,10 +53,10 @@ namespace Rhino.Geometry
             }
         }
 
-        public static Mesh CreateFromBox(BoundingBox box, int xCount, int yCount, int zCount)
+        public static Mesh CreateFromBox(Box box, int xCount, int yCount, int zCount)
         {
             if (!box.IsValid || xCount < 1 || yCount < 1 || zCount < 1) return null;
-            var c = box.Corners();
+            var c = box.GetCorners();
             var mesh = new Mesh();
             // each side as its own grid, normals pointing out
             void Side(Point3d o, Point3d pu, Point3d pv, int nu, int nv)

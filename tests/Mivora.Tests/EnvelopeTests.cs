@@ -103,6 +103,15 @@ namespace Mivora.Tests
             Assert.Contains(@"Slot allows Module ""module-1"" in Cell: Center {6, 0, 0}", output);
             Assert.Contains("Box to Module Index:\n    {0} (5)\n      0\n      1\n      0\n      1\n      -1\n", output);
             Assert.Contains("Box to Slot Index:\n    {0} (5)\n      0\n      1\n      2\n      3\n      -1\n", output);
+
+            // A cell turned 45 degrees clips a mesh fan to its own square (the centre, its four
+            // corners and four points on its edges), not to its world-aligned bounding box.
+            output = Host.Run(@"{ ""components"": [
+                { ""id"": ""g"", ""component"": ""Homogeneous Grid"", ""inputs"": { ""Base Plane"": { ""plane"": { ""origin"": [0, 0, 0], ""x"": [1, 1, 0], ""y"": [-1, 1, 0] } } } },
+                { ""id"": ""s"", ""component"": ""Sample Geometry"", ""inputs"": { ""Sampling Cells"": { ""from"": ""g"", ""output"": ""Cells"" }, ""Geometry"":
+                    { ""mesh"": { ""vertices"": [[0, 0, 0.1], [-2, -2, 0], [2, -2, 0], [2, 2, 0], [-2, 2, 0]], ""faces"": [[0, 1, 2], [0, 2, 3], [0, 3, 4], [0, 4, 1]] } } } },
+                { ""component"": ""Deconstruct Module"", ""inputs"": { ""Module"": { ""from"": ""s"", ""output"": ""Modules"" } } } ] }");
+            Assert.Contains("\n      Mesh (V:9 F:4)\n", output);
         }
 
         [Fact]
