@@ -88,11 +88,13 @@ namespace Mivora
                 if (string.IsNullOrEmpty(version)) return;
 
                 var installed = new MivoraInfo().Version;
-                var vParts = version.Split('.');
-                var iParts = installed.Split('.');
+                var vParts = version.Split('+')[0].Split('-')[0].Split('.');
+                var iParts = installed.Split('+')[0].Split('-')[0].Split('.');
+                bool vPre = version.Split('+')[0].Contains("-");
+                bool iPre = installed.Split('+')[0].Contains("-");
                 var maxLen = Math.Max(vParts.Length, iParts.Length);
 
-                bool newer = false;
+                bool newer = false, decided = false;
                 // Missing parts count as 0, and unparsable parts also parse as 0, so "1.2" equals
                 // "1.2.0". The first unequal part decides: feed "1.10.0" is newer than installed
                 // "1.9.3" at part 1, because 10 > 9.
@@ -108,17 +110,19 @@ namespace Mivora
 
                     // Strip pre-release suffix (e.g. "-beta.1")
                     int preIdx;
-                    // Suffixes are stripped per part, so "2.0.0-beta.1" splits into "2", "0",
-                    // "0-beta", "1" and compares as 2.0.0.1.
+                    // Suffixes are stripped from the whole string before the split, so
+                    // "2.0.0-beta.1" compares as 2.0.0.
                     if ((preIdx = va.IndexOf('-')) >= 0) va = va.Substring(0, preIdx);
                     if ((preIdx = ia.IndexOf('-')) >= 0) ia = ia.Substring(0, preIdx);
 
                     int vNum = int.TryParse(va, out int vn) ? vn : 0;
                     int iNum = int.TryParse(ia, out int inn) ? inn : 0;
 
-                    if (vNum > iNum) { newer = true; break; }
-                    if (vNum < iNum) break;
+                    if (vNum > iNum) { newer = decided = true; break; }
+                    if (vNum < iNum) { decided = true; break; }
                 }
+                // A release is newer than a pre-release of the same version.
+                if (!decided && iPre && !vPre) newer = true;
 
                 if (newer)
                 {
