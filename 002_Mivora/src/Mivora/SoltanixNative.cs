@@ -1256,7 +1256,7 @@ namespace Mivora
             }
         }
 
-        /// <summary>TA7-3 — discovery-hook parity for the reserved connector-name list.</summary>
+        /// <summary>Discovery-hook parity for the reserved connector-name list.</summary>
         public static unsafe bool ConnectorNameIsReserved(string name)
         {
             // Null or empty names return true without a native call.
