@@ -697,13 +697,13 @@ namespace Mivora
 
 				// Three engine rule sets: allowed, disallowed and exclusive. Each temporary engine
 				// rule is disposed right after insertion.
-				using (var rets0 = RuleSet.CreateEmpty())
-				using (var rets1 = RuleSet.CreateEmpty())
-				using (var rets2 = RuleSet.CreateEmpty())
+				using (var engineAllowedRules = RuleSet.CreateEmpty())
+				using (var engineDisallowedRules = RuleSet.CreateEmpty())
+				using (var engineExclusiveRules = RuleSet.CreateEmpty())
 				{
-					foreach (var rule in mergedRules) using (var er = rule.ToEngineRule()) rets0.Insert(er);
-					foreach (var dr in disallowedRuleSet) using (var er = dr.ToEngineRule()) rets1.Insert(er);
-					foreach (var xr in promotedExclusiveRules) using (var er = xr.ToEngineRule()) rets2.Insert(er);
+					foreach (var rule in mergedRules) using (var er = rule.ToEngineRule()) engineAllowedRules.Insert(er);
+					foreach (var dr in disallowedRuleSet) using (var er = dr.ToEngineRule()) engineDisallowedRules.Insert(er);
+					foreach (var xr in promotedExclusiveRules) using (var er = xr.ToEngineRule()) engineExclusiveRules.Insert(er);
 
 					// Engine slot priorities are the priority inputs truncated to int, padded with
 					// the last value. Example: priorities [3.9] for four slots give 3 for every
@@ -800,7 +800,7 @@ namespace Mivora
 							engineModulesMain,
 							slots0,
 							gFrame, gSizeX, gSizeY, gSizeZ,
-							rets0, rets1, rets2,
+							engineAllowedRules, engineDisallowedRules, engineExclusiveRules,
 							moduleTerminators,
 							canUseIndifferentMasks,
 							indifference,
@@ -1108,7 +1108,7 @@ namespace Mivora
 							engineModulesMain,
 							slots0,
 							gFrame, gSizeX, gSizeY, gSizeZ,
-							rets0, rets1, rets2,
+							engineAllowedRules, engineDisallowedRules, engineExclusiveRules,
 							moduleTerminators,
 							canUseIndifferentMasks,
 							indifference,
