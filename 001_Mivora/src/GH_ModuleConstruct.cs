@@ -523,17 +523,17 @@ namespace Mivora {
                     // the returned count says how many were filled. Each record holds a center,
                     // two direction vectors, a radius, a sweep angle, an axis code and the
                     // endpoints of two lines, all in the box frame.
-                    double[] waves = new double[144];
-                    uint wcount = SoltanixNative.RotationArcs(
-                        ext0, ext1, ext2, module.OrientationMask, waves);
-                    for (int wf = 0; wf < (int)wcount; wf++) {
-                        int k = wf * 24;
-                        Point3d pCenter = cen + waves[k] * pln.XAxis + waves[k + 1] * pln.YAxis + waves[k + 2] * pln.ZAxis;
-                        Vector3d pNormal = waves[k + 3] * pln.XAxis + waves[k + 4] * pln.YAxis + waves[k + 5] * pln.ZAxis;
-                        Vector3d pStart = waves[k + 6] * pln.XAxis + waves[k + 7] * pln.YAxis + waves[k + 8] * pln.ZAxis;
-                        double pRadius = waves[k + 9];
-                        double pAngle = waves[k + 10];
-                        System.Drawing.Color axisColor = Config.ColorFromAxis((Axis)(int)waves[k + 11]);
+                    double[] arcs = new double[144];
+                    uint arcCount = SoltanixNative.RotationArcs(
+                        ext0, ext1, ext2, module.OrientationMask, arcs);
+                    for (int arc = 0; arc < (int)arcCount; arc++) {
+                        int k = arc * 24;
+                        Point3d pCenter = cen + arcs[k] * pln.XAxis + arcs[k + 1] * pln.YAxis + arcs[k + 2] * pln.ZAxis;
+                        Vector3d pNormal = arcs[k + 3] * pln.XAxis + arcs[k + 4] * pln.YAxis + arcs[k + 5] * pln.ZAxis;
+                        Vector3d pStart = arcs[k + 6] * pln.XAxis + arcs[k + 7] * pln.YAxis + arcs[k + 8] * pln.ZAxis;
+                        double pRadius = arcs[k + 9];
+                        double pAngle = arcs[k + 10];
+                        System.Drawing.Color axisColor = Config.ColorFromAxis((Axis)(int)arcs[k + 11]);
                         ObjectAttributes arcAtts = att.Duplicate();
                         arcAtts.ObjectColor = axisColor;
                         arcAtts.ColorSource = ObjectColorSource.ColorFromObject;
@@ -542,13 +542,13 @@ namespace Mivora {
                         Guid arcId = doc.Objects.AddArc(new Arc(new Rhino.Geometry.Plane(pCenter, pNormal, pStart), pRadius, pAngle), arcAtts);
                         if (arcId != Guid.Empty) { baked.Add(arcId); }
 
-                        Point3d pDisc0 = cen + waves[k + 12] * pln.XAxis + waves[k + 13] * pln.YAxis + waves[k + 14] * pln.ZAxis;
-                        Point3d pDisc1 = cen + waves[k + 15] * pln.XAxis + waves[k + 16] * pln.YAxis + waves[k + 17] * pln.ZAxis;
+                        Point3d pDisc0 = cen + arcs[k + 12] * pln.XAxis + arcs[k + 13] * pln.YAxis + arcs[k + 14] * pln.ZAxis;
+                        Point3d pDisc1 = cen + arcs[k + 15] * pln.XAxis + arcs[k + 16] * pln.YAxis + arcs[k + 17] * pln.ZAxis;
                         Guid discId = doc.Objects.AddLine(new Line(pDisc0, pDisc1), arcAtts);
                         if (discId != Guid.Empty) { baked.Add(discId); }
 
-                        Point3d pSDisc0 = cen + waves[k + 18] * pln.XAxis + waves[k + 19] * pln.YAxis + waves[k + 20] * pln.ZAxis;
-                        Point3d pSDisc1 = cen + waves[k + 21] * pln.XAxis + waves[k + 22] * pln.YAxis + waves[k + 23] * pln.ZAxis;
+                        Point3d pSDisc0 = cen + arcs[k + 18] * pln.XAxis + arcs[k + 19] * pln.YAxis + arcs[k + 20] * pln.ZAxis;
+                        Point3d pSDisc1 = cen + arcs[k + 21] * pln.XAxis + arcs[k + 22] * pln.YAxis + arcs[k + 23] * pln.ZAxis;
                         Guid sDiscId = doc.Objects.AddLine(new Line(pSDisc0, pSDisc1), arcAtts);
                         if (sDiscId != Guid.Empty) { baked.Add(sDiscId); }
                     }
