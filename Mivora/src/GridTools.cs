@@ -179,10 +179,10 @@ namespace Mivora
         internal static double[] BuildEngineFrame(Plane pivotPlane)
         {
             // The order is origin, Z axis, X axis; the Y axis is not part of the frame.
-            Vector3d a3 = pivotPlane.ZAxis, x3 = pivotPlane.XAxis;
+            Vector3d zAxis = pivotPlane.ZAxis, xAxis = pivotPlane.XAxis;
             return new double[] {
                 pivotPlane.Origin.X, pivotPlane.Origin.Y, pivotPlane.Origin.Z,
-                a3.X, a3.Y, a3.Z, x3.X, x3.Y, x3.Z };
+                zAxis.X, zAxis.Y, zAxis.Z, xAxis.X, xAxis.Y, xAxis.Z };
         }
 
         /// <summary>

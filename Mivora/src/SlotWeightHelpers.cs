@@ -15,11 +15,11 @@ internal static class SlotWeightHelpers
 {
     internal static float[] BuildFlatWeights(List<GH_Slot> slots, int totalNames)
     {
-        bool woven = false;
-        for (int s = 0; s < slots.Count && !woven; s++)
+        bool hasCustomWeight = false;
+        for (int s = 0; s < slots.Count && !hasCustomWeight; s++)
             for (int j = 0; j < slots[s].ModuleWeights.Count; j++)
-                if (slots[s].ModuleWeights[j] != 1f) { woven = true; break; }
-        if (!woven) return null;
+                if (slots[s].ModuleWeights[j] != 1f) { hasCustomWeight = true; break; }
+        if (!hasCustomWeight) return null;
         // totalNames must be at least the sum of all ModuleNames counts. Names past a slot's
         // weight list get 1: names [a,b] with weights [2], then names [c] with no weights, give
         // [2,1,1].

@@ -203,9 +203,9 @@ internal static class SolverModuleIdentities
     {
         // Identity axes make P the identity, so this is R about the first cell's centre: cell
         // [2,0,1] gives pivot (2.5,0.5,1.5). cells[0] must exist and hold three values.
-        double[] origin = { cells[0][0] + 0.5, cells[0][1] + 0.5, cells[0][2] + 0.5,
+        double[] pivot = { cells[0][0] + 0.5, cells[0][1] + 0.5, cells[0][2] + 0.5,
                             1.0, 0.0, 0.0, 0.0, 1.0, 0.0, 0.0, 0.0, 1.0 };
-        return RotationAboutPivot(rotation, origin);
+        return RotationAboutPivot(rotation, pivot);
     }
 
     static void Admit(SolverSlotVocabulary vocabulary, string entry, string name)

@@ -79,12 +79,12 @@ namespace Mivora
             var div = distance * SlicingPrecision;
             // DivideByLength returns curve parameters, not points, and includes both ends because
             // of the true argument. Each parameter is turned into a point below.
-            var dividedCurve = curve.DivideByLength(div, true);
+            var divisionParameters = curve.DivideByLength(div, true);
             // A failed division yields an empty list, so callers never receive null.
-            if (dividedCurve != null)
+            if (divisionParameters != null)
             {
                 var pointList = new List<Point3d>();
-                foreach (var divPoint in dividedCurve) pointList.Add(curve.PointAt(divPoint));
+                foreach (var t in divisionParameters) pointList.Add(curve.PointAt(t));
                 return pointList;
             }
             else return new List<Point3d>();
@@ -442,18 +442,18 @@ namespace Mivora
                                 if (interiorOnly)
                                 {
                                     // Exclude surface cells; keep only interior voxels.
-                                    var insideSet = new HashSet<(int, int, int)>();
+                                    var surfaceSet = new HashSet<(int, int, int)>();
                                     // Second pass with surface on and fill off, giving the
                                     // boundary cells that must be removed.
-                                    var insideVoxCells = MeshVoxelizeCells.Build(
+                                    var surfaceVoxCells = MeshVoxelizeCells.Build(
                                         verticesArr, triIndsArr,
                                         true,
                                         false,
                                         eps,
                                         out _, out _, out _);
 
-                                    for (int cellIndex = 0; cellIndex < insideVoxCells.Length; cellIndex += 3)
-                                        insideSet.Add((insideVoxCells[cellIndex], insideVoxCells[cellIndex + 1], insideVoxCells[cellIndex + 2]));
+                                    for (int cellIndex = 0; cellIndex < surfaceVoxCells.Length; cellIndex += 3)
+                                        surfaceSet.Add((surfaceVoxCells[cellIndex], surfaceVoxCells[cellIndex + 1], surfaceVoxCells[cellIndex + 2]));
 
                                     for (int cellIndex = 0; cellIndex < voxCells.Length; cellIndex += 3)
                                     {
@@ -461,7 +461,7 @@ namespace Mivora
                                         // A cell such as (1,2,3) that appears in both passes is a
                                         // boundary cell and is skipped. Cells found only by the
                                         // fill pass are kept.
-                                        if (!insideSet.Contains(item))
+                                        if (!surfaceSet.Contains(item))
                                             threadGrid.SetOn(voxCells[cellIndex], voxCells[cellIndex + 1], voxCells[cellIndex + 2]);
                                     }
                                 }

@@ -206,10 +206,10 @@ public sealed class Session : System.IDisposable
         var pins = new System.Runtime.InteropServices.GCHandle[moduleNames.Length];
         try
         {
-            var slotIndicesUtf8Ptrs = new byte*[moduleNames.Length != 0 ? moduleNames.Length : 1];
-            var slotIndicesUtf8Lens = new System.UIntPtr[moduleNames.Length != 0 ? moduleNames.Length : 1];
-            fixed (byte** ptrs = slotIndicesUtf8Ptrs)
-            fixed (System.UIntPtr* lens = slotIndicesUtf8Lens)
+            var moduleNamesUtf8Ptrs = new byte*[moduleNames.Length != 0 ? moduleNames.Length : 1];
+            var moduleNamesUtf8Lens = new System.UIntPtr[moduleNames.Length != 0 ? moduleNames.Length : 1];
+            fixed (byte** ptrs = moduleNamesUtf8Ptrs)
+            fixed (System.UIntPtr* lens = moduleNamesUtf8Lens)
             fixed (uint* slots = slotIndices)
             {
                 Soltanix.SessionHandle h;
@@ -389,12 +389,12 @@ public sealed class Inspection : System.IDisposable
             System.GC.KeepAlive(this);
             return lists;
         }
-        var slotCount = (int)(ulong)Soltanix.NativeMethods.soltanix_inspect_slots_allowed_names_size(Handle);
+        var namesSize = (int)(ulong)Soltanix.NativeMethods.soltanix_inspect_slots_allowed_names_size(Handle);
         var lens = new System.UIntPtr[count];
-        var bytes = new byte[slotCount];
+        var bytes = new byte[namesSize];
         fixed (System.UIntPtr* lensp = lens)
         fixed (byte* bptr = bytes)
-            SoltanixNative.Check(Soltanix.NativeMethods.soltanix_inspect_slots_allowed_names_columnar(Handle, lensp, (System.UIntPtr)lens.Length, bptr, (System.UIntPtr)slotCount));
+            SoltanixNative.Check(Soltanix.NativeMethods.soltanix_inspect_slots_allowed_names_columnar(Handle, lensp, (System.UIntPtr)lens.Length, bptr, (System.UIntPtr)namesSize));
         var cursor = 0;
         for (var i = 0; i < count; i++)
         {

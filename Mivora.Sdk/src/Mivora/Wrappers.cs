@@ -423,9 +423,9 @@ namespace Mivora
 
         public unsafe void ResolveAllowAll(Module[] modules, CellLayout layout, double epsilon)
         {
-            var ptrs = SoltanixNative.ModuleHandles(modules);
-            fixed (ModuleHandle* mp = ptrs)
-                SoltanixNative.Check(NativeMethods.soltanix_slots_resolve_allow_all(Handle, mp, (UIntPtr)ptrs.Length, layout.Handle, epsilon));
+            var handles = SoltanixNative.ModuleHandles(modules);
+            fixed (ModuleHandle* mp = handles)
+                SoltanixNative.Check(NativeMethods.soltanix_slots_resolve_allow_all(Handle, mp, (UIntPtr)handles.Length, layout.Handle, epsilon));
             foreach (var m in modules) GC.KeepAlive(m);
             GC.KeepAlive(layout);
             GC.KeepAlive(this);
