@@ -31,7 +31,7 @@ namespace Mivora
             return NativeMethods.soltanix_abi_version();
         }
 
-        /// <summary>FFI-MOD2 — canonical hash of one rule's structural identity.</summary>
+        /// <summary>Canonical hash of one rule's structural identity.</summary>
         public static unsafe ulong RuleCanonicalHash(RuleData r)
         {
             // A null module name is encoded as zero bytes, so null and empty names produce the
@@ -370,7 +370,7 @@ namespace Mivora
         }
 
         /// <summary>
-        /// FFI-DUP — the duplicate thin-outer cleanup over <paramref name="count"/> declared
+        /// The duplicate thin-outer cleanup over <paramref name="count"/> declared
         /// modules.
         /// Returns (<c>dupOf</c>, <c>rulesOut</c> = quads <c>[fromM, fromCell, toM, toCell]</c>).
         /// </summary>
@@ -460,14 +460,14 @@ namespace Mivora
             return (dupOf, rulesTrimmed);
         }
 
-        /// <summary>DC-1 movement-geometry helpers (delegated to native).</summary>
+        /// <summary>Movement-geometry helpers (delegated to native).</summary>
         public static bool DirectionIsOpposite(byte a, byte b)
         {
             // No status is read; any nonzero native byte means true.
             return NativeMethods.soltanix_direction_is_opposite(a, b) != 0;
         }
 
-        /// <summary>Face rotation orbit (DIR-GEOM).</summary>
+        /// <summary>Face rotation orbit.</summary>
         public static byte FaceRotationOrbit(byte startFace, uint freedom)
         {
             // Returned directly without a status check, so an invalid face or freedom value is
@@ -485,7 +485,7 @@ namespace Mivora
             return r;
         }
 
-        /// <summary>DIR-GEOM direction vector (DC-1 wiring).</summary>
+        /// <summary>Direction vector.</summary>
         public static unsafe void DirectionToUnit(byte faceIndex, out int x, out int y, out int z)
         {
             // Locals are used because the address of an out parameter cannot be taken without a
@@ -499,7 +499,7 @@ namespace Mivora
             z = z1;
         }
 
-        /// <summary>MOD-GC rule arrow endpoints on opposing faces (DC-1 wiring).</summary>
+        /// <summary>Rule arrow endpoints on opposing faces.</summary>
         public static unsafe void ModuleFacePlanes(
             double centerX,
             double centerY,
@@ -527,7 +527,7 @@ namespace Mivora
             }
         }
 
-        /// <summary>MOD-GC-EDGES — the 12 edges of a cell-origin AABB (DC-1 wiring).</summary>
+        /// <summary>The 12 edges of a cell-origin AABB.</summary>
         public static unsafe void CellEdges(double cellX, double cellY, double cellZ, double[] outBuf)
         {
             fixed (double* outPtr = outBuf)
@@ -547,7 +547,7 @@ namespace Mivora
             }
         }
 
-        /// <summary>MOD-GC-HINTS — six axes-hint lines, one per face (DC-1 wiring).</summary>
+        /// <summary>Six axes-hint lines, one per face.</summary>
         public static unsafe void FaceHints(double cellX, double cellY, double cellZ, double[] outBuf)
         {
             fixed (double* outPtr = outBuf)
@@ -565,7 +565,7 @@ namespace Mivora
             }
         }
 
-        /// <summary>MOD-GC-ARCS — rotation-manipulator arcs for one cell (DC-1 wiring). Returns the number of arcs written.</summary>
+        /// <summary>Rotation-manipulator arcs for one cell. Returns the number of arcs written.</summary>
         public static unsafe uint RotationArcs(
             double cellX,
             double cellY,
@@ -594,7 +594,7 @@ namespace Mivora
             }
         }
 
-        /// <summary>MOD-GC-LABEL — pole-marker planes per letter (DC-1 wiring).</summary>
+        /// <summary>Pole-marker planes per letter.</summary>
         public static unsafe void NameLabelPlanes(
             double cellX,
             double cellY,
@@ -617,7 +617,7 @@ namespace Mivora
             }
         }
 
-        /// <summary>DC8-FACE-DIRECTION — glyph basis for one face, written into <paramref name="outBuf"/>.</summary>
+        /// <summary>Glyph basis for one face, written into <paramref name="outBuf"/>.</summary>
         public static unsafe void FaceGlyphBasis(uint faceIndex, double[] outBuf)
         {
             fixed (double* outPtr = outBuf)
@@ -635,7 +635,7 @@ namespace Mivora
             }
         }
 
-        /// <summary>FFI-CLUSTER — C#(JSON) geometry-detect (NRS-1 / LGB-3). <paramref name="facesJson"/> is <c>[{"moduleName","dims","placements":[{"cell":{"x","y","z"},"faceIndex"}]}]</c>; returns the static rules/unmatched JSON envelope.</summary>
+        /// <summary>C#(JSON) geometry-detect. <paramref name="facesJson"/> is <c>[{"moduleName","dims","placements":[{"cell":{"x","y","z"},"faceIndex"}]}]</c>; returns the static rules/unmatched JSON envelope.</summary>
         public static unsafe string GeoDetectRulePairs(string facesJson, double epsilon)
         {
             // A null facesJson makes Encoding.GetBytes throw ArgumentNullException before any
@@ -674,7 +674,7 @@ namespace Mivora
             }
         }
 
-        /// <summary>FFI-CLUSTER — C#(JSON) geometry-match (LGB-3 single-cell connector relink). Returns the connector-name-transfer JSON envelope.</summary>
+        /// <summary>C#(JSON) geometry-match (single-cell connector relink). Returns the connector-name-transfer JSON envelope.</summary>
         public static unsafe string GeoMatchConnectors(string exemplarJson, string candidatesJson, double epsilon)
         {
             byte[] eu = System.Text.Encoding.UTF8.GetBytes(exemplarJson);
@@ -716,7 +716,7 @@ namespace Mivora
             }
         }
 
-        /// <summary>FFI-CLUSTER — C#(JSON) kernel-observe occurrence count (GO2). <paramref name="slotsJson"/> is <c>[{"moduleName","cell":{"x","y","z"}}]</c>; target empty + <paramref name="onlyResolved"/> =&gt; every resolved occurrence, target set =&gt; only that module counted.</summary>
+        /// <summary>C#(JSON) kernel-observe occurrence count. <paramref name="slotsJson"/> is <c>[{"moduleName","cell":{"x","y","z"}}]</c>; target empty + <paramref name="onlyResolved"/> =&gt; every resolved occurrence, target set =&gt; only that module counted.</summary>
         public static unsafe uint SlotSetsOccurrenceCount(string slotsJson, string moduleName, bool onlyResolved)
         {
             byte[] slots = System.Text.Encoding.UTF8.GetBytes(slotsJson);
@@ -733,7 +733,7 @@ namespace Mivora
             }
         }
 
-        /// <summary>FFI-CLUSTER — C#(JSON) slot-set changed-cells diff. Returns <c>[{"cell":{"x","y","z"}}]</c> JSON.</summary>
+        /// <summary>C#(JSON) slot-set changed-cells diff. Returns <c>[{"cell":{"x","y","z"}}]</c> JSON.</summary>
         public static unsafe string SlotSetsChanged(string aJson, string bJson)
         {
             byte[] A = System.Text.Encoding.UTF8.GetBytes(aJson);
@@ -762,7 +762,7 @@ namespace Mivora
             }
         }
 
-        /// <summary>FFI-CLUSTER — point-on-face test (GO2/GO3 on-face culling). Native two-sided tolerance.</summary>
+        /// <summary>Point-on-face test (on-face culling). Native two-sided tolerance.</summary>
         public static bool PointOnFace(
             double px, double py, double pz,
             double ox, double oy, double oz,
@@ -776,7 +776,7 @@ namespace Mivora
                 px, py, pz, ox, oy, oz, xx, xy, xz, yx, yy, yz, width, height, tolerance) != 0u;
         }
 
-        /// <summary>FFI-CLUSTER — per-slot face bitmasks.</summary>
+        /// <summary>Per-slot face bitmasks.</summary>
         public static unsafe uint[] SlotFacePairs(int[] positions)
         {
             // Slot count is positions.Length divided by three, any trailing partial triple
@@ -803,7 +803,7 @@ namespace Mivora
             }
         }
 
-        /// <summary>GO2.2 grid-find-pattern — C#(JSON) Level-3 dispatch. Enumerates every
+        /// <summary>Grid-find-pattern — C#(JSON) dispatch. Enumerates every
         /// envelope × 24 euclidean orientations × offsets where every pattern point lands on
         /// (or cell-interior within epsilon of) a loaded module cell; <paramref name="envelopeJson"/>
         /// is canonical <c>[{"moduleName","cells":[x,y,z]}]</c>, <paramref name="patternJson"/> is
@@ -861,7 +861,7 @@ namespace Mivora
             }
         }
 
-        /// <summary>FFI-CLUSTER-STEP-2 — detect face rules from fingerprints.</summary>
+        /// <summary>Detect face rules from fingerprints.</summary>
         public static unsafe uint[] DetectRulesFromFingerprints(
             FaceFingerprint[] fingerprints,
             byte[] faceIndices)
@@ -900,7 +900,7 @@ namespace Mivora
             }
         }
 
-        /// <summary>FFI-CLUSTER-STEP-2 — partition fingerprints by equivalence.</summary>
+        /// <summary>Partition fingerprints by equivalence.</summary>
         public static unsafe uint[] FingerprintGroups(FaceFingerprint[] fingerprints)
         {
             int n = fingerprints.Length;
@@ -930,7 +930,7 @@ namespace Mivora
             }
         }
 
-        /// <summary>FFI-CLUSTER-STEP-3 — rank every candidate fingerprint against ONE authored
+        /// <summary>Rank every candidate fingerprint against ONE authored
         /// prototype. <paramref name="prototypeFace"/> must be in <c>[0..5]</c> and
         /// <paramref name="prototypeRotation"/> exactly 0/90/180/270; candidate faces are
         /// parallel to the candidate fingerprints. Returns one value per candidate.</summary>
@@ -1018,7 +1018,7 @@ namespace Mivora
             }
         }
 
-        /// <summary>DC-1 AUDIT parity: high-indifference ratio. Returns true if WARN.</summary>
+        /// <summary>Audit: high-indifference ratio. Returns true if WARN.</summary>
         public static bool AuditHighIndifferenceRatio(int indifferentRuleCount, int explicitRuleCount)
         {
             // Counts are cast to uint, so callers pass non-negative values; a negative int would
@@ -1027,7 +1027,7 @@ namespace Mivora
                 (uint)indifferentRuleCount, (uint)explicitRuleCount) != 0;
         }
 
-        /// <summary>DC-1 AUDIT parity: hard-error classification.</summary>
+        /// <summary>Audit: hard-error classification.</summary>
         public static bool AuditHardErrorClass(
             int slotsContradictoryCount,
             int slotsWithUnknownModulesCount,
@@ -1042,7 +1042,7 @@ namespace Mivora
                 (uint)rulesReferringUnknownModuleCount) != 0;
         }
 
-        /// <summary>DC-1 AUDIT parity: mark every member of an identical-dimension group.</summary>
+        /// <summary>Audit: mark every member of an identical-dimension group.</summary>
         public static unsafe uint[] AuditIdenticalDimensionVariants(
             uint[] nameGroupIds,
             double[] dims,
@@ -1076,7 +1076,7 @@ namespace Mivora
             }
         }
 
-        /// <summary>MOD-BILLBOARD-PREVIEW-1 — four rule-arrow control points (source letter, source head,
+        /// <summary>Four rule-arrow control points (source letter, source head,
         /// target head, target letter).</summary>
         public static unsafe void RulePreviewControlPoints(
             uint srcFace,
@@ -1109,7 +1109,7 @@ namespace Mivora
             }
         }
 
-        /// <summary>MOD-CONNECTOR-ARROWS-1 — connector arrow geometry for one face.
+        /// <summary>Connector arrow geometry for one face.
         /// Returns the number of cylinders written.</summary>
         public static unsafe uint ConnectorArrows(
             uint faceIndex,
@@ -1143,7 +1143,7 @@ namespace Mivora
             }
         }
 
-        /// <summary>MOD-CONNECTOR-ARROWS-1 — connector arrow geometry for a compatible pair.</summary>
+        /// <summary>Connector arrow geometry for a compatible pair.</summary>
         public static unsafe uint ConnectorPairArrows(
             uint faceIndex,
             double faceOriginX,
@@ -1201,7 +1201,7 @@ namespace Mivora
             }
         }
 
-        /// <summary>MOD-CONNECTOR-ARROWS-1 — centered connector name strokes.</summary>
+        /// <summary>Centered connector name strokes.</summary>
         public static unsafe void ConnectorNameLabel(
             uint faceIndex,
             double faceOriginX,
@@ -1230,7 +1230,7 @@ namespace Mivora
             }
         }
 
-        /// <summary>MOD-CONNECTOR-ARROWS-1 — terminator radial badge segments.</summary>
+        /// <summary>Terminator radial badge segments.</summary>
         public static unsafe void TerminatorBadge(
             uint faceIndex,
             double faceOriginX,
