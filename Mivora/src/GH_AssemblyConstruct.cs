@@ -466,7 +466,7 @@ namespace Mivora
 						foreach (string e in allowedNames)
 						{
 							modNames.Add(new GH_ModuleName(e));
-							modWeights.Add(1.0f);
+							modWeights.Add(Config.DefaultModuleWeight);
 						}
 						derivedSlots[i].ModuleNames = modNames;
 						derivedSlots[i].ModuleWeights = modWeights;
@@ -902,7 +902,7 @@ namespace Mivora
 							var names = new List<string>();
 							var weights = new List<float>();
 							SolverModuleIdentities.SlotNames(vocabulary, authoredNames,
-								withVariants.ModuleWeights, 1.0f, names, weights);
+								withVariants.ModuleWeights, Config.DefaultModuleWeight, names, weights);
 							withVariants.ModuleNames = new List<GH_ModuleName>(names.Count);
 							foreach (var e in names)
 								withVariants.ModuleNames.Add(new GH_ModuleName(e));
@@ -930,7 +930,7 @@ namespace Mivora
 					foreach (var slotSet in new[] { derivedSlots, allSlots })
 						foreach (var s in slotSet)
 							while (s.ModuleWeights.Count < s.ModuleNames.Count)
-								s.ModuleWeights.Add(1.0f);
+								s.ModuleWeights.Add(Config.DefaultModuleWeight);
 
 					// Used only for preview curves. With clean up enabled, only disallowed rules
 					// the cleaned engine still reports as realizable are drawn.

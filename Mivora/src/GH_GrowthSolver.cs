@@ -537,7 +537,7 @@ namespace Mivora
                         survivingNames.Add(slot.ModuleNames[idx]);
                         // Where the weight list is shorter than the name list, a surviving
                         // candidate gets weight 1.
-                        survivingWeights.Add(idx < slot.ModuleWeights.Count ? slot.ModuleWeights[idx] : 1f);
+                        survivingWeights.Add(idx < slot.ModuleWeights.Count ? slot.ModuleWeights[idx] : Config.DefaultModuleWeight);
                     }
                     var synced = new GH_Slot(new GH_Cell(slot.Box), survivingNames, survivingWeights, slot.AllModulesCount);
                     outputSlots.Add(synced);

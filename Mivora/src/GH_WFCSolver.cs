@@ -589,7 +589,7 @@ namespace Mivora
                 report.IsError = true;
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, report.ErrorMessage);
                 EmitEmptyOutputs(DA);
-                DA.SetData(0, report.ToString());
+                DA.SetData(OutParam_Report, report.ToString());
                 return;
             }
 
@@ -611,7 +611,7 @@ namespace Mivora
                 report.IsError = true;
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, report.ErrorMessage);
                 EmitEmptyOutputs(DA);
-                DA.SetData(0, report.ToString());
+                DA.SetData(OutParam_Report, report.ToString());
                 return;
             }
 
@@ -628,7 +628,7 @@ namespace Mivora
                 report.IsError = true;
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, report.ErrorMessage);
                 EmitEmptyOutputs(DA);
-                DA.SetData(0, report.ToString());
+                DA.SetData(OutParam_Report, report.ToString());
                 return;
             }
 
@@ -683,7 +683,7 @@ namespace Mivora
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, report.ErrorMessage);
                 Analytics.TrackEngineError(ex.Message);
                 EmitEmptyOutputs(DA);
-                DA.SetData(0, report.ToString());
+                DA.SetData(OutParam_Report, report.ToString());
                 return;
             }
             catch (InvalidOperationException ex)
@@ -693,7 +693,7 @@ namespace Mivora
                 report.IsError = true;
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, report.ErrorMessage);
                 EmitEmptyOutputs(DA);
-                DA.SetData(0, report.ToString());
+                DA.SetData(OutParam_Report, report.ToString());
                 return;
             }
 
@@ -775,7 +775,7 @@ namespace Mivora
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, report.ErrorMessage);
                     Analytics.TrackEngineError(ex.Message);
                     EmitEmptyOutputs(DA);
-                    DA.SetData(0, report.ToString());
+                    DA.SetData(OutParam_Report, report.ToString());
                     return;
                 }
 
@@ -1097,7 +1097,7 @@ namespace Mivora
                                         new GH_ModuleName(sourceSlot.ModuleNames[j]));
                                     float w = j < sourceSlot.ModuleWeights.Count
                                         ? sourceSlot.ModuleWeights[j]
-                                        : 1f;
+                                        : Config.DefaultModuleWeight;
                                     outputSlot.ModuleWeights.Add(w);
                                 }
                             }

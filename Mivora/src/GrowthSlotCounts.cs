@@ -77,7 +77,7 @@ namespace Mivora
                 // The fixed 24 × 24 rectangle with centred alignment puts the initials in the
                 // middle of the icon.
                 graphics.DrawString(iconText, IconFont, brush,
-                    new System.Drawing.RectangleF(0, 0, 24, 24), format);
+                    new System.Drawing.RectangleF(0, 0, IconSize, IconSize), format);
             }
         }
 

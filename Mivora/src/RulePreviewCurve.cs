@@ -106,8 +106,8 @@ namespace Mivora
                 // Index of the face three positions further around a six-face cell, wrapping past
                 // 5: face 1 maps to 4, and face 4 maps back to 1. The distance between the two
                 // origins is passed as that end's axis dimension.
-                var oppFaceIdx = (srcFaceIdx + 3) % 6;
-                var oppTgtFaceIdx = (tgtFaceIdx + 3) % 6;
+                var oppFaceIdx = (srcFaceIdx + 3) % GH_FaceIndex.Count;
+                var oppTgtFaceIdx = (tgtFaceIdx + 3) % GH_FaceIndex.Count;
 
                 var srcCells = new List<(Point3d Origin, double XDimension)>();
                 var tgtCells = new List<(Point3d Origin, double XDimension)>();

@@ -18,7 +18,7 @@ internal static class SlotWeightHelpers
         bool hasCustomWeight = false;
         for (int s = 0; s < slots.Count && !hasCustomWeight; s++)
             for (int j = 0; j < slots[s].ModuleWeights.Count; j++)
-                if (slots[s].ModuleWeights[j] != 1f) { hasCustomWeight = true; break; }
+                if (slots[s].ModuleWeights[j] != Config.DefaultModuleWeight) { hasCustomWeight = true; break; }
         if (!hasCustomWeight) return null;
         // totalNames must be at least the sum of all ModuleNames counts. Names past a slot's
         // weight list get 1: names [a,b] with weights [2], then names [c] with no weights, give
@@ -27,7 +27,7 @@ internal static class SlotWeightHelpers
         int idx = 0;
         for (int s = 0; s < slots.Count; s++)
             for (int m = 0; m < slots[s].ModuleNames.Count; m++)
-                { flat[idx] = m < slots[s].ModuleWeights.Count ? slots[s].ModuleWeights[m] : 1f; idx++; }
+                { flat[idx] = m < slots[s].ModuleWeights.Count ? slots[s].ModuleWeights[m] : Config.DefaultModuleWeight; idx++; }
         return flat;
     }
 }

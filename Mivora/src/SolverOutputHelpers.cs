@@ -120,7 +120,7 @@ namespace Mivora
                     // Weights may be shorter than names, and a missing weight defaults to 1. For
                     // example, names [A, B, C] with weights [2, 3] and kept indices [0, 2] give
                     // weights [2, 1].
-                    narrowedWeights.Add(k < authoredSlot.ModuleWeights.Count ? authoredSlot.ModuleWeights[k] : 1.0f);
+                    narrowedWeights.Add(k < authoredSlot.ModuleWeights.Count ? authoredSlot.ModuleWeights[k] : Config.DefaultModuleWeight);
                 }
                 // Box and AllModulesCount are copied unchanged, so only the candidate list
                 // narrows.
