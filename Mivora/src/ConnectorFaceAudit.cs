@@ -23,7 +23,7 @@ namespace Mivora
         /// The direction is cast to int, so "m1:2" names module m1, direction 2.
         /// </summary>
         private static string DirectionKey(ConnectorFaceEntry entry) =>
-            entry.Module + ":" + (int)entry.Direction;
+            entry.Module + ":" + entry.Direction;
 
         internal static List<int> Run(IList<ConnectorFaceEntry> entries)
         {

@@ -242,12 +242,11 @@ namespace Mivora
 
                 // New connectors take the exemplar's name, so every match shares its Connector
                 // name.
-                int cRot = rotation;
                 results.Add(new GH_Connector(
                     exemplar.Name,
                     matchedFace.GH_FaceId.GH_ModuleName,
                     matchedFace.GH_FaceId.GH_FaceIndex,
-                    cRot));
+                    rotation));
             }
 
             // A count of 1 means the loop added nothing beyond the exemplar.

@@ -64,8 +64,7 @@ namespace Mivora
     public override int GetHashCode()
     {
       // Multiplication binds tighter than XOR, so this is the XOR of the three scaled components.
-      int hCode = 73856093 * X ^ 19349669 * Y ^ 83492791 * Z;
-      return hCode;
+      return 73856093 * X ^ 19349669 * Y ^ 83492791 * Z;
     }
 
     // operator overloads...the ones I use, anyway.

@@ -102,9 +102,8 @@ internal static class SolverModuleIdentities
                 new KeyValuePair<string, int>(expanded[i].AuthoredName, partIndices[i]);
             ownBy[own] = expanded[i].Name;
         }
-        foreach (SolverModuleIdentity identity in identities)
+        foreach (SolverModuleIdentity id in identities)
         {
-            SolverModuleIdentity id = identity;
             vocabulary.Names.Add(id.Data.Name);
             Admit(vocabulary, id.Data.AuthoredName, id.Data.Name);
             // A part renamed at rotation 0 also admits its rotations under

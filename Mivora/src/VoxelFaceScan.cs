@@ -100,9 +100,8 @@ namespace Mivora
                             clampInnerToCell,
                             faceFilter != null ? (CellFace f) => faceFilter(module, f) : (Func<CellFace, bool>)null);
                         var moduleResult = new List<Entry>(fingerprints.Count);
-                        foreach (var fp in fingerprints)
+                        foreach (var f in fingerprints)
                         {
-                            var f = fp;
                             // Short scalar index, matching the face IDs exposed elsewhere.
                             int faceIndexInt = f.Face.Index.IntIndex;
                             // module.Faces is flat, with GH_FaceIndex.Count faces per cell, so

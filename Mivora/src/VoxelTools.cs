@@ -126,8 +126,7 @@ namespace Mivora
 
                 for (int i = 1; i < meshes.Length; i++)
                 {
-                    var oneOfMeshes = meshes[i];
-                    mesh.Append(oneOfMeshes);
+                    mesh.Append(meshes[i]);
                 }
 
                 return mesh;
@@ -196,14 +195,12 @@ namespace Mivora
 
             // The voxel counts become the grid dimensions, matching the 0..voxelsPerModule range
             // the transform produced.
-            var globalGrid = CellGrid.VoxelizeMesh(
+            return CellGrid.VoxelizeMesh(
                 voxelMeshVertices.ToArray(),
                 voxelMeshFaces.ToArray(),
                 (uint)voxelsPerModule.X,
                 (uint)voxelsPerModule.Y,
                 (uint)voxelsPerModule.Z);
-
-            return globalGrid;
         }
 
         /// <summary>

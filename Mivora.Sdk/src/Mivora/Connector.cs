@@ -109,8 +109,7 @@ public sealed class Connector : IDisposable
                 var buf = new byte[needed];
                 fixed (byte* ptr = buf)
                 {
-                    var res = NativeMethods.soltanix_connector_name_copy(Handle, ptr, (UIntPtr)needed);
-                    SoltanixNative.Check(res);
+                    SoltanixNative.Check(NativeMethods.soltanix_connector_name_copy(Handle, ptr, (UIntPtr)needed));
                 }
                 GC.KeepAlive(this);
                 return Encoding.UTF8.GetString(buf);
@@ -129,8 +128,7 @@ public sealed class Connector : IDisposable
                 var buf = new byte[needed];
                 fixed (byte* ptr = buf)
                 {
-                    var res = NativeMethods.soltanix_connector_module_name_copy(Handle, ptr, (UIntPtr)needed);
-                    SoltanixNative.Check(res);
+                    SoltanixNative.Check(NativeMethods.soltanix_connector_module_name_copy(Handle, ptr, (UIntPtr)needed));
                 }
                 GC.KeepAlive(this);
                 return Encoding.UTF8.GetString(buf);
