@@ -201,7 +201,7 @@ namespace Mivora
 
             // Face Use Pattern
 
-            var gridAssignments = new Dictionary<string, HashSet<int>>();
+            var coverage = new Dictionary<string, HashSet<int>>();
 
             // Validate per element.
 
@@ -217,8 +217,8 @@ namespace Mivora
                     if (ghRule == null || !ghRule.IsValid) { nullRules.Add($"#{index}"); index++; continue; }
                     // Both ends of a rule count as use, so the source and target faces go into the
                     // same coverage map that FaceCoverage.Covers reads later.
-                    FaceCoverage.Add(ghRule.SourceFaceId, gridAssignments);
-                    FaceCoverage.Add(ghRule.TargetFaceId, gridAssignments);
+                    FaceCoverage.Add(ghRule.SourceFaceId, coverage);
+                    FaceCoverage.Add(ghRule.TargetFaceId, coverage);
                     index++;
                 }
                 // Any null or invalid rule ends the solve with an error before the face loop runs,
@@ -236,7 +236,7 @@ namespace Mivora
                     // A connector marks the face given by its module name and face index, recorded
                     // in the same map as the rule faces, so rules and connectors are not told
                     // apart in the usage outputs.
-                    FaceCoverage.Add(new GH_FaceId(ghConn.ModuleName, ghConn.FaceIndex), gridAssignments);
+                    FaceCoverage.Add(new GH_FaceId(ghConn.ModuleName, ghConn.FaceIndex), coverage);
                     index++;
                 }
                 if (GH_Validation.ReportIssues(nullConns, "Some Connectors are null or invalid", GH_RuntimeMessageLevel.Error, this)) return;
@@ -244,7 +244,7 @@ namespace Mivora
 
             // Face Plane + Rectangle, divided by Module name.
 
-            var gridGeometries = new Dictionary<GH_ModuleName, List<GH_Module>>();
+            var modulesByName = new Dictionary<GH_ModuleName, List<GH_Module>>();
 
             if (hasGeo)
             {
@@ -258,10 +258,10 @@ namespace Mivora
                     // Modules sharing a name are grouped, and a face naming that module later gets
                     // one plane and one rectangle per module in the group; for example, two
                     // modules named "a" put two planes on that face's branch.
-                    if (gridGeometries.ContainsKey(ghModule.GH_ModuleName))
-                        gridGeometries[ghModule.GH_ModuleName].Add(ghModule);
+                    if (modulesByName.ContainsKey(ghModule.GH_ModuleName))
+                        modulesByName[ghModule.GH_ModuleName].Add(ghModule);
                     else
-                        gridGeometries.Add(ghModule.GH_ModuleName, [ghModule]);
+                        modulesByName.Add(ghModule.GH_ModuleName, [ghModule]);
                 }
             }
 
@@ -321,10 +321,10 @@ namespace Mivora
 
                     ghModuleNameTree.Add(ghFace.GH_ModuleName, newPath);
 
-                    var dx = ghFace.GH_FaceIndex.Direction;
+                    var direction = ghFace.GH_FaceIndex.Direction;
                     // The face direction is split into three components to build the Face
                     // Direction vector.
-                    dx.ToComponents(out var vecX, out var vecY, out var vecZ);
+                    direction.ToComponents(out var vecX, out var vecY, out var vecZ);
 
                     vecTree.Add(new Vector3d(vecX, vecY, vecZ), newPath);
 
@@ -362,7 +362,7 @@ namespace Mivora
                         // A face whose module name matches no supplied module is recorded here.
                         // The continue skips this face's remaining outputs, and because that error
                         // ends the solve before any output is set, no partial trees are published.
-                        if (!gridGeometries.TryGetValue(ghFace.GH_ModuleName, out var modList))
+                        if (!modulesByName.TryGetValue(ghFace.GH_ModuleName, out var modList))
                         {
                             // The message pairs the face with the module name it asked for, so the
                             // user can see which name failed to match.
@@ -405,7 +405,7 @@ namespace Mivora
                     // Covers checks the face against the map filled from the rules and connectors
                     // above.
                     var inUse = hasRules || hasConns
-                        ? FaceCoverage.Covers(ghFace, gridAssignments)
+                        ? FaceCoverage.Covers(ghFace, coverage)
                         : true;
 
                     if (hasRules || hasConns)

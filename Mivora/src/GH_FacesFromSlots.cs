@@ -82,7 +82,7 @@ namespace Mivora
 
                 // A grid failure skips only this branch, with the warning text taken from the
                 // status.
-                GridStatus gstatus = GridTools.MakeGrid(boxes, false, false, false, false, out int[,,] slotAdaptors, out Point3i vsize, out List<Box> gboxes, out int[,,] gpresent);
+                GridStatus gstatus = GridTools.MakeGrid(boxes, false, false, false, false, out int[,,] slotOrder3D, out Point3i vsize, out List<Box> gboxes, out int[,,] gpresent);
                 if (gstatus != GridStatus.OK) { AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, GridTools.StatusMessage(gstatus)); continue; }
 
                 // Track Face IDs we've already collected for this path to avoid duplicates
@@ -95,7 +95,7 @@ namespace Mivora
 
                 for (int z = 0; z < vsize.Z; z++) for (int y = 0; y < vsize.Y; y++) for (int x = 0; x < vsize.X; x++)
                 {
-                    int slot = slotAdaptors[x, y, z];
+                    int slot = slotOrder3D[x, y, z];
 
                     // -1 marks a grid cell with no slot.
                     if (slot == -1) continue;

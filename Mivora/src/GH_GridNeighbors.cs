@@ -204,9 +204,9 @@ namespace Mivora
 
             // This inverts gridIndices so each Cell index maps to its grid position. For example,
             // with gridSize (2, 1, 1), gridIndices[0,0,0] = 1 and gridIndices[1,0,0] = 0, the
-            // result is cellIndices[0] = (1, 0, 0) and cellIndices[1] = (0, 0, 0). Empty slots are
+            // result is cellPositions[0] = (1, 0, 0) and cellPositions[1] = (0, 0, 0). Empty slots are
             // skipped.
-            var cellIndices = new (int, int, int)[inCells.Count];
+            var cellPositions = new (int, int, int)[inCells.Count];
             for (int k = 0; k < gridSize.Z; k++)
             {
                 for (int j = 0; j < gridSize.Y; j++)
@@ -216,16 +216,16 @@ namespace Mivora
                         int cellIndex = gridIndices[i, j, k];
                         if (cellIndex >= 0)
                         {
-                            cellIndices[cellIndex] = (i, j, k);
+                            cellPositions[cellIndex] = (i, j, k);
                         }
                     }
                 }
             }
 
             // The native call works only on grid positions and returns a JSON array of integers.
-            // These integers are indices into the input Cells list, because cellIndices is ordered
+            // These integers are indices into the input Cells list, because cellPositions is ordered
             // by that list.
-            string json = SoltanixNative.CellsNeighborsJson(cellIndices, inCellIndices.ToArray(), inLayerCount,
+            string json = SoltanixNative.CellsNeighborsJson(cellPositions, inCellIndices.ToArray(), inLayerCount,
                                                              inIncludeX, inIncludeY, inIncludeZ);
             var outNeighborIndices = new List<int>();
             // Every item goes into one flat list in the order it arrives, so the output is not

@@ -110,10 +110,10 @@ namespace Mivora
             var status = GridTools.MakeGrid(cellBoxes, false, false, false, false, out int[,,] gridIndices, out Point3i gridSize, out var _, out var _);
             if (status != GridStatus.OK) { AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, GridTools.StatusMessage(status)); return; }
 
-            // This inverts the grid so that cellIndices[n] is the (i, j, k) position of input Cell
+            // This inverts the grid so that cellPositions[n] is the (i, j, k) position of input Cell
             // n. The order follows inputCells, which keeps the coordinates and topology aligned
             // with the input list.
-            var cellIndices = new (int, int, int)[inputCells.Count];
+            var cellPositions = new (int, int, int)[inputCells.Count];
             for (int k = 0; k < gridSize.Z; k++)
             {
                 for (int j = 0; j < gridSize.Y; j++)
@@ -122,7 +122,7 @@ namespace Mivora
                     {
                         int cellIndex = gridIndices[i, j, k];
                         if (cellIndex >= 0)
-                        { cellIndices[cellIndex] = (i, j, k); }
+                        { cellPositions[cellIndex] = (i, j, k); }
                     }
                 }
             }
@@ -130,14 +130,14 @@ namespace Mivora
             // Each grid position becomes a point with integer coordinates, one per input Cell in
             // input order. For example, grid position (2, 0, 1) becomes point (2, 0, 1).
             var relativeCoordinates = new Rhino.Geometry.Point3d[inputCells.Count];
-            for (int k = 0; k < cellIndices.Length; k++)
+            for (int k = 0; k < cellPositions.Length; k++)
             {
-                relativeCoordinates[k] = new Rhino.Geometry.Point3d(cellIndices[k].Item1, cellIndices[k].Item2, cellIndices[k].Item3);
+                relativeCoordinates[k] = new Rhino.Geometry.Point3d(cellPositions[k].Item1, cellPositions[k].Item2, cellPositions[k].Item3);
             }
 
             // The native search returns a JSON array with one inner array of neighbour indices per
             // Cell. The diagonal and bi-directional switches decide which directions are included.
-            JsonValue topologyJson = JsonValue.Parse(SoltanixNative.CellsTopologyJson(cellIndices, inIncludeDiagonal, inBidirectional));
+            JsonValue topologyJson = JsonValue.Parse(SoltanixNative.CellsTopologyJson(cellPositions, inIncludeDiagonal, inBidirectional));
             var topologyTree = new Grasshopper.DataTree<int>();
             for (int i = 0; i < topologyJson.Count; i++)
             {

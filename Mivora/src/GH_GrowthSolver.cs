@@ -464,9 +464,9 @@ namespace Mivora
 
                     // The allowed names are copied out while the inspected assembly is alive, then
                     // the inspection handle is disposed.
-                    using (var inputAssembly = session.Inspect())
+                    using (var inspected = session.Inspect())
                     {
-                        slotsAllowedNamesColumnar = inputAssembly.SlotsAllowedNamesColumnar();
+                        slotsAllowedNamesColumnar = inspected.SlotsAllowedNamesColumnar();
                     }
 
                     var frontierRaw = session.GrowthFrontier();

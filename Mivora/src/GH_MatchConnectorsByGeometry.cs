@@ -1,7 +1,7 @@
 /*
  * Finds every external module face whose geometry matches one exemplar Connector, and returns a
  * Connector for each with the rotation it was matched at. Each solve collects the external faces
- * of all modules and splits them by face index into sidFaceIds and botFaceIds. It builds their
+ * of all modules and splits them by face index into positiveFaceIds and negativeFaceIds. It builds their
  * transformed geometry and locates the exemplar's own face among them. It then passes the exemplar
  * and the combined face list as JSON to a native matcher, whose results are indices into that
  * list. Results from every solve iteration accumulate in instance fields: CollectData clears them,
@@ -127,21 +127,21 @@ namespace Mivora
 
             // ── Partition external faces by index range ───────────────────────
             List<GH_FaceId> exFaceIds = FaceGeometryTools.ExternalFaces(modules);
-            // External faces with an IntIndex below 3 go to sidFaceIds, and all others go to
-            // botFaceIds.
-            List<GH_FaceId> sidFaceIds = new(), botFaceIds = new();
+            // External faces with an IntIndex below 3 go to positiveFaceIds, and all others go to
+            // negativeFaceIds.
+            List<GH_FaceId> positiveFaceIds = new(), negativeFaceIds = new();
             foreach (GH_FaceId f in exFaceIds)
-                if (f.GH_FaceIndex.IntIndex < 3) sidFaceIds.Add(f); else botFaceIds.Add(f);
+                if (f.GH_FaceIndex.IntIndex < 3) positiveFaceIds.Add(f); else negativeFaceIds.Add(f);
 
             // ── Build transformed geometry ────────────────────────────────────
 
-            (List<FaceData> allSideFaces, List<FaceData> allBotFaces) =
-                FaceGeometryTools.BuildFaceGeometry(modules, sidFaceIds, botFaceIds);
-            // The matcher returns positions in this list, so the order must be all sid faces
-            // followed by all bot faces, the same list serialized at the FaceDataToGeoJson call.
+            (List<FaceData> positiveFaces, List<FaceData> negativeFaces) =
+                FaceGeometryTools.BuildFaceGeometry(modules, positiveFaceIds, negativeFaceIds);
+            // The matcher returns positions in this list, so the order must be all positive faces
+            // followed by all negative faces, the same list serialized at the FaceDataToGeoJson call.
             List<FaceData> allFaces = new();
-            allFaces.AddRange(allSideFaces);
-            allFaces.AddRange(allBotFaces);
+            allFaces.AddRange(positiveFaces);
+            allFaces.AddRange(negativeFaces);
 
             // ── Find exemplar face ────────────────────────────────────────────
             GH_Module? exemplarModule = null;
@@ -194,11 +194,11 @@ namespace Mivora
             }
 
             // ── Match faces geometrically ─────────────────────────────────────
-            JsonValue exemplarResult = JsonValue.NewObject();
-            exemplarResult["face"] = FaceGeometryTools.FaceDataToGeoObject(exemplarFace);
-            exemplarResult["face_index"] = JsonValue.FromNumber(exemplar.FaceIndex.IntIndex);
-            exemplarResult["rotation"] = JsonValue.FromNumber(exemplar.Rotation);
-            string exemplarJson = exemplarResult.ToJsonString();
+            JsonValue exemplarRequest = JsonValue.NewObject();
+            exemplarRequest["face"] = FaceGeometryTools.FaceDataToGeoObject(exemplarFace);
+            exemplarRequest["face_index"] = JsonValue.FromNumber(exemplar.FaceIndex.IntIndex);
+            exemplarRequest["rotation"] = JsonValue.FromNumber(exemplar.Rotation);
+            string exemplarJson = exemplarRequest.ToJsonString();
             string allFacesGeoJson = FaceGeometryTools.FaceDataToGeoJson(allFaces);
             // Config.Epsilon is passed as the geometric tolerance; the parsed result is iterated
             // as a sequence of objects with index and rotation fields.

@@ -453,9 +453,9 @@ namespace Mivora
                 foreach (FootprintEdge edge in edges)
                     {
                     Box box = Cells[edge.Cell];
-                    int rmX = Footprint[edge.Cell * 3], rmY = Footprint[edge.Cell * 3 + 1], rmZ = Footprint[edge.Cell * 3 + 2];
+                    int offX = Footprint[edge.Cell * 3], offY = Footprint[edge.Cell * 3 + 1], offZ = Footprint[edge.Cell * 3 + 2];
                     FootprintEdgeLine line;
-                    line.Line = new Line(box.PointAt(edge.Ax - rmX, edge.Ay - rmY, edge.Az - rmZ), box.PointAt(edge.Bx - rmX, edge.By - rmY, edge.Bz - rmZ));
+                    line.Line = new Line(box.PointAt(edge.Ax - offX, edge.Ay - offY, edge.Az - offZ), box.PointAt(edge.Bx - offX, edge.By - offY, edge.Bz - offZ));
                     // Inner marks an edge shared between cells; DrawViewportWires draws those
                     // edges dotted and all others solid.
                     line.Inner = edge.Inner;
@@ -657,8 +657,8 @@ namespace Mivora
             //cast to cell
             if (IsValid && typeof(T) == typeof(GH_Cell))
                 {
-                GH_Cell part = new GH_Cell(this.Box);
-                target = (T)(object)part.Duplicate();
+                GH_Cell cell = new GH_Cell(this.Box);
+                target = (T)(object)cell.Duplicate();
                 return true;
                 }
 
@@ -1130,8 +1130,8 @@ namespace Mivora
             // followed by the name, the rotation label, the geometry count in singular or plural,
             // and the box.
             string validPrefix = IsValid ? "" : $"{IsValidWhyNot} ";
-            string rotationMask = ModuleRotationMerge.Label(OrientationMask);
-            return $"{validPrefix}Module \"{GH_ModuleName}\"{rotationMask} with {Geometry.Count} {(Geometry.Count == 1 ? "geometry" : "geometries")} in {GridTools.BoxToString(Box)}.";
+            string rotationLabel = ModuleRotationMerge.Label(OrientationMask);
+            return $"{validPrefix}Module \"{GH_ModuleName}\"{rotationLabel} with {Geometry.Count} {(Geometry.Count == 1 ? "geometry" : "geometries")} in {GridTools.BoxToString(Box)}.";
             }
         #endregion
 
@@ -1525,11 +1525,11 @@ namespace Mivora
             // The instance goes on the current layer instead of the layer in att. The per-geometry
             // attributes built above stay with the objects inside the definition.
             instanceAttributes.LayerIndex = doc.Layers.CurrentLayerIndex;
-            Guid index_id = doc.Objects.AddInstanceObject(xIndex, Rhino.Geometry.Transform.Identity, instanceAttributes);
+            Guid instanceId = doc.Objects.AddInstanceObject(xIndex, Rhino.Geometry.Transform.Identity, instanceAttributes);
 
             // Only an instance that was added successfully is reported back in obj_ids.
-            if (index_id != Guid.Empty)
-                obj_ids.Add(index_id);
+            if (instanceId != Guid.Empty)
+                obj_ids.Add(instanceId);
             }
         #endregion
         #endregion

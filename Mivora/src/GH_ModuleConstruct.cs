@@ -319,16 +319,16 @@ namespace Mivora {
             List<GeometryBase> geometry = new List<GeometryBase>();
             List<System.Drawing.Color> originalColors = new List<System.Drawing.Color>();
             List<DisplayMaterial> originalMaterials = new List<DisplayMaterial>();
-            List<System.Drawing.Color> backFaceColors = new List<System.Drawing.Color>();
+            List<System.Drawing.Color> printColors = new List<System.Drawing.Color>();
             List<string> layerNames = new List<string>();
-            List<string> layerColors = new List<string>();
-            List <double[]> layerDisplayColors = new List<double[]>();
-            List<double> precisions = new List<double>();
+            List<string> linetypeNames = new List<string>();
+            List <double[]> linetypeSegments = new List<double[]>();
+            List<double> lineweights = new List<double>();
             // Attribute capture reads from the active Rhino document. The lists below stay empty
             // when there is no geometry.
             RhinoDoc curDoc = RhinoDoc.ActiveDoc;
 
-            List<string> quoted = new List<string>();
+            List<string> unconverted = new List<string>();
             for (int i = 0; i < geoInput.Count; i++) {
                 IGH_GeometricGoo goo = geoInput[i];
                 GeometryBase geo = null;
@@ -348,14 +348,14 @@ namespace Mivora {
                 if (geo == null) { geo = GH_Convert.ToGeometryBase(goo); }
                 // Items that still fail are collected by index and skipped, so their attributes
                 // are never captured; the whole iteration then stops at the report below.
-                if (geo == null) { quoted.Add("#" + i); continue; }
+                if (geo == null) { unconverted.Add("#" + i); continue; }
                 geometry.Add(geo);
                 // Called once for each kept geometry, right after it is added, so the attribute
                 // lists are filled in the same order as geometry.
                 BakingTools.CaptureGeometryAttributes(goo, curDoc, originalColors, originalMaterials,
-                    backFaceColors, layerNames, layerColors, layerDisplayColors, precisions);
+                    printColors, layerNames, linetypeNames, linetypeSegments, lineweights);
             }
-            if (GH_Validation.ReportIssues(quoted, "Some input geometry could not be converted to geometry",
+            if (GH_Validation.ReportIssues(unconverted, "Some input geometry could not be converted to geometry",
                     GH_RuntimeMessageLevel.Error, this)) {
                 return;
             }
@@ -371,7 +371,7 @@ namespace Mivora {
             }
 
             GH_Module module = new GH_Module(name, geometry, originalColors, originalMaterials,
-                backFaceColors, layerNames, layerColors, layerDisplayColors, precisions, cellBoxes, footprint);
+                printColors, layerNames, linetypeNames, linetypeSegments, lineweights, cellBoxes, footprint);
             // Set before the validity check below.
             module.RotationalFreedom = freedom;
 

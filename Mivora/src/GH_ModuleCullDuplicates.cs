@@ -279,20 +279,20 @@ namespace Mivora
                 var cellDimensions = new double[count * 3];
                 // Each module's id is its own index, so the ids the cull returns can be read
                 // directly as indices into modules.
-                var boundaryGuids = new int[count];
+                var nameIds = new int[count];
                 for (int i = 0; i < count; i++)
                 {
                     cellGrids[i] = voxelGrids[i].Result;
                     cellDimensions[i * 3] = combinedBoxes[i].X.Length;
                     cellDimensions[i * 3 + 1] = combinedBoxes[i].Y.Length;
                     cellDimensions[i * 3 + 2] = combinedBoxes[i].Z.Length;
-                    boundaryGuids[i] = i;
+                    nameIds[i] = i;
                 }
 
                 // ───── Run cull in native engine ─────
 
-                var (guids, _) = SoltanixNative.ModuleCullDuplicates(
-                    cellGrids, cellDimensions, boundaryGuids, count,
+                var (representatives, _) = SoltanixNative.ModuleCullDuplicates(
+                    cellGrids, cellDimensions, nameIds, count,
                     RhinoMath.SqrtEpsilon, new int[] { }, 0);
 
                 // ───── Build output ─────
@@ -300,14 +300,14 @@ namespace Mivora
                 var uniqueModules = new List<GH_Module>();
                 var indices = new List<int>();
                 var valence = new List<int>();
-                var keepMap = new Dictionary<int, int>(); // guid → kept index
+                var keepMap = new Dictionary<int, int>(); // representative → kept index
 
                 // A module is kept when it is its own representative, and keepMap records its
-                // output position; e.g. guids [0, 0, 2, 2, 0] keeps modules 0 and 2 at positions 0
+                // output position; e.g. representatives [0, 0, 2, 2, 0] keeps modules 0 and 2 at positions 0
                 // and 1.
                 for (int i = 0; i < count; i++)
                 {
-                    if (guids[i] == i)
+                    if (representatives[i] == i)
                     {
                         keepMap[i] = uniqueModules.Count;
                         uniqueModules.Add(modules[i]);
@@ -320,7 +320,7 @@ namespace Mivora
                 // representative to be its own representative.
                 for (int i = 0; i < count; i++)
                 {
-                    int kept = keepMap[guids[i]];
+                    int kept = keepMap[representatives[i]];
                     indices.Add(kept);
                     valence[kept]++;
                 }
@@ -337,7 +337,7 @@ namespace Mivora
                     {
                         // Only dropped modules get an entry, which maps their name to the
                         // representative's name.
-                        int kept = guids[i];
+                        int kept = representatives[i];
                         if (kept != i)
                             moduleNameMap[modules[i].GH_ModuleName] = modules[kept].GH_ModuleName;
                     }

@@ -123,8 +123,8 @@ namespace Mivora
                 GH_StructurePath inPathStructure = (GH_StructurePath)inputData;
                 // The path {0;2} becomes "module-0-2", which then goes through the same
                 // normalization as any other text.
-                string intIndices = "module-" + string.Join("-", inPathStructure.Value.Indices);
-                _isValid = ParseString(intIndices, out _name);
+                string pathName = "module-" + string.Join("-", inPathStructure.Value.Indices);
+                _isValid = ParseString(pathName, out _name);
                 return _isValid;
             }
 

@@ -133,11 +133,11 @@ namespace Mivora
 
             // Reversed match: "a:0 -> b:1" equals "b:1 -> a:0" because each side matches the
             // other's opposite side, ordinals included.
-            bool isNotOrder = _srcModule == typedObj._tgtModule && _srcFace == typedObj._tgtFace && _srcOrdinal == typedObj._tgtOrdinal
+            bool isReversed = _srcModule == typedObj._tgtModule && _srcFace == typedObj._tgtFace && _srcOrdinal == typedObj._tgtOrdinal
                               && _tgtModule == typedObj._srcModule && _tgtFace == typedObj._srcFace && _tgtOrdinal == typedObj._srcOrdinal;
 
             // Check the equality of the pairs: Source == Target && Target == Source
-            return isSame || isNotOrder;
+            return isSame || isReversed;
         }
 
         #region Required
@@ -455,9 +455,9 @@ namespace Mivora
                 // through the engine just like new rules.
                 GH_ModuleNamelib sourceModuleName = new GH_ModuleNamelib(reader.GetString("SourceModuleName"));
                 GH_ModuleNamelib targetModuleName = new GH_ModuleNamelib(reader.GetString("TargetModuleName"));
-                GH_FaceId sourceFaceIndex = new GH_FaceId(sourceModuleName, new GH_FaceIndex(reader.GetInt32("SourceFaceIndex")));
-                GH_FaceId targetFaceIndex = new GH_FaceId(targetModuleName, new GH_FaceIndex(reader.GetInt32("TargetFaceIndex")));
-                SetFromFaceIds(sourceFaceIndex, targetFaceIndex);
+                GH_FaceId sourceFaceId = new GH_FaceId(sourceModuleName, new GH_FaceIndex(reader.GetInt32("SourceFaceIndex")));
+                GH_FaceId targetFaceId = new GH_FaceId(targetModuleName, new GH_FaceIndex(reader.GetInt32("TargetFaceIndex")));
+                SetFromFaceIds(sourceFaceId, targetFaceId);
             }
             else if (formatVersion == 2) {
                 // Format version 2 writes the engine's rule bytes.

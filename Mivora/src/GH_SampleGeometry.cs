@@ -157,7 +157,7 @@ namespace Mivora
         {
             var moduleName = "";
             var inputGeometry = new List<IGH_GeometricGoo>();
-            var inputBoxTree = new List<GH_Cell>();
+            var inputCells = new List<GH_Cell>();
             if (!DA.GetData(InParam_ModuleName, ref moduleName))
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Failed to collect Module Name Base.");
@@ -174,7 +174,7 @@ namespace Mivora
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Failed to collect Geometry.");
                 return;
             }
-            if (!DA.GetDataList(InParam_Boxes, inputBoxTree))
+            if (!DA.GetDataList(InParam_Boxes, inputCells))
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Failed to collect Sampling Cells.");
                 return;
@@ -188,7 +188,7 @@ namespace Mivora
                 return;
             }
 
-            if (!GH_Validation.ValidateList(inputBoxTree, "Cells", this))
+            if (!GH_Validation.ValidateList(inputCells, "Cells", this))
             {
                 return;
             }
@@ -196,18 +196,18 @@ namespace Mivora
             var voxelsPerModule = Point3i.FromDoubleRounded(vres.X, vres.Y, vres.Z);
 
             // verify input is not nulls
-            var ex = new List<string>();
+            var nullItems = new List<string>();
             // Null entries are collected by index, for example "#0" and "#3", so a single message
             // can list all of them before the run stops.
             for (int i = 0; i < inputGeometry.Count; i++)
             {
                 if (inputGeometry[i] == null)
                 {
-                    ex.Add("#" + i.ToString());
+                    nullItems.Add("#" + i.ToString());
                 }
             }
 
-            if (GH_Validation.ReportIssues(ex, "Some input geometry is null", GH_RuntimeMessageLevel.Error, this))
+            if (GH_Validation.ReportIssues(nullItems, "Some input geometry is null", GH_RuntimeMessageLevel.Error, this))
             {
                 return;
             }
@@ -280,20 +280,20 @@ namespace Mivora
             // One task per Cell, all computing in parallel: build the box BRep,
             // intersect each input geometry against it and voxelize the result. The results
             // are then consumed sequentially because module deduplication is order-sensitive.
-            Task<ModuleAndVoxels>[] moduleAndVoxelsTasks = new Task<ModuleAndVoxels>[inputBoxTree.Count];
+            Task<ModuleAndVoxels>[] moduleAndVoxelsTasks = new Task<ModuleAndVoxels>[inputCells.Count];
             // A concurrent collection because tasks add warnings from worker threads; runtime
             // messages are only added later on the calling thread.
             ConcurrentBag<string> taskWarnings = new ConcurrentBag<string>();
-            for (int i = 0; i < inputBoxTree.Count; i++)
+            for (int i = 0; i < inputCells.Count; i++)
             {
                 // Per-iteration locals give each lambda its own cell, name and box instead of
                 // sharing the loop variable i, which would have moved on by the time a task runs.
-                var currentBox = inputBoxTree[i].Box;
+                var currentBox = inputCells[i].Box;
                 // Name is the base plus the cell index, e.g. "module-" and cell 3 give "module-3";
                 // duplicates later take an earlier module's name, so the names of unique modules
                 // can skip numbers.
                 var currentModuleName = new GH_ModuleName(moduleName + i.ToString());
-                var currentCell = inputBoxTree[i];
+                var currentCell = inputCells[i];
                 moduleAndVoxelsTasks[i] = Task.Factory.StartNew(() =>
                 {
                     // The box Brep is built only when curves or breps need it and the box mesh
@@ -415,26 +415,26 @@ namespace Mivora
                     // per output piece, filled below with empty or null placeholders and -1.0.
                     var colors = new List<Color>(output.Count);
                     var materials = new List<Rhino.Display.DisplayMaterial>(output.Count);
-                    var oxfordColors = new List<Color>(output.Count);
-                    var oxfords = new List<string>(output.Count);
-                    var groups = new List<string>(output.Count);
-                    var claddingFaces = new List<double[]>(output.Count);
-                    var surfaceCoverages = new List<double>(output.Count);
+                    var printColors = new List<Color>(output.Count);
+                    var layerNames = new List<string>(output.Count);
+                    var linetypeNames = new List<string>(output.Count);
+                    var linetypeSegments = new List<double[]>(output.Count);
+                    var lineweights = new List<double>(output.Count);
 
                     for (int j = 0; j < output.Count; j++)
                     {
                         colors.Add(Color.Empty);
                         materials.Add(null);
-                        oxfordColors.Add(Color.Empty);
-                        oxfords.Add(null);
-                        groups.Add(null);
-                        claddingFaces.Add(null);
-                        surfaceCoverages.Add(-1.0);
+                        printColors.Add(Color.Empty);
+                        layerNames.Add(null);
+                        linetypeNames.Add(null);
+                        linetypeSegments.Add(null);
+                        lineweights.Add(-1.0);
                     }
 
                     result.GH_Module = new GH_Module(
-                        currentModuleName, output, colors, materials, oxfordColors, oxfords, groups, claddingFaces,
-                        surfaceCoverages, currentCell);
+                        currentModuleName, output, colors, materials, printColors, layerNames, linetypeNames, linetypeSegments,
+                        lineweights, currentCell);
 
                     // Voxelizes the module's own geometry within its box at the requested per-axis
                     // count; this grid is what later decides whether two cells are duplicates.
@@ -490,19 +490,19 @@ namespace Mivora
             {
                 // Sequential on purpose: the first cell with given contents becomes the unique
                 // module and lends its name to every later match.
-                for (int i = 0; i < inputBoxTree.Count; i++)
+                for (int i = 0; i < inputCells.Count; i++)
                 {
-                    ModuleAndVoxels task = moduleAndVoxelsTasks[i].Result;
+                    ModuleAndVoxels cellResult = moduleAndVoxelsTasks[i].Result;
 
-                    if (task.IsEmpty)
+                    if (cellResult.IsEmpty)
                     {
                         boxToModuleIndices.Add(-1);
                         boxToSlotIndices.Add(-1);
                         continue;
                     }
 
-                    var currentModule = task.GH_Module;
-                    var currentVoxels = task.Voxels;
+                    var currentModule = cellResult.GH_Module;
+                    var currentVoxels = cellResult.Voxels;
 
                     int moduleCountIndex = -1;
                     // Linear scan over the unique modules so far: a match needs all three box
@@ -548,7 +548,7 @@ namespace Mivora
                     // cell, naming just the chosen module with a matching single-entry list of
                     // 1.0f.
                     var slot = new GH_Slot(
-                        inputBoxTree[i],
+                        inputCells[i],
                         new List<GH_ModuleName> { newMName },
                         new List<float> { 1.0f },
                         1);

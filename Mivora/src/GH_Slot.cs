@@ -563,7 +563,7 @@ namespace Mivora
 
                         int thickness = Config.PreviewThickness(args.Thickness);
                         // Forces full opacity on the state color for the chart.
-                        System.Drawing.Color dim = System.Drawing.Color.FromArgb(255, cellColor);
+                        System.Drawing.Color chartColor = System.Drawing.Color.FromArgb(255, cellColor);
 
                         double baselineOffsetY = textHeight * 1.5;
                         double bandHeight = planeHeight * 0.5;
@@ -593,7 +593,7 @@ namespace Mivora
                         double zBaseline = baselineOffsetY;
                         args.Pipeline.DrawDottedLine(
                             new Line(planeSW.PointAt(xMin, zBaseline + bandHeight), planeSW.PointAt(xMax, zBaseline + bandHeight)),
-                            dim);
+                            chartColor);
 
                         for (int i = 0; i < nb; ++i)
                         {
@@ -613,7 +613,7 @@ namespace Mivora
                             polyline.Add(planeSW.PointAt(barCenterX + barWidth, zBaseline + barHeight)); // S-side top (right)
                             polyline.Add(planeSW.PointAt(barCenterX - barWidth, zBaseline + barHeight)); // S-side top (left)
                             polyline.Add(polyline[0]);                                                   // close
-                            args.Pipeline.DrawPolyline(polyline, dim, thickness);
+                            args.Pipeline.DrawPolyline(polyline, chartColor, thickness);
 
                             if (slotDrawLabels)
                             {
@@ -625,7 +625,7 @@ namespace Mivora
                                     planeSW.PointAt(barCenterX - barWidth - textHeightH * 0.2, zBaseline),
                                     planeSW.YAxis, -planeSW.XAxis);
                                 args.Pipeline.Draw3dText(w.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + " " + ModuleNames[i].Name,
-                                                         dim, textPlaneW, textHeightH, "Mark Pro");
+                                                         chartColor, textPlaneW, textHeightH, "Mark Pro");
                             }
                         }
                     }
@@ -759,11 +759,11 @@ namespace Mivora
 
             // The attributes are duplicated so the caller's object keeps its own color settings.
             // Only the copy is set to take its color from the object.
-            var attLeave = att.Duplicate();
-            attLeave.ObjectColor = cellColor;
-            attLeave.ColorSource = ObjectColorSource.ColorFromObject;
+            var boxAtts = att.Duplicate();
+            boxAtts.ObjectColor = cellColor;
+            boxAtts.ColorSource = ObjectColorSource.ColorFromObject;
 
-            obj_ids.Add(doc.Objects.AddBox(Box, attLeave));
+            obj_ids.Add(doc.Objects.AddBox(Box, boxAtts));
         }
 
         // Linear blend of two colors, per channel including alpha, clamped to 0..255.

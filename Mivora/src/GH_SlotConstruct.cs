@@ -297,8 +297,8 @@ namespace Mivora
             }
 
             // --- Collect Cell issues: branches with several Cells, null / invalid Cells --
-            List<string> invalidCellPaths = new List<string>();
-            List<string> nullCellPaths = new List<string>();
+            List<string> multiCellPaths = new List<string>();
+            List<string> nullOrInvalidCellPaths = new List<string>();
             // This pass only collects issues and builds nothing. Multi-Cell branches and null or
             // invalid Cells stop the component before any Slot is constructed, so the loop below
             // can assume at most one valid Cell per branch.
@@ -306,17 +306,17 @@ namespace Mivora
             {
                 List<GH_Cell> cells = gh_cells.Branches[i];
                 if (cells.Count > 1)
-                    invalidCellPaths.Add(gh_cells.Paths[i].ToString());
+                    multiCellPaths.Add(gh_cells.Paths[i].ToString());
                 else if (cells.Count == 1)
                 {
                     if (cells[0] == null || !cells[0].IsValid)
-                        nullCellPaths.Add(gh_cells.Paths[i].ToString());
+                        nullOrInvalidCellPaths.Add(gh_cells.Paths[i].ToString());
                 }
             }
-            if (GH_Validation.ReportIssues(invalidCellPaths,
+            if (GH_Validation.ReportIssues(multiCellPaths,
                 "Please put each Cell into its own separate branch (graft). Branches holding more than one Cell",
                 GH_RuntimeMessageLevel.Warning, this) |
-                GH_Validation.ReportIssues(nullCellPaths,
+                GH_Validation.ReportIssues(nullOrInvalidCellPaths,
                 "Some Cells are null or invalid",
                 GH_RuntimeMessageLevel.Warning, this))
                 return;

@@ -165,12 +165,12 @@ namespace Mivora
 
             int[,,] slotGrid;
             Point3i grid;
-            List<Box> dims;
-            int[,,] rotations;
+            List<Box> missingBoxes;
+            int[,,] missingIndices;
             // Any status other than OK is turned into the error text by GridTools.StatusMessage.
-            // The dims and rotations results are not used here.
+            // The missingBoxes and missingIndices results are not used here.
             GridStatus status = GridTools.MakeGrid(boxes, false, false, false, false,
-                out slotGrid, out grid, out dims, out rotations);
+                out slotGrid, out grid, out missingBoxes, out missingIndices);
             if (status != GridStatus.OK) { error = GridTools.StatusMessage(status); return false; }
 
             // Invert the slot grid into per-slot [x,y,z] positions (the native GridFindPattern input).
