@@ -613,17 +613,17 @@ namespace Mivora
 					// pivot into the world frame.
 					if (expandedModules[i].HasGeometry)
 					{
-						var geographyMergedMesh = MeshTools.MergeGeometryToMesh(expandedModules[i].Geometry, out var triangleMaterials);
+						var geometryMergedMesh = MeshTools.MergeGeometryToMesh(expandedModules[i].Geometry, out var triangleMaterials);
 						try {
-							if (geographyMergedMesh != null) {
+							if (geometryMergedMesh != null) {
 								// Map the geometry from the module's pivot frame into the world frame.
-								geographyMergedMesh.Transform(Transform.PlaneToPlane(
+								geometryMergedMesh.Transform(Transform.PlaneToPlane(
 									expandedModules[i].Pivot, Plane.WorldXY));
-								HostInterop.MeshToFlat(geographyMergedMesh,
-									out var geographyVertices, out var geographyVerticesCount,
-									out var geographyTriangles, out var geographyTrianglesCount);
-								engineModulesMain[i].SetMesh(geographyVertices, geographyVerticesCount,
-									geographyTriangles, geographyTrianglesCount);
+								HostInterop.MeshToFlat(geometryMergedMesh,
+									out var geometryVertices, out var geometryVerticesCount,
+									out var geometryTriangles, out var geometryTrianglesCount);
+								engineModulesMain[i].SetMesh(geometryVertices, geometryVerticesCount,
+									geometryTriangles, geometryTrianglesCount);
 
 								// Each triangle's source index picks that piece's material
 								// or color; pieces without either fall back to a flat gray.
@@ -632,17 +632,17 @@ namespace Mivora
 								// Materials are set only when every triangle has a source index
 								// and a colour list exists. The per-triangle source indices must
 								// match the triangle count exactly.
-								if (triangleMaterials != null && triangleMaterials.Count == geographyTrianglesCount && printableColorsInput != null) {
+								if (triangleMaterials != null && triangleMaterials.Count == geometryTrianglesCount && printableColorsInput != null) {
 									var colors = new List<Color>();
 									var colorIndex = new Dictionary<int, int>();
-									var trianglePrintableColors = new uint[geographyTrianglesCount];
+									var trianglePrintableColors = new uint[geometryTrianglesCount];
 									bool hasMaterial = false;
 									int fallbackColor = -1;
 									// Builds a palette deduplicated by ARGB and gives each
 									// triangle a palette index. Example: triangles from pieces [0,
 									// 0, 1], where piece 0 has a red material and piece 1 has
 									// nothing, give palette [red, fallback] and indices [0, 0, 1].
-									for (int t = 0; t < geographyTrianglesCount; t++) {
+									for (int t = 0; t < geometryTrianglesCount; t++) {
 										int p = triangleMaterials[t];
 										DisplayMaterial displayMaterial = materialInput != null && p >= 0 && p < materialInput.Count ? materialInput[p] : null;
 										Color color;
@@ -686,7 +686,7 @@ namespace Mivora
 							}
 						} finally {
 							// The merged mesh is disposed whether or not conversion succeeded.
-							geographyMergedMesh?.Dispose();
+							geometryMergedMesh?.Dispose();
 						}
 					}
 				}
@@ -1079,12 +1079,12 @@ namespace Mivora
 						}
 					}
 
-					// Despite its name, disallowedRulesResult holds the merged rules that are not
-					// indifferent. It is packaged and drawn with the allowed colour.
-					var stillDisallowedRules = new HashSet<GH_Rule>(indifferentRules);
-					var disallowedRulesResult = new List<GH_Rule>();
+					// explicitRules holds the merged rules that are not indifferent. It is packaged
+					// and drawn with the allowed colour.
+					var indifferentRuleSet = new HashSet<GH_Rule>(indifferentRules);
+					var explicitRules = new List<GH_Rule>();
 					foreach (var r in mergedRules)
-						if (!stillDisallowedRules.Contains(r)) disallowedRulesResult.Add(r);
+						if (!indifferentRuleSet.Contains(r)) explicitRules.Add(r);
 
 					// Identity order over allSlots.
 					var assemblyOrder = new int[allSlots.Count];
@@ -1095,7 +1095,7 @@ namespace Mivora
 						connectors, connectorPairs, disallowedConnectorPairs, exclusiveConnectorPairs,
 						rules, disallowedRules, exclusiveRules,
 						indifference, terminatorsInput, hasTerminators, allModules, derivedSlots,
-						disallowedRulesResult, indifferentRules, auditResult);
+						explicitRules, indifferentRules, auditResult);
 					assembly.SetGridData(unitedModuleLocalModuleGrid, unitedModuleGridSize);
 					assembly.SetSerializedAssembly(main.Serialize());
 
@@ -1184,7 +1184,7 @@ namespace Mivora
 					// first rule per face pair keeps its curve, so earlier categories win unless
 					// the rotation rule below replaces a curve.
 					var tagged = new List<(GH_Rule, Color)>();
-					foreach (var r in disallowedRulesResult) tagged.Add((r, Config.RuleAllowedColor));
+					foreach (var r in explicitRules) tagged.Add((r, Config.RuleAllowedColor));
 					foreach (var r in indifferentRules) tagged.Add((r, Config.RuleIndifferentColor));
 					foreach (var r in filteredDisallowedRules) tagged.Add((r, Config.RuleDisallowedColor));
 					foreach (var (r, color) in tagged)

@@ -322,17 +322,17 @@ namespace Mivora
 
             // In RhinoCommon's corner order, corners 1, 2, 5 and 6 lie on the +X face, so their
             // average is the center of that face.
-            var facingTerminator = (corners[1] + corners[2] + corners[6] + corners[5]) / 4;
-            args.Pipeline.DrawLine(new Line(facingTerminator, box.Plane.XAxis, maxLength), Config.XColor, Math.Max((int)(args.Thickness * 0.5), 1));
+            var xFaceCenter = (corners[1] + corners[2] + corners[6] + corners[5]) / 4;
+            args.Pipeline.DrawLine(new Line(xFaceCenter, box.Plane.XAxis, maxLength), Config.XColor, Math.Max((int)(args.Thickness * 0.5), 1));
 
             // Corners 2, 3, 6 and 7 lie on the +Y face.
-            var leftTerminator = (corners[7] + corners[6] + corners[2] + corners[3]) / 4;
-            args.Pipeline.DrawLine(new Line(leftTerminator, box.Plane.YAxis, maxLength), Config.YColor, Math.Max((int)(args.Thickness * 0.5), 1));
+            var yFaceCenter = (corners[7] + corners[6] + corners[2] + corners[3]) / 4;
+            args.Pipeline.DrawLine(new Line(yFaceCenter, box.Plane.YAxis, maxLength), Config.YColor, Math.Max((int)(args.Thickness * 0.5), 1));
 
             // Corners 4 to 7 are the top corners, so this marker starts at the center of the +Z
             // face.
-            var bottomTerminator = (corners[4] + corners[5] + corners[6] + corners[7]) / 4;
-            args.Pipeline.DrawLine(new Line(bottomTerminator, box.Plane.ZAxis, maxLength), Config.ZColor, Math.Max((int)(args.Thickness * 0.5), 1));
+            var zFaceCenter = (corners[4] + corners[5] + corners[6] + corners[7]) / 4;
+            args.Pipeline.DrawLine(new Line(zFaceCenter, box.Plane.ZAxis, maxLength), Config.ZColor, Math.Max((int)(args.Thickness * 0.5), 1));
         }
 
         public void DrawViewportMeshes(Grasshopper.Kernel.GH_PreviewMeshArgs args)

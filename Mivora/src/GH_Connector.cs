@@ -264,7 +264,7 @@ namespace Mivora
                 var mIndex = mface[1].Trim();
 
                 var nName = NormalizeName(name);
-                var nModeName = new GH_ModuleName(mName);
+                var nModuleName = new GH_ModuleName(mName);
                 var nFaceIndex = new GH_FaceIndex();
                 // The face text is parsed by GH_FaceIndex, which also supplies the cell ordinal
                 // stored below.
@@ -279,10 +279,10 @@ namespace Mivora
                 // fields stay untouched and the cast returns false.
                 if (!SoltanixNative.ConnectorNameIsReserved(nName)
                     && !string.IsNullOrEmpty(nName)
-                    && nModeName.IsValid
-                    && !SoltanixNative.ModuleNameIsReserved(nModeName.Name))
+                    && nModuleName.IsValid
+                    && !SoltanixNative.ModuleNameIsReserved(nModuleName.Name))
                 {
-                    SetFromParts(nName, nModeName.Name, nFaceIndex.IntIndex, rotation);
+                    SetFromParts(nName, nModuleName.Name, nFaceIndex.IntIndex, rotation);
                     _cellOrdinal = nFaceIndex.CellOrdinal;
                     // Returns the validity of the values the engine gave back, not just of the
                     // parsed input.
