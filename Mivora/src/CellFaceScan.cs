@@ -100,7 +100,7 @@ namespace Mivora
 
                     // frames holds eleven doubles per face, with the faces of each cell stored
                     // contiguously. Only values 0–2, then 10 and 9 (in that order), are passed on.
-                    int frameBase = ((face.Cell * GH_FaceIndex.Count) + faceIndex) * 11;
+                    int frameBase = ((face.Cell * GH_FaceIndex.Count) + faceIndex) * FaceCells.FrameStride;
                     var fingerprint = FaceFingerprint.BuildCached(mesh,
                         frames[frameBase], frames[frameBase + 1], frames[frameBase + 2],
                         w0x, w0y, w0z, w1x, w1y, w1z,

@@ -89,7 +89,7 @@ internal static class FaceAnalysisTools
     {
         // The native call fills six records of 11 doubles each: origin, X axis, Y axis, width and
         // height, in the order they are read below.
-        var buf = new double[6 * 11];
+        var buf = new double[6 * FaceCells.FrameStride];
         var c = box.Center;
         var p = box.Plane;
         SoltanixNative.ModuleFacePlanes(
@@ -103,7 +103,7 @@ internal static class FaceAnalysisTools
         {
             // Record i starts at i × 11, so face 4 reads buf[44] to buf[54], and its Direction
             // gets FaceIndex 4.
-            int o = i * 11;
+            int o = i * FaceCells.FrameStride;
             var dir = default(Direction); dir.FaceIndex = (byte)i;
             var f = default(FaceFrame);
             f.Direction = dir;
@@ -150,7 +150,7 @@ internal static class FaceAnalysisTools
         // The larger side of the rectangle drives the screen-size test, so a long, thin face can
         // still show its name.
         var size = Math.Max(viewportRectangle.Width, viewportRectangle.Height);
-        if (Config.ScreenSizeAtLeast(display, facePlane.Origin, size, 450.0))
+        if (Config.ScreenSizeAtLeast(display, facePlane.Origin, size, Config.MinTextCellPixels))
         {
             // The text plane uses the outward normal as its X axis and the face Y axis as its Y
             // axis, so the name stands off the face rather than lying in it. Text height is one

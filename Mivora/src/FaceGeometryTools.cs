@@ -236,8 +236,8 @@ internal static class FaceGeometryTools
         var sourcePoints = new List<double[]>();
         foreach (var point in points)
             sourcePoints.Add(new[] { point.X, point.Y, point.Z });
-        // Every projection here uses a fixed tolerance of 0.01.
-        var projections = FaceGeometryAddressing.ProjectPoints(frame, sourcePoints, 0.01, requireAll);
+        // Every projection here uses the fixed tolerance Config.FaceTolerance (0.01).
+        var projections = FaceGeometryAddressing.ProjectPoints(frame, sourcePoints, Config.FaceTolerance, requireAll);
         var projected = new List<Point3d>();
         foreach (var point in projections)
             projected.Add(new Point3d(point[0], point[1], point[2]));
@@ -293,7 +293,7 @@ internal static class FaceGeometryTools
             // yield faces from several modules.
             foreach (var face in FaceCells.AtPoint(
                 module.Footprint, module.CellCount, FlatFaceFrames(module),
-                point.X, point.Y, point.Z, 0.01))
+                point.X, point.Y, point.Z, Config.FaceTolerance))
                 result.Add(new GH_FaceId(module.GH_ModuleName, face));
         }
         return result;

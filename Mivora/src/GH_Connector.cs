@@ -733,7 +733,7 @@ namespace Mivora
         internal static void DrawPreviewWires(ConnectorPreviewData data, DisplayPipeline display, int defaultThickness)
         {
             foreach (var te in data.TextEntries)
-                if (Config.ScreenSizeAtLeast(display, te.Plane.Origin, te.FaceSize, 450.0))
+                if (Config.ScreenSizeAtLeast(display, te.Plane.Origin, te.FaceSize, Config.MinTextCellPixels))
                     display.Draw3dText(te.Text, te.Color, te.Plane, te.Height, "Mark Pro");
             foreach (var le in data.Lines)
                 display.DrawLine(le.Line, le.Color, Config.PreviewBoldThickness(defaultThickness));

@@ -1313,7 +1313,7 @@ namespace Mivora
 
                             // Labels are drawn only while the face passes the screen-size check,
                             // so small or distant parts show arrows without text.
-                            if (Config.ScreenSizeAtLeast(args.Pipeline, frame.Origin, Math.Max(face.Width, face.Height), 450))
+                            if (Config.ScreenSizeAtLeast(args.Pipeline, frame.Origin, Math.Max(face.Width, face.Height), Config.MinTextCellPixels))
                                 {
                                 Plane textPlane = new Plane(frame.Origin, frame.ZAxis * outwardSign, frame.YAxis);
                                 args.Pipeline.Draw3dText(faceLabels[cellIndex * GH_FaceIndex.Count + faceInt], axisColor, textPlane, length * 0.0625, "Mark Pro");
@@ -1361,7 +1361,7 @@ namespace Mivora
             // The screen-size test for name labels uses the outline box's largest side. Each label
             // record is ten doubles: center offset, text X axis, text Y axis, then text height.
             // The label colour switches to the error colour for an invalid part.
-            if (Config.ScreenSizeAtLeast(args.Pipeline, centerpoint, maxSize, 450))
+            if (Config.ScreenSizeAtLeast(args.Pipeline, centerpoint, maxSize, Config.MinTextCellPixels))
                 {
                 double[] namePlanes = _nameLabelBuf;
                 Color nameColor = IsValid ? Config.ModuleNameColor : Config.CellErrorColor;

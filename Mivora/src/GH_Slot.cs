@@ -457,9 +457,9 @@ namespace Mivora
             args.Pipeline.DrawLine(lineZ, Config.ZColor, Math.Max((int)(args.Thickness * 0.5), 1));
 
             // The screen-size test uses the largest extent of the undrawn Box, so labels appear
-            // only when Config.ScreenSizeAtLeast accepts it at 450.
+            // only when Config.ScreenSizeAtLeast accepts it at Config.MinTextCellPixels.
             double maxLength = Math.Max((Box.X.Length), Math.Max(Box.Y.Length, Box.Z.Length));
-            if (Config.ScreenSizeAtLeast(args.Pipeline, drawBox.Center, maxLength, 450))
+            if (Config.ScreenSizeAtLeast(args.Pipeline, drawBox.Center, maxLength, Config.MinTextCellPixels))
             {
                 // Deterministic is tested first, so a single Module shows its name. The other
                 // cases show "(-)" when contradictory, "All", "3 / 12" when the total is known, or
