@@ -1237,25 +1237,23 @@ namespace Mivora
 								// The opposite face is (face + 3) % 6; for example, face 0 pairs
 								// with 3 and face 4 with 1. The distance between their origins
 								// sets the curve length.
-								double existingD1 = existingSrcPt.DistanceTo(srcMod.Faces[(srcFace+3)%6].Origin);
-								double existingD2 = existingTgtPt.DistanceTo(tgtMod.Faces[(tgtFace+3)%6].Origin);
-								var upgradeColor = color;
+								double existingD1 = existingSrcPt.DistanceTo(srcMod.Faces[(srcFace+3)%GH_FaceIndex.Count].Origin);
+								double existingD2 = existingTgtPt.DistanceTo(tgtMod.Faces[(tgtFace+3)%GH_FaceIndex.Count].Origin);
 								Curve crv = RulePreviewCurve.CreateBezierBetween(existingSrcPt, srcFace, existingD1, existingTgtPt, tgtFace, existingD2);
-								previewCurves[existingIdx] = new RulePreviewCurve { Curve = crv, Color = upgradeColor, Origin = ruleOriginA };
+								previewCurves[existingIdx] = new RulePreviewCurve { Curve = crv, Color = color, Origin = ruleOriginA };
 							}
 							continue;
 						}
 						var srcPt = srcMod.Faces[srcFace].Origin;
 						var tgtPt = tgtMod.Faces[tgtFace].Origin;
-						double maxLen = srcPt.DistanceTo(srcMod.Faces[(srcFace+3)%6].Origin);
-						double maxLen2 = tgtPt.DistanceTo(tgtMod.Faces[(tgtFace+3)%6].Origin);
-						var curveColor = color;
+						double maxLen = srcPt.DistanceTo(srcMod.Faces[(srcFace+3)%GH_FaceIndex.Count].Origin);
+						double maxLen2 = tgtPt.DistanceTo(tgtMod.Faces[(tgtFace+3)%GH_FaceIndex.Count].Origin);
 						Curve curve = RulePreviewCurve.CreateBezierBetween(
 							srcPt, srcFace, maxLen,
 							tgtPt, tgtFace, maxLen2);
 						// Records where this pair's curve sits for later upgrades.
 						ruleIndices[pairKey] = previewCurves.Count;
-						previewCurves.Add(new RulePreviewCurve { Curve = curve, Color = curveColor, Origin = ruleOriginA });
+						previewCurves.Add(new RulePreviewCurve { Curve = curve, Color = color, Origin = ruleOriginA });
 					}
 					// Bake reads these curves from the assembly.
 					assembly.SetPreviewCurves(previewCurves);

@@ -108,7 +108,7 @@ namespace Mivora
             if (typeof(T) == typeof(GH_String))
             {
                 GH_String temp = new GH_String(Name);
-                target = (T)(IGH_Goo)temp.Duplicate();
+                target = (T)temp.Duplicate();
                 return true;
             }
 
