@@ -178,8 +178,7 @@ namespace Mivora
             var instances = new List<Tuple<Guid, int>>();
             AutoNameGenerator.ScanConnectorComponents(doc, instances, usedNames);
             var autoNameResult = AutoNameGenerator.Resolve(instances, usedNames, "c-", AutoNameGenerator.ConnectorNameTable);
-            var key = InstanceGuid;
-            _autoNames = autoNameResult.TryGetValue(key, out var names) ? names : new string[0];
+            _autoNames = autoNameResult.TryGetValue(InstanceGuid, out var names) ? names : new string[0];
 
             // Must come after the names are resolved, because this call runs SolveInstance, which
             // reads _autoNames.

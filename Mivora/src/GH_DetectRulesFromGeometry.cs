@@ -110,9 +110,8 @@ namespace Mivora
             var moduleNames = new Dictionary<string, GH_ModuleName>();
             foreach (var faceData in allFaces)
             {
-                var tmp = faceData;
-                faceAddresses.Add(tmp.Address);
-                moduleNames[tmp.Address.Module] = tmp.GH_FaceId.GH_ModuleName;
+                faceAddresses.Add(faceData.Address);
+                moduleNames[faceData.Address.Module] = faceData.GH_FaceId.GH_ModuleName;
             }
 
             foreach (JsonValue pair in pairsArray)

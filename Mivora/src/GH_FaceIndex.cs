@@ -188,7 +188,7 @@ namespace Mivora
     public bool Write(GH_IWriter writer)
     {
       writer.SetInt32("FormatVersion", 4);
-      writer.SetInt32("Index", Convert.ToInt32(IntIndex));
+      writer.SetInt32("Index", IntIndex);
       writer.SetInt32("CellOrdinal", CellOrdinal);
       return true;
     }

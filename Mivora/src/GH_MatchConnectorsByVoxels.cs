@@ -374,7 +374,6 @@ namespace Mivora
                 }
 
                 // Build connectors list (always includes prototype first)
-                var modulesOut = modules;
                 var connectorsOut = new List<GH_Connector>();
 
                 // A new connector is made from the prototype's name, module, face and rotation, so
@@ -388,7 +387,7 @@ namespace Mivora
                 connectorsOut.Add(protoConnectorOut);
 
                 // Scan candidate modules
-                if (modulesOut.Count > 0)
+                if (modules.Count > 0)
                 {
                     // With an empty fingerprint nothing can be compared, so the scan is skipped
                     // and only the prototype is output.
@@ -407,7 +406,7 @@ namespace Mivora
                     int protoNvI = (int)protoNvU;
                     // Scan all candidate external faces
                     var scanResults = VoxelFaceScan.ScanModuleFaces(
-                        modulesOut,
+                        modules,
                         voxelDimX, voxelDimY, voxelDimZ,
                         precision, innerDepth, outerDepth,
                         clampInnerToCell: true,
@@ -496,14 +495,13 @@ namespace Mivora
                         assignedFaces[faceId] = matchedRot;
 
                         // Build candidate connector
-                        int rot = matchedRot;
                         // Every match keeps the prototype connector's name, so the prototype and
                         // all matched faces share one connector name.
                         var matchedConnector = new GH_Connector(
                             protoConnector.Name,
                             entry.ModuleName,
                             entry.FaceIndex,
-                            rot);
+                            matchedRot);
                         connectorsOut.Add(matchedConnector);
 
                         // Build voxel visualization mesh for this candidate
@@ -537,7 +535,7 @@ namespace Mivora
                 _allConnectors.AddRange(connectorsOut);
                 // Only names not yet seen are added, so modules that repeat across iterations are
                 // previewed once.
-                foreach (var m in modulesOut)
+                foreach (var m in modules)
                 {
                     if (_seenModuleNames.Add(m.GH_ModuleName.Name))
                         _allModulesForPreview.Add(m);

@@ -487,9 +487,8 @@ namespace Mivora
             // this summary.
             if (tree_Geometry.DataCount == 0 && tree_Modules.DataCount == 0)
             {
-                int slotCount = slots.Count;
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning,
-                    $"No geometry produced. Slots: {slotCount}, " +
+                    $"No geometry produced. Slots: {slots.Count}, " +
                     $"modules in Assembly: {modules.Count}, " +
                     $"contradictory: {contradictoryCount}, " +
                     $"skipped non-deterministic: {nonDeterministicCount}.");

@@ -649,8 +649,7 @@ namespace Mivora
             // casts work even on an invalid one.
             if (IsValid && typeof(T) == typeof(GH_ModuleName))
                 {
-                GH_ModuleName module = this.GH_ModuleName;
-                target = (T)(object)module.Duplicate();
+                target = (T)(object)GH_ModuleName.Duplicate();
                 return true;
                 }
 
@@ -1622,7 +1621,7 @@ namespace Mivora
             // The initializer runs the OrientationMask setter, which also derives
             // RotationalFreedom. The new part has no engine yet, so the mask is only stored until
             // EngineModule creates one.
-            GH_Module ghModule_absolute = new GH_Module(new GH_ModuleName(GH_ModuleName), geometryAbsolute, new List<Color>(GeometryColors),
+            return new GH_Module(new GH_ModuleName(GH_ModuleName), geometryAbsolute, new List<Color>(GeometryColors),
                 new List<DisplayMaterial>(GeometryMaterials), new List<Color>(GeometryPrintColors), new List<string>(GeometryLayerNames),
                 new List<string>(GeometryLinetypeNames), CloneLinetypeSegments(GeometryLinetypeSegments), new List<double>(GeometryLineweights),
                 cellsAbsolute, (int[])Footprint.Clone()) {
@@ -1631,7 +1630,6 @@ namespace Mivora
                     RotationIndex = RotationIndex,
                     PartIndex = PartIndex,
                 };
-            return ghModule_absolute;
             }
 
         public IGH_GeometricGoo Morph(SpaceMorph xmorph)

@@ -159,7 +159,7 @@ namespace Mivora
 
             if (typeof(T) == typeof(GH_String)) {
                 GH_String convert = new GH_String(Name);
-                target = (T)((IGH_Goo)convert.Duplicate());
+                target = (T)convert.Duplicate();
                 return true;
             }
 

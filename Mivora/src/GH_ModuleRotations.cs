@@ -47,7 +47,7 @@ namespace Mivora {
 
 		public override GH_Exposure Exposure => GH_Exposure.tertiary;
 
-		protected override System.Drawing.Bitmap Icon => (System.Drawing.Bitmap)Properties.module_rotations;
+		protected override System.Drawing.Bitmap Icon => Properties.module_rotations;
 
 		public override Guid ComponentGuid => new Guid("B63AECD6-8B87-4EFE-A2D7-8A5B7AFEAF3B");
 
@@ -192,7 +192,7 @@ namespace Mivora {
 				// variant i.
 				var selectedIndices = new List<int>();
 				for (int i = 0; i < 24; i++) {
-					if ((expandedMask & (uint)(1u << i)) != 0) selectedIndices.Add(i);
+					if ((expandedMask & (1u << i)) != 0) selectedIndices.Add(i);
 				}
 
 				using (var variants = ExpandedModules.Expand(new Module[] { mod }, true)) {

@@ -447,10 +447,9 @@ namespace Mivora
 
             try
             {
-                Task[] wk = moduleAndVoxelsTasks;
                 // WaitAll throws an AggregateException if any task faulted, after all tasks have
                 // ended.
-                Task.WaitAll(wk);
+                Task.WaitAll(moduleAndVoxelsTasks);
             }
             catch (AggregateException)
             {

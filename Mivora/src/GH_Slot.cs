@@ -590,9 +590,8 @@ namespace Mivora
                         // xMin is the left edge of the first bar and xMax the mirrored right edge
                         // of the last, so the dotted full-height line spans exactly the bars.
                         double xMax = planeWidth - xMin;
-                        double zBaseline = baselineOffsetY;
                         args.Pipeline.DrawDottedLine(
-                            new Line(planeSW.PointAt(xMin, zBaseline + bandHeight), planeSW.PointAt(xMax, zBaseline + bandHeight)),
+                            new Line(planeSW.PointAt(xMin, baselineOffsetY + bandHeight), planeSW.PointAt(xMax, baselineOffsetY + bandHeight)),
                             chartColor);
 
                         for (int i = 0; i < nb; ++i)
@@ -608,10 +607,10 @@ namespace Mivora
                             double barCenterX = (i + 0.5) * slotWidth;
 
                             Polyline polyline = new Polyline(5);
-                            polyline.Add(planeSW.PointAt(barCenterX - barWidth, zBaseline));            // S-side base (left)
-                            polyline.Add(planeSW.PointAt(barCenterX + barWidth, zBaseline));            // S-side base (right)
-                            polyline.Add(planeSW.PointAt(barCenterX + barWidth, zBaseline + barHeight)); // S-side top (right)
-                            polyline.Add(planeSW.PointAt(barCenterX - barWidth, zBaseline + barHeight)); // S-side top (left)
+                            polyline.Add(planeSW.PointAt(barCenterX - barWidth, baselineOffsetY));            // S-side base (left)
+                            polyline.Add(planeSW.PointAt(barCenterX + barWidth, baselineOffsetY));            // S-side base (right)
+                            polyline.Add(planeSW.PointAt(barCenterX + barWidth, baselineOffsetY + barHeight)); // S-side top (right)
+                            polyline.Add(planeSW.PointAt(barCenterX - barWidth, baselineOffsetY + barHeight)); // S-side top (left)
                             polyline.Add(polyline[0]);                                                   // close
                             args.Pipeline.DrawPolyline(polyline, chartColor, thickness);
 
@@ -622,7 +621,7 @@ namespace Mivora
                                 // It shows the raw weight with two decimals in invariant culture,
                                 // then the Module name.
                                 Plane textPlaneW = new Plane(
-                                    planeSW.PointAt(barCenterX - barWidth - textHeightH * 0.2, zBaseline),
+                                    planeSW.PointAt(barCenterX - barWidth - textHeightH * 0.2, baselineOffsetY),
                                     planeSW.YAxis, -planeSW.XAxis);
                                 args.Pipeline.Draw3dText(w.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + " " + ModuleNames[i].Name,
                                                          chartColor, textPlaneW, textHeightH, "Mark Pro");

@@ -525,8 +525,7 @@ namespace Mivora
 
                 // Each Slot takes its Cell's path, keeping Slots aligned with their Cells until
                 // the output is flattened.
-                GH_Path outPath = gh_cells.Paths[i];
-                outTree.Add(gh_slot, outPath);
+                outTree.Add(gh_slot, gh_cells.Paths[i]);
             }
 
             // --- Report accumulated issues -----------------------------------------------

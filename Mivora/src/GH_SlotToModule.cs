@@ -414,8 +414,6 @@ namespace Mivora
                 return;
 
             // Place geometry branch by branch.
-            bool capturedOnlyDeterministic = onlyDeterministic;
-
             Task<PlacementResult>[] tasks = new Task<PlacementResult>[structure.Branches.Count];
 
             for (int b = 0; b < structure.Branches.Count; b++)
@@ -446,7 +444,7 @@ namespace Mivora
                             continue;
                         }
 
-                        if (capturedOnlyDeterministic && !slot.IsDeterministic)
+                        if (onlyDeterministic && !slot.IsDeterministic)
                         {
                             result.Counts.NonDeterministic++;
 
