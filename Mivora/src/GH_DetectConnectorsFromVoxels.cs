@@ -85,7 +85,7 @@ namespace Mivora
                    "Soltanix 3", "Connector",
                    Properties.connectors_suggest_from_voxels_hires,
                    "comp-detectvoxelconnectors",
-                   false, new int[] { 0 })
+                   false, new int[] { InParam_Modules })
         { }
         public override GH_Exposure Exposure => GH_Exposure.tertiary;
         protected override Bitmap Icon => Properties.connectors_suggest_from_voxels;

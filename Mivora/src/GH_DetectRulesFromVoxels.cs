@@ -49,7 +49,7 @@ namespace Mivora
                   "Soltanix 3",
                   "Rule",
                   Properties.rules_suggest_from_voxels_hires, "comp-detectvoxelrules",
-                  false, new int[] { 0 }, null)
+                  false, new int[] { InParam_Modules }, null)
         {
         }
 

@@ -27,7 +27,7 @@ namespace Mivora
             "Soltanix 3",
             "Slot",
             Properties.envelope_compare_changed_hires, "comp-changedslots",
-            false, new int[] { 0 }, null)
+            false, new int[] { InParam_Original }, null)
         { }
 
         public override GH_Exposure Exposure => GH_Exposure.secondary;

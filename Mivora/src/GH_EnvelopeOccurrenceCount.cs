@@ -30,7 +30,7 @@ namespace Mivora
             "Soltanix 3",
             "Slot",
             Properties.envelope_occurrence_count_hires, "comp-occurrcount",
-            false, new int[] { 0, 1 }, null)
+            false, new int[] { InParam_ModuleName, InParam_Slots }, null)
         { }
 
         public override GH_Exposure Exposure => GH_Exposure.secondary;
@@ -101,7 +101,7 @@ namespace Mivora
             if (slots.Count == 0)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Slot list is empty.");
-                DA.SetData(0, 0);
+                DA.SetData(OutParam_Count, 0);
                 return;
             }
 
@@ -135,7 +135,7 @@ namespace Mivora
             // narrowed to int before output.
             int count = (int)SoltanixNative.SlotSetsOccurrenceCount(allSlotsJson.ToJsonString(), moduleName.Name, onlyResolved);
 
-            DA.SetData(0, count);
+            DA.SetData(OutParam_Count, count);
         }
 
     }

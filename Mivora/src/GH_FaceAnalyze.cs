@@ -438,21 +438,19 @@ namespace Mivora
             // expanded.
             if (expanded > 0)
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Remark,
-                    $"Expanded {expanded} Module reference(s) on the Face or Module input into {expanded * 6} explicit faces.");
+                    $"Expanded {expanded} Module reference(s) on the Face or Module input into {expanded * GH_FaceIndex.Count} explicit faces.");
 
-            // The output positions set here must match the registration order: 0 is the module
-            // name, 1 planes, 2 rectangles, 3 vectors, 4 to 6 the positive X, Y and Z flags, and 7
-            // to 9 the negative ones. InParam_FaceId holds 0, the index of the Module Name output.
-            DA.SetDataTree(InParam_FaceId, ghModuleNameTree);
-            DA.SetDataTree(1, plaTree);
-            DA.SetDataTree(2, repTree);
-            DA.SetDataTree(3, vecTree);
-            DA.SetDataTree(4, indexXTree);
-            DA.SetDataTree(5, indexYTree);
-            DA.SetDataTree(6, indexZTree);
-            DA.SetDataTree(7, indexMinusXTree);
-            DA.SetDataTree(8, indexMinusYTree);
-            DA.SetDataTree(9, indexMinusZTree);
+            // The output positions set here must match the registration order.
+            DA.SetDataTree(OutParam_ModuleName, ghModuleNameTree);
+            DA.SetDataTree(OutParam_FacePlanes, plaTree);
+            DA.SetDataTree(OutParam_FaceRectangles, repTree);
+            DA.SetDataTree(OutParam_FaceDirection, vecTree);
+            DA.SetDataTree(OutParam_FaceDirectionX, indexXTree);
+            DA.SetDataTree(OutParam_FaceDirectionY, indexYTree);
+            DA.SetDataTree(OutParam_FaceDirectionZ, indexZTree);
+            DA.SetDataTree(OutParam_FaceDirectionNx, indexMinusXTree);
+            DA.SetDataTree(OutParam_FaceDirectionNy, indexMinusYTree);
+            DA.SetDataTree(OutParam_FaceDirectionNz, indexMinusZTree);
             DA.SetDataTree(OutParam_FaceUsePattern, patTree);
             DA.SetDataTree(OutParam_FaceUsed, usedTree);
             DA.SetDataTree(OutParam_FaceUnused, unusedTree);

@@ -203,7 +203,7 @@ namespace Mivora
                         // The arrow length is half the shorter side, minimised across all faces. A
                         // 4 by 2 face gives 1.0, and a later 1 by 3 face lowers it to 0.5 for
                         // every arrow.
-                        _arrowLength = Math.Min(_arrowLength, Math.Min(shell.Height, shell.Width) * 0.5);
+                        _arrowLength = Math.Min(_arrowLength, Math.Min(shell.Height, shell.Width) * Config.FaceArrowLengthMultiplier);
                     }
 
                     _viewportRectangles.Add(bannerRects);
@@ -219,7 +219,7 @@ namespace Mivora
 
             if (expanded > 0)
             {
-                AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, $"Expanded {expanded} Module reference(s) on the Faces or Modules input into {expanded * 6} explicit faces.");
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, $"Expanded {expanded} Module reference(s) on the Faces or Modules input into {expanded * GH_FaceIndex.Count} explicit faces.");
             }
         }
 

@@ -26,7 +26,7 @@ namespace Mivora
                 "Add Boundary Layer.\n\nAdd one or more layers of cells around the existing grid boundaries.",
                 "Soltanix 3", "Envelope",
                 Properties.grid_add_boundary_hires, "comp-addbound", false,
-                inputParamIdsExposedLevel: new[] { 0, 2 })
+                inputParamIdsExposedLevel: new[] { InParam_Cells, InParam_LayerCount })
         { }
 
         public override GH_Exposure Exposure { get { return GH_Exposure.secondary; } }
@@ -49,7 +49,7 @@ namespace Mivora
                 "Cells.\n\nAll Cell objects to surround with boundary layers.", GH_ParamAccess.list);
             // Flattening merges every branch of the Cells input into one list, so a single solve
             // hands the whole set of cells to the native call rather than one branch at a time.
-            pManager[0].DataMapping = GH_DataMapping.Flatten;
+            pManager[InParam_Cells].DataMapping = GH_DataMapping.Flatten;
             pManager.AddBooleanParameter("Diagonal Neighbors", "D", "Include diagonal Cell neighbors.", GH_ParamAccess.item, false);
             // Defaults to one layer; SolveInstance rejects anything below 1.
             pManager.AddIntegerParameter("Layers", "L", "Number of layers to add.", GH_ParamAccess.item, 1);

@@ -27,7 +27,7 @@ namespace Mivora
                 "Heterogeneous Grid.\n\nGenerate a heterogeneous grid with variable cell sizes in X, Y and Z directions.",
                 "Soltanix 3", "Envelope",
                 Properties.grid_heterogeneous_hires, "comp-heterogrid", false,
-                inputParamIdsExposedLevel: new[] { OutParam_Boxes })
+                inputParamIdsExposedLevel: new[] { InParam_BasePlane })
         { }
 
         public override GH_Exposure Exposure { get { return GH_Exposure.primary; } }
@@ -51,7 +51,7 @@ namespace Mivora
             // next line collapses these into one list unless the user changes the output's
             // mapping.
             pManager.AddParameter(new GH_CellParameter(), "Cells", "B", "Cells.\n\nHeterogeneous grid Cell instances with variable cell sizes.", GH_ParamAccess.tree);
-            pManager[0].DataMapping = GH_DataMapping.Flatten;
+            pManager[OutParam_Boxes].DataMapping = GH_DataMapping.Flatten;
         }
 
 

@@ -26,7 +26,7 @@ namespace Mivora
                 "Homogeneous Grid.\n\nGenerate a homogeneous grid with uniform cell sizes in X, Y and Z directions.",
                 "Soltanix 3", "Envelope",
                 Properties.grid_homogeneous_hires, "comp-homogrid", false,
-                inputParamIdsExposedLevel: new[] { 1 })
+                inputParamIdsExposedLevel: new[] { InParam_Diagonal })
         { }
 
         public override GH_Exposure Exposure { get { return GH_Exposure.primary; } }
@@ -52,7 +52,7 @@ namespace Mivora
             pManager.AddParameter(new GH_CellParameter(), "Cells", "B", "Cells.\n\nHomogeneous grid Cell instances with uniform cell sizes.", GH_ParamAccess.tree);
             // With flatten set, the x, y, z branches built in SolveInstance reach downstream as
             // one list unless the user changes the mapping.
-            pManager[0].DataMapping = GH_DataMapping.Flatten;
+            pManager[OutParam_Boxes].DataMapping = GH_DataMapping.Flatten;
         }
 
 

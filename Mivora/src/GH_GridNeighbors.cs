@@ -35,7 +35,7 @@ namespace Mivora
                     Properties.grid_neighbors_hires,
                     "comp-neighbors",
                     showProductHeader: false,
-                    inputParamIdsExposedLevel: new int[] { 1 })
+                    inputParamIdsExposedLevel: new int[] { InParam_CellIndices })
         {
         }
 

@@ -47,7 +47,7 @@ namespace Mivora
                     Properties.grid_slice_geometry_hires,
                     "comp-slice",
                     showProductHeader: false,
-                    inputParamIdsExposedLevel: new int[] { 0, 2 })
+                    inputParamIdsExposedLevel: new int[] { InParam_Geometry, InParam_Diagonal })
         {
         }
 

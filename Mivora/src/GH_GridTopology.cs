@@ -34,7 +34,7 @@ namespace Mivora
                     Properties.grid_topology_hires,
                     "comp-topology",
                     showProductHeader: false,
-                    inputParamIdsExposedLevel: new int[1]) { }
+                    inputParamIdsExposedLevel: new int[] { InParam_Cells }) { }
 
         public override GH_Exposure Exposure => GH_Exposure.tertiary;
 

@@ -44,7 +44,7 @@ namespace Mivora
             "Group Faces by Voxels.\n\n" +
             "Scan all module faces with voxel ray casting and group faces whose fingerprints are structurally identical. " +
             "Output is a data tree where each branch contains face IDs sharing the same geometry pattern.",
-            "Soltanix 3", "Face", Properties.group_faces_by_voxels_hires, "comp-groupfacegeometry", false, new int[] {0})
+            "Soltanix 3", "Face", Properties.group_faces_by_voxels_hires, "comp-groupfacegeometry", false, new int[] {InParam_Modules})
         {
         }
 

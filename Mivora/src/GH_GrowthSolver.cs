@@ -73,7 +73,7 @@ namespace Mivora
             "instances are blocked while remaining parts of already-started " +
             "instances can be placed.",
             "Soltanix 3", "Main", Properties.growth_solver_hires, "comp-growth-solver",
-            true, new int[] { 0, 3 }, new int[] { 0 })
+            true, new int[] { InParam_Assembly, InParam_StopWhenSettled }, new int[] { OutParam_Report })
         {
         }
 

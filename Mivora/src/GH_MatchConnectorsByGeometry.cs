@@ -44,7 +44,7 @@ namespace Mivora
                 Properties.connectors_suggest_from_geometry_hires,
                 "comp-matchgeoconnector",
                 false,
-                new int[1],
+                new int[] { InParam_Exemplar },
                 null) { }
 
         /// <summary>

@@ -60,7 +60,7 @@ namespace Mivora
                 "Given a prototype Connector on a known Module, scan all candidate module faces " +
                 "with voxel ray casting and find faces whose fingerprint matches the prototype at any of four rotations.",
                 "Soltanix 3", "Connector", Properties.match_connectors_by_voxels_hires,
-                "comp-matchvoxelconnector", showProductHeader: false, inputParamIdsExposedLevel: new[] { 1 })
+                "comp-matchvoxelconnector", showProductHeader: false, inputParamIdsExposedLevel: new[] { InParam_PrototypeModule })
         {
         }
 

@@ -1293,7 +1293,7 @@ namespace Mivora
                 List<int>[] external = ExternalCells;
                 for (int cellIndex = 0; cellIndex < previewCells.Count; cellIndex++)
                     {
-                    for (int faceInt = 0; faceInt < 6; faceInt++)
+                    for (int faceInt = 0; faceInt < GH_FaceIndex.Count; faceInt++)
                         {
                         if (previewCells.Count <= 1 || external[faceInt].Contains(cellIndex))
                             {
@@ -1307,7 +1307,7 @@ namespace Mivora
                             double outwardSign = face.Direction.Orientation == AxisOrientation.Positive ? 1 : -1;
                             double length = Math.Min(face.Width, face.Height);
 
-                            Line normal = new Line(frame.Origin, frame.ZAxis * outwardSign, length * 0.25);
+                            Line normal = new Line(frame.Origin, frame.ZAxis * outwardSign, length * Config.ModuleFaceArrowLengthMultiplier);
                             args.Pipeline.DrawArrow(normal, axisColor);
 
                             // Labels are drawn only while the face passes the screen-size check,
@@ -1315,7 +1315,7 @@ namespace Mivora
                             if (Config.ScreenSizeAtLeast(args.Pipeline, frame.Origin, Math.Max(face.Width, face.Height), Config.MinTextCellPixels))
                                 {
                                 Plane textPlane = new Plane(frame.Origin, frame.ZAxis * outwardSign, frame.YAxis);
-                                args.Pipeline.Draw3dText(faceLabels[cellIndex * GH_FaceIndex.Count + faceInt], axisColor, textPlane, length * 0.0625, "Mark Pro");
+                                args.Pipeline.Draw3dText(faceLabels[cellIndex * GH_FaceIndex.Count + faceInt], axisColor, textPlane, length * Config.ModuleFaceNameHeightMultiplier, "Mark Pro");
                                 }
                             }
                         }

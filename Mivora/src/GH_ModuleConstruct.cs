@@ -46,7 +46,7 @@ namespace Mivora {
               "Several boxes make a multi-cell Module.", 
               "Soltanix 3", "Module",
               Properties.module_construct_hires, 
-              "comp-constmodule", false, new int[] { 0, 2 }, null)
+              "comp-constmodule", false, new int[] { InParam_ModuleName, InParam_ModuleGeometry }, null)
         { }
 
         /// <summary>
@@ -70,8 +70,6 @@ namespace Mivora {
         const int InParam_ModuleName = 0;
         /// <summary>
         /// These indices must match the order of the AddParameter calls in RegisterInputParams.
-        /// ComputeData also reads inputs 0, 1 and 2 of other instances by number, so reordering the
-        /// inputs means changing it too.
         /// </summary>
         const int InParam_ModuleBox = 1;
         const int InParam_ModuleGeometry = 2;
@@ -162,7 +160,7 @@ namespace Mivora {
         /// reserved name in the document at once.
         /// </summary>
         public override void ComputeData() {
-            IGH_Param nameParam = Params.Input[0];
+            IGH_Param nameParam = Params.Input[InParam_ModuleName];
             // Auto naming applies only when the name input has neither a wire nor any data;
             // otherwise the user's names are used and _autoNames is cleared.
             if (nameParam.SourceCount == 0 && nameParam.VolatileData.DataCount == 0) {
@@ -174,7 +172,7 @@ namespace Mivora {
                 // resolver.
                 foreach (IGH_DocumentObject obj in doc?.Objects ?? Array.Empty<IGH_DocumentObject>()) {
                     if (!(obj is GH_ModuleConstruct other)) { continue; }
-                    IGH_Param theirName = other.Params.Input[0];
+                    IGH_Param theirName = other.Params.Input[InParam_ModuleName];
                     // Named instances add every valid name they hold, across all branches, to the
                     // reserved set; items that fail the cast or are invalid are skipped.
                     if (theirName.SourceCount > 0 || theirName.VolatileData.DataCount > 0) {
@@ -187,8 +185,8 @@ namespace Mivora {
                         // geometry inputs. For example, 3 cell branches and 1 geometry branch give
                         // 3. With no data at all the count is forced to 1, so the instance still
                         // asks for one name.
-                        int cells = other.Params.Input[1].VolatileData.PathCount;
-                        int geo = other.Params.Input[2].VolatileData.PathCount;
+                        int cells = other.Params.Input[InParam_ModuleBox].VolatileData.PathCount;
+                        int geo = other.Params.Input[InParam_ModuleGeometry].VolatileData.PathCount;
                         int runCount = Math.Max(cells, geo);
                         if (runCount == 0) { runCount = 1; }
                         constructs.Add(Tuple.Create(other.InstanceGuid, runCount));
@@ -452,7 +450,7 @@ namespace Mivora {
             if (att == null) { att = doc.CreateDefaultAttributes(); }
             // Walks all output branches, so every module from every iteration is baked. Non-module
             // or invalid items are skipped without a message.
-            foreach (IGH_Goo goo in Params.Output[0].VolatileData.AllData(true)) {
+            foreach (IGH_Goo goo in Params.Output[OutParam_Module].VolatileData.AllData(true)) {
                 GH_Module module = goo as GH_Module;
                 if (module == null || !module.IsValid) { continue; }
 

@@ -123,8 +123,7 @@ namespace Mivora
 
             var ghModule = new GH_Module();
 
-            // Index 0 is the position of InParam_Module.
-            if (!DA.GetData(0, ref ghModule))
+            if (!DA.GetData(InParam_Module, ref ghModule))
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error,
                     "Failed to collect Module.");

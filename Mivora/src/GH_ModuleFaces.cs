@@ -226,7 +226,7 @@ namespace Mivora
                 // This is half the shorter side of the unshrunk rectangle, kept as the minimum
                 // over all faces of the run; e.g. a 2 by 3 face gives 1, so every arrow uses the
                 // smallest face's length.
-                _arrowLength = Math.Min(_arrowLength, Math.Min(rect.Height, rect.Width) * 0.5);
+                _arrowLength = Math.Min(_arrowLength, Math.Min(rect.Height, rect.Width) * Config.FaceArrowLengthMultiplier);
                 // The box takes in each rectangle and its plane origin so that the preview is not
                 // clipped.
                 _clippingBox.Union(rect.BoundingBox);

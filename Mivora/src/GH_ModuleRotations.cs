@@ -39,7 +39,7 @@ namespace Mivora {
 				Properties.module_rotations_hires,
 				"comp-modulerot",
 				false,
-				new int[] { 0, 1 },
+				new int[] { InParam_Module, InParam_Freedom },
 				null
 			)
 		{

@@ -36,7 +36,7 @@ namespace Mivora
                 "which pairs faces by index (first with first, second with second, and so on).\n\n" +
                 "Both opposing and non-opposing face pairs are emitted.",
                 "Soltanix 3", "Rule", Properties.rule_construct_from_faces_hires, "comp-rulefromconn", false,
-                new int[] { 1 }, null)
+                new int[] { InParam_TargetFaces }, null)
         { }
 
         public override GH_Exposure Exposure => GH_Exposure.primary;

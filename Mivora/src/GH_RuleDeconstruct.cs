@@ -21,7 +21,7 @@ namespace Mivora
             : base("Deconstruct Rule", "DeconRuleFaces",
                 "Deconstruct Rule.\n\nDeconstruct Rule into its source and target FaceId entries.",
                 "Soltanix 3", "Rule", Properties.rule_deconstruct_hires, "comp-deconrule", false,
-                null, new int[1])
+                null, new int[] { OutParam_SourceFace })
         { }
 
         public override GH_Exposure Exposure => GH_Exposure.primary;

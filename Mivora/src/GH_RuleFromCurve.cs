@@ -36,7 +36,7 @@ namespace Mivora
                 "Create Rules from curves drawn between module faces. Each curve's endpoints are matched to module faces that contain the point. A single curve can produce multiple Rules when endpoints overlap faces from different modules.\n\n" +
                 "Both opposing and non-opposing face pairs are emitted.",
                 "Soltanix 3", "Rule", Properties.rule_from_curve_hires, "comp-rulefromcurve", false,
-                new int[1], null)
+                new int[] { InParam_Curves }, null)
         {
             _previewCurves = new List<RulePreviewCurve>();
         }

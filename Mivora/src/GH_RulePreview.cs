@@ -33,7 +33,7 @@ namespace Mivora
                 "Preview Rules.\n\n" +
                 "Display Rules as lines connecting individual Faces of Modules for visual verification and baking.",
                 "Soltanix 3", "Rule", Properties.rule_preview_hires, "comp-rulepreview", false,
-                new int[1], null)
+                new int[] { InParam_Rules }, null)
         {
             _previewCurves = new List<RulePreviewCurve>();
         }

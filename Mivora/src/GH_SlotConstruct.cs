@@ -56,7 +56,7 @@ namespace Mivora
                    icon: Properties.slot_construct_hires,
                    helpAnchor: "comp-slotconstruct",
                    showProductHeader: false,
-                   new int[] { 0 },
+                   new int[] { InParam_Cell },
                    null)
         { }
 

@@ -49,7 +49,7 @@ namespace Mivora
         public GH_SlotDeconstruct()
             : base("Deconstruct Slot", "DeconSlot", "Deconstruct a Slot into its components and properties.",
                   "Soltanix 3", "Slot", Properties.slot_deconstruct_hires, "comp-deconslot", false,
-                  null, new[] { 2, 4 })
+                  null, new[] { OutParam_SlotModuleWeights, OutParam_SlotIsContradictory })
         { }
 
         /// <summary>

@@ -45,7 +45,7 @@ namespace Mivora
                   "Soltanix 3", "Slot",
                   Properties.slot_find_pattern_hires,
                   "comp-slotpattern", false,
-                  new int[1], null
+                  new int[] { InParam_Slots }, null
             )
         { }
 

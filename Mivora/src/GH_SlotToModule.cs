@@ -54,7 +54,7 @@ namespace Mivora
                 "geometry for every allowed module in non-deterministic slots. Contradictory slots are " +
                 "always skipped.",
                 "Soltanix 3", "Slot", Properties.slot_to_module_hires, "comp-slottomodule",
-                false, new int[] { 1 }, null)
+                false, new int[] { InParam_Slots }, null)
         {
             // Created once here and only cleared afterwards, so the baking members can rely on it
             // never being null after construction.

@@ -43,7 +43,7 @@ namespace Mivora
                 Properties.terminator_easter_egg_hires,
                 "comp-terminatorconstruct",
                 false,
-                new int[] { 0 },
+                new int[] { InParam_Face },
                 null)
         {
         }
@@ -123,7 +123,7 @@ namespace Mivora
             if (expandedCount > 0)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Remark,
-                    $"Expanded {expandedCount} Module reference(s) on the Face or Module input into {expandedCount * 6} explicit faces.");
+                    $"Expanded {expandedCount} Module reference(s) on the Face or Module input into {expandedCount * GH_FaceIndex.Count} explicit faces.");
             }
 
             var terminators = new List<GH_Terminator>();
