@@ -88,10 +88,14 @@ namespace Mivora
                 if (string.IsNullOrEmpty(version)) return;
 
                 var installed = new MivoraInfo().Version;
-                var vParts = version.Split('+')[0].Split('-')[0].Split('.');
-                var iParts = installed.Split('+')[0].Split('-')[0].Split('.');
-                bool vPre = version.Split('+')[0].Contains("-");
-                bool iPre = installed.Split('+')[0].Contains("-");
+                // Build metadata ("+foo") and a pre-release suffix ("-beta.1") are stripped from the
+                // whole string before the split, so "2.0.0-beta.1" compares as 2.0.0.
+                var vCore = version.Split('+')[0];
+                var iCore = installed.Split('+')[0];
+                var vParts = vCore.Split('-')[0].Split('.');
+                var iParts = iCore.Split('-')[0].Split('.');
+                bool vPre = vCore.Contains("-");
+                bool iPre = iCore.Contains("-");
                 var maxLen = Math.Max(vParts.Length, iParts.Length);
 
                 bool newer = false, decided = false;
@@ -102,18 +106,6 @@ namespace Mivora
                 {
                     var va = i < vParts.Length ? vParts[i] : "0";
                     var ia = i < iParts.Length ? iParts[i] : "0";
-
-                    // Strip build metadata suffix (e.g. "+foo")
-                    int plusIdx;
-                    if ((plusIdx = va.IndexOf('+')) >= 0) va = va.Substring(0, plusIdx);
-                    if ((plusIdx = ia.IndexOf('+')) >= 0) ia = ia.Substring(0, plusIdx);
-
-                    // Strip pre-release suffix (e.g. "-beta.1")
-                    int preIdx;
-                    // Suffixes are stripped from the whole string before the split, so
-                    // "2.0.0-beta.1" compares as 2.0.0.
-                    if ((preIdx = va.IndexOf('-')) >= 0) va = va.Substring(0, preIdx);
-                    if ((preIdx = ia.IndexOf('-')) >= 0) ia = ia.Substring(0, preIdx);
 
                     int vNum = int.TryParse(va, out int vn) ? vn : 0;
                     int iNum = int.TryParse(ia, out int inn) ? inn : 0;
