@@ -220,12 +220,12 @@ namespace Rhino.DocObjects.Tables
             return m_names.Count - 1;
         }
 
-        // The table names the group itself, with a name not yet in use.
+        // The table names the group itself, with the first such name that Add(name) accepts.
         public int Add()
         {
-            int k = m_names.Count + 1;
-            while (m_names.Exists(n => string.Equals(n, "Group" + k.ToString("00"), StringComparison.OrdinalIgnoreCase))) k++;
-            return Add("Group" + k.ToString("00"));
+            int index, k = m_names.Count;
+            do index = Add("Group" + (++k).ToString("00")); while (index < 0);
+            return index;
         }
 
         public bool AddToGroup(int groupIndex, Guid objectId)
