@@ -455,11 +455,11 @@ namespace Mivora
                         // The whole chunk is deducted from the budget even if fewer steps were
                         // performed. That case breaks out of the loop anyway.
                         stepsRemaining -= chunkSteps;
-                        // The loop stops when the session reports Determined or OutOfBudget, or when a
-                        // chunk performs fewer steps than asked. A short chunk means growth
-                        // stopped inside it, so another chunk would do nothing.
-                        if (chunkStatus == SolveStatus.Determined || chunkStatus == SolveStatus.OutOfBudget
-                            || chunkPerformed < chunkSteps) break;
+                        // The loop stops when the session reports Determined, or when a chunk
+                        // performs fewer steps than asked. A short chunk means growth stopped
+                        // inside it, so another chunk would do nothing. OutOfBudget after a full
+                        // chunk only means that chunk's budget is spent.
+                        if (chunkStatus == SolveStatus.Determined || chunkPerformed < chunkSteps) break;
                     }
 
                     // The allowed names are copied out while the inspected assembly is alive, then

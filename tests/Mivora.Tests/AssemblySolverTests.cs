@@ -11,7 +11,7 @@ using Xunit;
 namespace Mivora.Tests
 {
     // The assembly, solver, materialize and slot-result components as GhRun runs them. These tests
-    // make 8 solver runs in the free tier's window that the whole test run shares; the test that
+    // make 9 solver runs in the free tier's window that the whole test run shares; the test that
     // uses the limit up does so in a GhRun process of its own, with a HOME of its own.
     public class AssemblySolverTests
     {
@@ -173,13 +173,19 @@ namespace Mivora.Tests
                 { 'id': 'seed', 'component': 'Construct Slot', 'inputs': { 'Cell': " + Wire("end", "Cells") + @", 'Allowed Module Names': 'b' } },
                 { 'id': 'seeded', 'component': 'Construct Assembly', 'inputs': { 'Modules': " + Wire("m", "Module") + ", 'Slots': [" + Wire("slots", "Slot") + ", " + Wire("seed", "Slot") + @"] } },
                 { 'id': 'g', 'component': 'Growth Solver', 'inputs': { 'Assembly': " + Wire("seeded", "Assembly") + ", 'Steps': 1, 'Run': true } }," +
-                Dissolve("d", "g", "Assembly") + Solver("bad", "'Supply Names': ['a', 'b'], 'Supply Caps': [1], 'Run': true", "Growth Solver"));
+                Dissolve("d", "g", "Assembly") + Solver("bad", "'Supply Names': ['a', 'b'], 'Supply Caps': [1], 'Run': true", "Growth Solver") + @"
+                { 'id': 'big', 'component': 'Homogeneous Grid', 'inputs': { 'X Count': 17, 'Y Count': 17 } },
+                { 'id': 'bigSlots', 'component': 'Construct Slot', 'inputs': { 'Cell': " + Wire("big", "Cells") + @" } },
+                { 'id': 'bigAsm', 'component': 'Construct Assembly', 'inputs': { 'Modules': " + Wire("m", "Module") + ", 'Slots': " + Wire("bigSlots", "Slot") + @" } },
+                { 'id': 'long', 'component': 'Growth Solver', 'inputs': { 'Assembly': " + Wire("bigAsm", "Assembly") + ", 'Steps': 300, 'Run': true } },");
             string growth = Of(output, "Growth Solver");
             Assert.Contains("Growth stopped after 1 of 1 steps.", growth);
             Assert.Contains("Settled:\n    {0} (1)\n      False\n  Placed:\n    {0} (1)\n      2\n", growth);
             var slots = Of(output, "Dissolve Assembly").Split('\n').Where(l => l.Contains("Slot allows")).Select(l => l.Contains("2 Modules")).ToArray();
             Assert.Equal(new[] { true, true, false, false }, slots);
             Assert.Contains("[Error] Supply Names and Supply Caps must have the same length.", Of(output, "Growth Solver", 1));
+            // 289 slots and 300 steps: growth goes on past the first chunk of 256 steps.
+            Assert.Contains("Steps performed: 289", Of(output, "Growth Solver", 2));
         }
 
         [Fact]

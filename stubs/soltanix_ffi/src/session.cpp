@@ -442,7 +442,7 @@ FFI SoltanixResult soltanix_session_grow_steps_auto(Session* h, uint32_t max_ste
     if (steps == max_steps) {
         bool left = false;
         for (auto g : x->gstatus) left |= g == Undetermined;
-        status = left ? Solving : Determined;
+        status = left ? OutOfBudget : Determined;  // the step budget ran out before every slot was settled
     }
     x->status = status;
     *out_steps = steps;
